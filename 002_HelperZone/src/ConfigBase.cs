@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -777,12 +778,12 @@ namespace HelperZone
 
         /// <summary>
         /// The element names and order here must stay in step with validateConfigFile, which reads
-        /// this document back. Values are inserted unescaped.
+        /// this document back. Free-text values are XML-escaped.
         /// </summary>
         public string getXMLConfig()
         {
             string xml = "<"+XML_CONFIG_ROOT+">";
-            xml += "<" + XML_ITEM_ACCOUNT + ">" + accountEdu + "</" + XML_ITEM_ACCOUNT + ">";
+            xml += "<" + XML_ITEM_ACCOUNT + ">" + SecurityElement.Escape(accountEdu) + "</" + XML_ITEM_ACCOUNT + ">";
             xml += "<" + XML_ITEM_SYSTEM_ID + ">" + systemID  + "</" + XML_ITEM_SYSTEM_ID + ">";
             xml += "<" + XML_ITEM_MID_EDU + ">" + midEdu + "</" + XML_ITEM_MID_EDU + ">";
             
@@ -804,13 +805,13 @@ namespace HelperZone
                  + edumarketConfig.accountAttrId + "</" + XML_ITEM_ACCOUNT_ATTR_ID + ">";
 
             xml += "<" + XML_ITEM_ACCOUNT_ATTR_NAME + ">"
-                 + edumarketConfig.accountAttrName + "</" + XML_ITEM_ACCOUNT_ATTR_NAME + ">";
+                 + SecurityElement.Escape(edumarketConfig.accountAttrName) + "</" + XML_ITEM_ACCOUNT_ATTR_NAME + ">";
 
             xml += "<" + XML_ITEM_DYNAMIC_SERVER_ID + ">" +
                     edumarketConfig.dynamicServerID + "</" + XML_ITEM_DYNAMIC_SERVER_ID + ">";
 
             xml += "<" + XML_ITEM_DYNAMIC_DEVICE_NAME + ">" +
-                    edumarketConfig.deviceAttrname + "</" + XML_ITEM_DYNAMIC_DEVICE_NAME + ">";
+                    SecurityElement.Escape(edumarketConfig.deviceAttrname) + "</" + XML_ITEM_DYNAMIC_DEVICE_NAME + ">";
 
             xml += "<" + XML_ITEM_LAB_ID+">"+
                     this.labID+"</" + XML_ITEM_LAB_ID + ">";

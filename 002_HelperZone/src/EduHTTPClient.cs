@@ -43,7 +43,7 @@ namespace HelperZone
             this.socket.DefaultRequestHeaders.Add(headerKey, headerValue);
         }
 
-        public void addRangeHeader(string acceptUnit, long? from, long? to)
+        public void addRangeHeader(string acceptUnit, long? from, long? to = null)
         {
             // A new RangeHeaderValue replaces any earlier one, so only the last call's single
             // range is sent. For example, "bytes" with 0 and 499 asks for the first 500 bytes.

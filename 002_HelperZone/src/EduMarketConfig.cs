@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Linq;
 using Newtonsoft.Json;
 using System.Threading;
@@ -223,14 +224,13 @@ namespace HelperZone
             return isReady;
         }
         /// <summary>
-        /// Values are concatenated without XML escaping. A password or URL that contains '&lt;' or
-        /// '&amp;' produces text that loadFromXMLDevInterop cannot parse.
+        /// Free-text values (password, names, URL) are XML-escaped, so loadFromXMLDevInterop reads them back.
         /// </summary>
         public String getXMLDevInterop()
         {
             String xmlData = "<" + XML_DEV_ROOT + ">";
-            xmlData += "<" + XML_DEV_PWD + ">" + _market_password + "</" + XML_DEV_PWD + ">";
-            xmlData += "<" + XML_DEV_UNAME + ">" + _market_username + "</" + XML_DEV_UNAME + ">";
+            xmlData += "<" + XML_DEV_PWD + ">" + SecurityElement.Escape(_market_password) + "</" + XML_DEV_PWD + ">";
+            xmlData += "<" + XML_DEV_UNAME + ">" + SecurityElement.Escape(_market_username) + "</" + XML_DEV_UNAME + ">";
             // in_market is written from hasEnterMarket, which checks token age, and not from the
             // raw flag. An expired token therefore saves "0" even if the flag was set.
             if (hasEnterMarket)
@@ -239,7 +239,7 @@ namespace HelperZone
                 xmlData += "<" + XML_DEV_IN_MARKET + ">0</" + XML_DEV_IN_MARKET + ">";
             xmlData += "<" + XML_DEV_DYN_SERVER + ">" + _market_dyn_server + "</" + XML_DEV_DYN_SERVER + ">";
             xmlData += "<" + XML_DEV_TABLE_ID + ">" + _market_table_id.ToString() + "</" + XML_DEV_TABLE_ID + ">";
-            xmlData += "<" + XML_DEV_LAST_EDU_URL + ">" + _last_edu_url + "</" + XML_DEV_LAST_EDU_URL + ">";
+            xmlData += "<" + XML_DEV_LAST_EDU_URL + ">" + SecurityElement.Escape(_last_edu_url) + "</" + XML_DEV_LAST_EDU_URL + ">";
             if (inMarketView)
                 xmlData += "<" + XML_DEV_IN_MARKET_VIEW + ">1</" + XML_DEV_IN_MARKET_VIEW + ">";
             else
@@ -253,8 +253,8 @@ namespace HelperZone
             else
                 xmlData += "<" + XML_DEV_CON_CANCELED + ">0</" + XML_DEV_CON_CANCELED + ">";
             xmlData += "<" + XML_DEV_ATTR_ID + ">" + _accountAttrId + "</" + XML_DEV_ATTR_ID + ">";
-            xmlData += "<" + XML_DEV_ATTR_NAME + ">" + _accountAttrName + "</" + XML_DEV_ATTR_NAME + ">";
-            xmlData += "<" + XML_DEVICE_NAME + ">" + _deviceAttrname + "</" + XML_DEVICE_NAME + ">";
+            xmlData += "<" + XML_DEV_ATTR_NAME + ">" + SecurityElement.Escape(_accountAttrName) + "</" + XML_DEV_ATTR_NAME + ">";
+            xmlData += "<" + XML_DEVICE_NAME + ">" + SecurityElement.Escape(_deviceAttrname) + "</" + XML_DEVICE_NAME + ">";
             xmlData += "</" + XML_DEV_ROOT + ">";
             return xmlData;
         }
@@ -557,9 +557,8 @@ namespace HelperZone
         }
         /// <summary>
         /// With true, the first caller takes the single slot and returns at once. Later callers
-        /// block on the semaphore. With false, the counter goes back to zero and one waiter is
-        /// released. Release throws when the permit is already available, and that exception is
-        /// swallowed, so extra release calls do nothing.
+        /// block on the semaphore. With false, the slot passes to one waiter, or becomes free
+        /// when none waits; extra release calls do nothing.
         /// </summary>
         public void getDratalinConnectionLock(bool performLock)
         {
@@ -568,15 +567,10 @@ namespace HelperZone
             {
                 lock (dratalinConnectionLock)
                 {
-                    // MAX_COUNTER_LOCK is 1, so only one holder passes without waiting.
-                    if (counterConnectionLock < MAX_COUNTER_LOCK)
-                    {
-                        counterConnectionLock++;
-                    }
-                    else
-                    {
-                        canAcquire = true;
-                    }
+                    // MAX_COUNTER_LOCK is 1, so only one holder passes without waiting. The
+                    // counter holds the holder and its waiters.
+                    counterConnectionLock++;
+                    canAcquire = counterConnectionLock > MAX_COUNTER_LOCK;
                 }
                 if (canAcquire)
                 {
@@ -589,16 +583,11 @@ namespace HelperZone
             {
                 lock (dratalinConnectionLock)
                 {
-                    // The counter is reset before the release, so a released waiter and new
-                    // callers see a free slot.
-                    counterConnectionLock = 0;
-                    try
-                    {
+                    // The slot is handed to one waiter, if any, so new callers keep waiting.
+                    if (counterConnectionLock > 0)
+                        counterConnectionLock--;
+                    if (counterConnectionLock > 0)
                         jalratraWaiter.Release();
-                    }
-                    catch (Exception ex)
-                    {
-                    }
                 }
             }
         }

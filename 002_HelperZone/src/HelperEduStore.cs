@@ -7,7 +7,6 @@ namespace HelperZone
     using System.Text;
 
     using System.Collections.Generic;
-    using HelperPortable;
 
 
     /// <summary>

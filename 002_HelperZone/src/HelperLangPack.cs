@@ -104,7 +104,7 @@ namespace HelperZone
 		/// <param name="zonePublisher">If set to <c>true</c> zone publisher.</param>
 		/// <param name="zoneMarket">If set to <c>true</c> zone market.</param>
 		/// <param name="zonePlayer">If set to <c>true</c> zone player.</param>
-		public static Dictionary<string, string> getLangPack(LanguageDataStructure data, bool zoneGeneral, bool zoneMain, bool zoneDesigner, bool zonePublisher, bool zoneMarket, bool zonePlayer) {
+		public static Dictionary<string, string> getLangPack(LanguageDataStructure data, bool zoneGeneral = true, bool zoneMain = true, bool zoneDesigner = false, bool zonePublisher = false, bool zoneMarket = true, bool zonePlayer = true) {
 			// Zones are merged in a fixed order: general, main, designer, publisher, market,
 			// player. Keys are lower-cased, so a key in a later zone overwrites the same key from
 			// an earlier one, whatever its case. Example: "Title" in zone_general and "title" in

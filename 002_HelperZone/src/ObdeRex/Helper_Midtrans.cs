@@ -3,7 +3,7 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 
-namespace ObdeRex
+namespace HelperZone
 {
     public class HelperMidtrans
     {
