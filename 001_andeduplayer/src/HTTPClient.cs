@@ -8,7 +8,7 @@ using HttpMachine;
 using Android.App;
 using HelperZone;
 using System.IO;
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 using ICSharpCode.SharpZipLib.Zip;
 using and_eduplayer.httpops;
 

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 
 using HelperZone;
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 
 using Android.App;
 using and_eduplayer.httpops;

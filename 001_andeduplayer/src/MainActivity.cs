@@ -18,7 +18,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using HelperZone;
 using System.Net;
-using Xamarin.Auth;
 using DSoft.MessageBus;
 using Android;
 using AndroidX.Core.Content;
@@ -35,7 +34,6 @@ using and_eduplayer.paygate;
 using Java.Text;
 using Java.Nio;
 using Newtonsoft.Json.Linq;
-using and_eduplayer.compactpdf;
 
 namespace and_eduplayer
 {

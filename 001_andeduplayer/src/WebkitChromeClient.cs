@@ -23,24 +23,9 @@ using Environment = Android.OS.Environment;
 using Path = System.IO.Path;
 using Console = System.Console;
 using Plugin.InAppBilling;
-using and_eduplayer.auth;
-using and_eduplayer.supportklas;
-using HelperZone.utils;
-using and_eduplayer.guru;
-using and_eduplayer.siswa;
-using HelperZone.bridging;
 using and_eduplayer.managerdb;
 using HelperZone;
 using and_eduplayer.msgcomm;
-using and_eduplayer.manage;
-using and_eduplayer.reporthandler;
-using and_eduplayer.utils.fileops;
-using and_eduplayer.onlineops.utils;
-using and_eduplayer.onlineops;
-using and_eduplayer.eduware;
-using and_eduplayer.helper;
-using and_eduplayer.peta;
-using and_eduplayer.eduware.virtualschool;
 using and_eduplayer.marketops;
 
 namespace and_eduplayer
@@ -76,8 +61,9 @@ namespace and_eduplayer
 				{
 					HelperZone.HelperGeneral.log ("Console EDU message data : " + consoleMessage.Message ());
 
-					// The full message is passed on with the prefix still attached.
-					MessageProcessor.handleWebMessage (mainActivity, refWebView, bossDB, this.config, consoleMessage.Message ());
+					// The full message is passed on with the prefix still attached. The main screen makes
+					// this client before its DB exists, so its DB is taken from it then.
+					MessageProcessor.handleWebMessage (mainActivity, refWebView, bossDB ?? (mainActivity as MainActivity)?.getBossDB (), this.config, consoleMessage.Message ());
 				}
 
 			}catch(System.Exception ex){

@@ -23,22 +23,9 @@ using Environment = Android.OS.Environment;
 using Path = System.IO.Path;
 using Console = System.Console;
 using Plugin.InAppBilling;
-using and_eduplayer.auth;
-using and_eduplayer.siswa;
-using and_eduplayer.guru;
-using HelperZone.utils;
-using and_eduplayer.supportklas;
-using HelperZone.bridging;
 using and_eduplayer.managerdb;
 using and_eduplayer.msgcomm;
-using and_eduplayer.mediahandler;
-using and_eduplayer.reporthandler;
-using and_eduplayer.peta;
-using and_eduplayer.helper;
 using HelperZone;
-using and_eduplayer.manage;
-using and_eduplayer.eduware.virtualschool;
-using and_eduplayer.eduware;
 using and_eduplayer.marketops;
 
 namespace and_eduplayer

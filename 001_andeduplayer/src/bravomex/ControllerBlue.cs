@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using HelperZone;
-using DSoft.Messaging;
 using Android.Content;
 using Android.App;
 using Android.Bluetooth;

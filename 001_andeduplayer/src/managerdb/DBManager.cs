@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.App;
-using Org.Json;
 using SQLite;
 using HelperZone;
 using ICSharpCode.SharpZipLib.Zip;
@@ -342,7 +341,7 @@ namespace and_eduplayer.managerdb {
 				if (qr.Count == 1) {
 					AppContentProcessList dat = qr[0];
 
-					retVal = HelperContent.modifyContentManifest(oriJSONText, (dat.is_favorite == "T" ? true : false), (!(dat.producer_id.ToUpper() == HelperContent.FENDAZA_AUTHOR_CODE.ToUpper())), (mainActivity as MainActivity).getWebviewScale(), ref hasContentNavigation, ref chapterData) ;
+					retVal = HelperContent.modifyContentManifest(oriJSONText, (dat.is_favorite == "T" ? true : false), (!(dat.producer_id.ToUpper() == HelperContent.FENDAZA_AUTHOR_CODE.ToUpper())), (mainActivity as MainActivity).getWebviewScale(), out hasContentNavigation, out chapterData) ;
 				} else {
 					throw new Exception("DB Data not found");
 				}

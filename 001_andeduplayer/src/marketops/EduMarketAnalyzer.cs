@@ -1,6 +1,6 @@
 using HelperZone;
 
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 using System;
 using System.Linq;
 

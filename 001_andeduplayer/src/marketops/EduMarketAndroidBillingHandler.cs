@@ -7,12 +7,63 @@ using Android.Widget;
 using Newtonsoft.Json.Linq;
 using Plugin.InAppBilling;
 using System;
+using System.Threading.Tasks;
 namespace and_eduplayer.marketops
 {
-    public class EduMarketAndroidBillingHandler : IDisposable
+    public class EduMarketAndroidBillingHandlerV2 : IDisposable
     {
+        private const string ISSUE_PURCHASES = "Purchases: Google Play billing stand-in, store vouchers, Midtrans stand-in, pending-purchase migration";
+
+        public static int DRATALIN_GOOGLE_PURCHASE_VOUCHER_FAILED = -1;
+        public static int DRATALIN_GOOGLE_PURCHASE_VOUCHER_CANCELED = 0;
+        public static int DRATALIN_GOOGLE_PURCHASE_VOUCHER_BUY_ONLY = 1;
+        public static int DRATALIN_GOOGLE_PURCHASE_VOUCHER_BUY_AND_CONSUMED = 2;
+        public static int DRATALIN_GOOGLE_PURCHASE_VOUCHER_COMPLETED_ALL = 3;
+
+        private MainActivity refMainActivity;
+        private IInAppBilling billing;
+        private bool billingConnected;
+
+        public EduMarketAndroidBillingHandlerV2(MainActivity mainActivity)
+        {
+            refMainActivity = mainActivity;
+            billing = CrossInAppBilling.Current;
+            billingConnected = false;
+        }
+
+        /// <summary>
+        /// Closes the connection to Google Play billing, and opens a new one when reconnect is true.
+        /// </summary>
+        public async Task recreateGoogleBiling(bool reconnect)
+        {
+            if (billingConnected)
+            {
+                await billing.DisconnectAsync();
+                billingConnected = false;
+            }
+            if (reconnect)
+                billingConnected = await billing.ConnectAsync();
+        }
+
+        public static void helperBuyVoucher(Activity activity, EduMarketAndroidBillingHandlerV2 handler, string productId)
+        {
+            throw new NotImplementedException(ISSUE_PURCHASES);
+        }
+
+        public static string helperGetAllProductJSON(Activity activity, EduMarketAndroidBillingHandlerV2 handler)
+        {
+            throw new NotImplementedException(ISSUE_PURCHASES);
+        }
+
+        public static void helperConfirmPendingPurchaseToDratalin(Activity activity, EduMarketAndroidBillingHandlerV2 handler, JArray purchases)
+        {
+            throw new NotImplementedException(ISSUE_PURCHASES);
+        }
+
         public void Dispose()
         {
+            refMainActivity = null;
+            billing = null;
         }
     }
 

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace and_eduplayer.marketops
 {
-    using static HelperAndroid;
+    using static and_eduplayer.HelperAndroid;
 
     public sealed class EduMarketConnector
     {

@@ -27,7 +27,6 @@ using Android.Service.Voice;
 using Android.Util;
 using Java.IO;
 using System.Runtime;
-using logical_offline;
 using ICSharpCode.SharpZipLib.Zip;
 using static Java.Interop.JniEnvironment;
 

@@ -3,13 +3,10 @@ using Android.App;
 using System.Net.Http;
 using Android.Content;
 using Android.Net;
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 using HelperZone;
 using Android.Runtime;
-using Rebex.Net;
 using System.Timers;
-using DSoft.Messaging;
-using HelperZoneDev;
 
 namespace and_eduplayer.marketops
 {

@@ -20,7 +20,7 @@ using Rebex.Security;
 
 namespace and_eduplayer.marketops
 {
-    using static HelperAndroid;
+    using static and_eduplayer.HelperAndroid;
 
     [Service(Name = "co.dratalin.ResourceFetcher",Label = "Dratalin Resource Worker" , IsolatedProcess = false, Exported = false)]
     [IntentFilter(new string[] { "dratalin.co.resourcedownloader" })]

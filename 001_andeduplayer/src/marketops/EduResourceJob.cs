@@ -1,17 +1,12 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 using HelperZone;
-using DSoft.Messaging;
 using Android.Runtime;
 using Debug = System.Diagnostics.Debug;
-using and_eduplayer.controller;
 using Newtonsoft.Json.Linq;
 using Nito.AsyncEx;
-using Rebex.Net;
-using DSoft.Database;
-using HelperZoneDev;
 
 namespace and_eduplayer.marketops
 {

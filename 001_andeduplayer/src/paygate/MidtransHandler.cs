@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using HelperZone;
 using System.Collections.Generic;
 using System.Net.Http.Headers;
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 
 namespace and_eduplayer.paygate
 {

@@ -4,7 +4,7 @@ namespace and_eduplayer.paygate
 	using global::System.Collections.Generic;
 	using global::HelperZone;
 	using global::and_eduplayer.managerdb;
-	using global::HelperAndroid;
+	using static and_eduplayer.HelperAndroid;
 	using global::System.Net.Http;
 	using global::Newtonsoft.Json;
 	using global::Newtonsoft.Json.Linq;

@@ -1,4 +1,4 @@
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 using System;
 using System.IO;
 using System.Text;

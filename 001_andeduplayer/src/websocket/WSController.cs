@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fleck;
-using HelperAndroid;
+using static and_eduplayer.HelperAndroid;
 using HelperZone;
 
 namespace and_eduplayer.websocket

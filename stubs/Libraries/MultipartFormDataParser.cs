@@ -1,0 +1,66 @@
+// Replacement for HTTPFormParserAdvance.MultipartFormDataParser (a multipart/form-data parser that no package
+// registry serves), written from the app's calls: new MultipartFormDataParser(Stream), .Files, file part .Data.
+// It reads the whole body, takes the boundary from its first line, splits the parts and keeps those whose
+// Content-Disposition names a filename, each with its body as a MemoryStream.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace HTTPFormParserAdvance
+{
+	public class FilePart
+	{
+		public string Name { get; set; }
+		public string FileName { get; set; }
+		public Stream Data { get; set; }
+	}
+
+	public class MultipartFormDataParser
+	{
+		public List<FilePart> Files { get; } = new List<FilePart>();
+
+		public MultipartFormDataParser(Stream stream)
+		{
+			MemoryStream all = new MemoryStream();
+			stream.CopyTo(all);
+			byte[] body = all.ToArray();
+			int lineEnd = indexOf(body, Encoding.ASCII.GetBytes("\r\n"), 0);
+			if (lineEnd <= 0)
+				return;
+			byte[] delimiter = Encoding.ASCII.GetBytes("\r\n" + Encoding.ASCII.GetString(body, 0, lineEnd));
+			int start = lineEnd + 2;
+			while (start < body.Length) {
+				int end = indexOf(body, delimiter, start);
+				if (end < 0)
+					break;
+				int headEnd = indexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), start);
+				if (headEnd >= 0 && headEnd < end) {
+					string head = Encoding.UTF8.GetString(body, start, headEnd - start);
+					Match file = Regex.Match(head, "filename=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+					if (file.Success) {
+						Files.Add(new FilePart {
+							Name = Regex.Match(head, "\\bname=\"([^\"]*)\"", RegexOptions.IgnoreCase).Groups[1].Value,
+							FileName = file.Groups[1].Value,
+							Data = new MemoryStream(body, headEnd + 4, end - headEnd - 4, false)
+						});
+					}
+				}
+				start = end + delimiter.Length + 2;
+			}
+		}
+
+		private static int indexOf(byte[] data, byte[] part, int from)
+		{
+			for (int i = from; i <= data.Length - part.Length; i++) {
+				int j = 0;
+				while (j < part.Length && data[i + j] == part[j])
+					j++;
+				if (j == part.Length)
+					return i;
+			}
+			return -1;
+		}
+	}
+}
