@@ -785,9 +785,9 @@ namespace and_eduplayer.httpops
                             cat2 = HelperHTTP.decodeHTTPRequest(cat2);
 
 
-                            // The database range is one-based and runs from start+1 to
-                            // start+1+limit. For example, start=0 and limit=20 passes 1 and 21.
-                            string res = ((MainActivity)mainActivity).getBossDB().processLogicListContent(start + 1, (start + 1) + limit, cat1, cat2);
+                            // The database takes the rows to skip and the rows to return. For
+                            // example, start=20 and limit=20 passes 20 and 20.
+                            string res = ((MainActivity)mainActivity).getBossDB().processLogicListContent(start, limit, cat1, cat2);
 
 
                             // json test
@@ -827,7 +827,7 @@ namespace and_eduplayer.httpops
                 {
 
                     // The search expects the order s, cat1, cat2, start, limit. The search text is
-                    // taken raw from "s=" up to "&cat1=" and is not decoded.
+                    // taken from "s=" up to "&cat1=" and decoded like cat2.
                     if ((opsURI.IndexOf("s=") >= 0) && (opsURI.IndexOf("&start=") >= 0) && (opsURI.IndexOf("&limit=") >= 0) && (opsURI.IndexOf("&cat1=") >= 0) && (opsURI.IndexOf("&cat2=") >= 0))
                     {
 
@@ -856,7 +856,7 @@ namespace and_eduplayer.httpops
 
                             HelperGeneral.log("listing content data pass 2");
 
-							string s = sub.Substring(posss + "s=".Length, (poscat1 - posss - "s=".Length));
+							string s = HelperHTTP.decodeHTTPRequest(sub.Substring(posss + "s=".Length, (poscat1 - posss - "s=".Length)));
 
                             int start = int.Parse(sub.Substring(posstart + "&start=".Length, (poslimit - posstart - "&start=".Length)));
 
@@ -884,7 +884,7 @@ namespace and_eduplayer.httpops
                             cat2 = HelperHTTP.decodeHTTPRequest(cat2);
 
 
-                            string res = ((MainActivity)mainActivity).getBossDB().processLogicSearchContent(s,start + 1, (start + 1) + limit, cat1, cat2);
+                            string res = ((MainActivity)mainActivity).getBossDB().processLogicSearchContent(s,start, limit, cat1, cat2);
 
 
                             statusCode = HelperHTTP.HTTP_CODE_OK;
@@ -947,7 +947,7 @@ namespace and_eduplayer.httpops
                             int limit = int.Parse(sub.Substring(poslimit + "&limit=".Length));
 
 
-                            string res = ((MainActivity)mainActivity).getBossDB().processLogicListFavorite((start + 1), (start + 1) + limit);
+                            string res = ((MainActivity)mainActivity).getBossDB().processLogicListFavorite(start, limit);
 
                             statusCode = HelperHTTP.HTTP_CODE_OK;
 
@@ -1456,6 +1456,9 @@ namespace and_eduplayer.httpops
 
                     string sub = opsURI.Substring(opsURI.IndexOf(HelperWebPattern.DRATALIN_PATTERN_ACTION_NOTES_PAGE_LIST));
 
+                    // the page's cache-buster is cut as on every other route
+                    if (sub.IndexOf(HelperWebPattern.PATTERN_IGNORED) >= 0) { sub = sub.Substring(0, sub.IndexOf(HelperWebPattern.PATTERN_IGNORED)); }
+
 
                     int spos = sub.IndexOf("page=");
 
@@ -1463,8 +1466,8 @@ namespace and_eduplayer.httpops
                     {
 
 
-                        // The page value runs to the end of the URI, so any trailing text makes
-                        // Convert.ToInt32 throw, which gives a 500.
+                        // The page value runs to the end of what remains, so any other trailing
+                        // text makes Convert.ToInt32 throw, which gives a 500.
                         string page = sub.Substring(spos + "page=".Length);
 
                         HelperGeneral.log("get notes for page : " + page);
@@ -1509,6 +1512,9 @@ namespace and_eduplayer.httpops
 
                     string sub = opsURI.Substring(opsURI.IndexOf(HelperWebPattern.DRATALIN_PATTERN_ACTION_NOTES_DETAIL));
 
+                    // the page's cache-buster is cut as on every other route
+                    if (sub.IndexOf(HelperWebPattern.PATTERN_IGNORED) >= 0) { sub = sub.Substring(0, sub.IndexOf(HelperWebPattern.PATTERN_IGNORED)); }
+
 
                     int spos = sub.IndexOf("id=");
 
@@ -1516,7 +1522,7 @@ namespace and_eduplayer.httpops
                     {
 
 
-                        // The id runs to the end of the URI. It is combined with the page index
+                        // The id runs to the end of what remains. It is combined with the page index
                         // currently open in the player.
                         string id = sub.Substring(spos + "id=".Length);
 

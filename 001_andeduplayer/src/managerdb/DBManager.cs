@@ -37,6 +37,7 @@ namespace and_eduplayer.managerdb {
 			loadFromXMLDevInterop(XMLData);
 			HelperGeneral.log("create the DB manager from dev XML : " + dbName);
 			maincon = new SQLiteConnection(dbName, true);
+			allowDoubleQuotedStrings(maincon);
 			dbConfig = new DBConfigurator(mainActivity, maincon, currentDBVersion, dbSystemID, config.systemID,true);
 		}
 
@@ -149,8 +150,16 @@ namespace and_eduplayer.managerdb {
 			}
 		}
 
+		/* the queries write text in double quotes ("-"), which Android's SQLite reads as strings; the bundled one must be told to */
+		private static void allowDoubleQuotedStrings(SQLiteConnection con) {
+			int enabled;
+			SQLitePCL.raw.sqlite3_db_config(con.Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DML, 1, out enabled);
+			SQLitePCL.raw.sqlite3_db_config(con.Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DDL, 1, out enabled);
+		}
+
 		private void prepareInit(bool ref_only=false) {
 			maincon = new SQLiteConnection(dbName, true);
+			allowDoubleQuotedStrings(maincon);
 			if (!ref_only) {
 				//create appinfo in anycase
 				maincon.CreateTable<AppInfo>();
@@ -178,10 +187,13 @@ namespace and_eduplayer.managerdb {
 			string jsonData = "";
 			string itmDatas = "";
 			lock (accessLock) {
-				List<AppRootCategory> qr = maincon.Query<AppRootCategory>("select id,nama from AppRootCategory  where id in (select distinct root_category from AppContent) order by id");
+				// only the books of this device and account, as every listing counts them
+				string scope = "(id_bound=?) and ( ((source_content=?) and (account_bound=?)) or ((source_content=?) and (account_bound=?)) )";
+				object[] scopeParams = { HelperAndroid.HelperCrypto.hashSHA1(config.systemID), HelperContent.SOURCE_CONTENT_PREINSTALLED, HelperContent.FENDAZA_AUTHOR_CODE, HelperContent.SOURCE_CONTENT_FENDAZA_MARKET, config.eduMarketID };
+				List<AppRootCategory> qr = maincon.Query<AppRootCategory>("select id,nama from AppRootCategory  where id in (select distinct root_category from AppContent where " + scope + ") order by id", scopeParams);
 				if (qr.Count > 0) {
 					foreach (AppRootCategory catDat in qr) {
-						List<AppContentProcessList> qr2 = maincon.Query<AppContentProcessList>("select distinct recm_category, count(id) as count_group_category from AppContent  where root_category="+catDat.id+" group by recm_category");
+						List<AppContentProcessList> qr2 = maincon.Query<AppContentProcessList>("select distinct recm_category, count(id) as count_group_category from AppContent  where root_category="+catDat.id+" and " + scope + " group by recm_category", scopeParams);
 						string itmData = "{";
 						itmData += "\"id\":\"" + catDat.id + "\",";
 						itmData += "\"text\":\"" + catDat.nama + "\",";
@@ -239,7 +251,7 @@ namespace and_eduplayer.managerdb {
 				int total_all_rec_id = maincon.ExecuteScalar<int>("select count(id) from AppContent where (id_bound='" + HelperAndroid.HelperCrypto.hashSHA1(config.systemID) + "') and ( ((source_content='" + HelperContent.SOURCE_CONTENT_PREINSTALLED + "') and (account_bound='" + HelperContent.FENDAZA_AUTHOR_CODE + "')) or ((source_content='" + HelperContent.SOURCE_CONTENT_FENDAZA_MARKET + "') and (account_bound='" + config.eduMarketID + "')) )  and (root_category=" + rootCategory.ToString() + ") and (recm_category=?)", recmCategory);
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + lengthData.ToString() + "";
-					if ((startData > 1) && (startData <= total_all_rec_id)) {
+					if ((startData > 0) && (startData <= total_all_rec_id)) {
 						limit_2 += " offset " + startData.ToString();
 					}
 				}
@@ -402,7 +414,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list fav A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + lengthData.ToString() + "";
-					if ((startData > 1) && (startData <= total_all_rec_id)) {
+					if ((startData > 0) && (startData <= total_all_rec_id)) {
 						limit_2 += " offset " + startData.ToString();
 					}
 				}
@@ -503,6 +515,10 @@ namespace and_eduplayer.managerdb {
 
 			string sub_query_root = "";
 			string sub_query_recm = "";
+			// the child id of the category list, as the list route takes it
+			if (recmCategory.IndexOf("___") >= 0) {
+				recmCategory = recmCategory.Substring(0, recmCategory.IndexOf("___"));
+			}
 			List<object> sqlParams = new List<object>();
 			string sql = "select count(id) from AppContent where (id_bound='" + HelperAndroid.HelperCrypto.hashSHA1(config.systemID) + "') and ( ((source_content='" + HelperContent.SOURCE_CONTENT_PREINSTALLED + "') and (account_bound='" + HelperContent.FENDAZA_AUTHOR_CODE + "')) or ((source_content='" + HelperContent.SOURCE_CONTENT_FENDAZA_MARKET + "') and (account_bound='" + config.eduMarketID + "')) ) and  (lower(nama_id) like (?)) ";
 			sqlParams.Add("%" + keyword.ToLower() + "%");
@@ -526,7 +542,7 @@ namespace and_eduplayer.managerdb {
 				int total_all_rec_id = maincon.ExecuteScalar<int>(sql, sqlParams.ToArray());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + lengthData.ToString() + "";
-					if ((startData > 1) && (startData <= total_all_rec_id)) {
+					if ((startData > 0) && (startData <= total_all_rec_id)) {
 						limit_2 += " offset " + startData.ToString();
 					}
 				}
@@ -1412,7 +1428,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list fav A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + length.ToString() + "";
-					if ((start > 1) && (start <= total_all_rec_id)) {
+					if ((start > 0) && (start <= total_all_rec_id)) {
 						limit_2 += " offset " + start.ToString() ;
 					}
 				}
@@ -1533,7 +1549,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list view all A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + length.ToString() + "";
-					if ((start > 1) && (start <= total_all_rec_id)) {
+					if ((start > 0) && (start <= total_all_rec_id)) {
 						limit_2 += " offset " + start.ToString();
 					}
 				}
@@ -1654,7 +1670,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list view all A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + length.ToString() + "";
-					if ((start > 1) && (start <= total_all_rec_id)) {
+					if ((start > 0) && (start <= total_all_rec_id)) {
 						limit_2 += " offset " + start.ToString();
 					}
 				}
@@ -1776,7 +1792,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list view all A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + length.ToString() + "";
-					if ((start > 1) && (start <= total_all_rec_id)) {
+					if ((start > 0) && (start <= total_all_rec_id)) {
 						limit_2 += " offset " + start.ToString();
 					}
 				}
@@ -1898,7 +1914,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list view all A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + length.ToString() + "";
-					if ((start > 1) && (start <= total_all_rec_id)) {
+					if ((start > 0) && (start <= total_all_rec_id)) {
 						limit_2 += " offset " + start.ToString();
 					}
 				}
@@ -2020,7 +2036,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list view all A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
  					limit_1 += " limit " + length.ToString() + "";
-					if ((start > 1) && (start <= total_all_rec_id)) {
+					if ((start > 0) && (start <= total_all_rec_id)) {
 						limit_2 += " offset " + start.ToString();
 					}
 				}
@@ -2142,7 +2158,7 @@ namespace and_eduplayer.managerdb {
 				HelperGeneral.log("list view all A : " + total_all_rec_id.ToString());
 				if (total_all_rec_id > 0) {
 					limit_1 += " limit " + length.ToString() + "";
-					if ((start > 1) && (start <= total_all_rec_id)) {
+					if ((start > 0) && (start <= total_all_rec_id)) {
 						limit_2 += " offset " + start.ToString();
 					}
 				}
@@ -2940,6 +2956,7 @@ namespace and_eduplayer.managerdb {
 						unt.notes_data = notesData;
 						try {
 							maincon.Update(unt);
+							retVal = "{\"status\":\"ok\"}";
 						} catch (Exception e) {
 							HelperGeneral.log("user notes update exception :" + e.Message);
 							throw new Exception("error update note system : " + e.Message);
