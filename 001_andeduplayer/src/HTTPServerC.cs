@@ -133,7 +133,8 @@ namespace and_eduplayer
 
             Dictionary<string, string> postData = new Dictionary<string, string>(); 
 
-            if (request.HasEntityBody)
+            // a multipart body (binary storage save) is left to the storage API, which parses it
+            if (request.HasEntityBody && !(request.ContentType ?? "").StartsWith("multipart/form-data"))
             {
                 using (System.IO.Stream body = request.InputStream) // here we have data
                 {
@@ -765,9 +766,12 @@ namespace and_eduplayer
                 }
                 else if (requestRangeEnd >= 0 && requestRangeStart < 0)
                 {
+                    // bytes=-N asks for the last N bytes
+                    requestRangeStart = Math.Max(0, dataSize - requestRangeEnd);
+                    requestRangeEnd = dataSize - 1;
                     context.Response.AddHeader("Accept-Ranges", "bytes");
-                    context.Response.AddHeader("Content-Range", "bytes 0-" + requestRangeEnd + "/" + dataSize);
-                    context.Response.ContentLength64 = (dataSize - requestRangeEnd);
+                    context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + requestRangeEnd + "/" + dataSize);
+                    context.Response.ContentLength64 = (requestRangeEnd - requestRangeStart + 1);
                 }
                 else
                 {

@@ -2572,6 +2572,10 @@ namespace and_eduplayer
 
                 //=== update all required lang 
 
+                // the pack is read by config_base.langUsed (here and at the next start), so it follows the choice
+                config_base.langUsed = targetLanguage.ToUpper();
+                HelperAndroid.savePrivateConfigFile(this, config_base.getXMLConfigByte(), config_base.configFile);
+
                 this.resetPlayer = true;
 
                 updateLanguagePack(targetLanguage.ToUpper());

@@ -17,10 +17,9 @@ namespace HelperZone
         public static int BUFFER_SIZE_OPERATION_INT = HelperPlatform.PLATFORM_CURRENT == HelperPlatform.PLATFORM_IOS ? 262144 : 262144; //1024 * 256;
 
         /// <summary>
-        /// Reads and discards bytes from the stream's current position. Each read is capped so the
-        /// running total does not pass targetbytePos - 1. For example, with targetbytePos 10, the
-        /// first read asks for 9 bytes, and the loop stops once at least 8 have been read. Returns
-        /// the number of bytes consumed.
+        /// Reads and discards bytes from the stream's current position until targetbytePos bytes
+        /// are consumed (the next read then gives byte targetbytePos, as a Seek to it would) or the
+        /// stream ends. Returns the number of bytes consumed.
         /// </summary>
         public static long moveStreamPositionData(ref Stream data, long targetbytePos)
         {
@@ -33,10 +32,10 @@ namespace HelperZone
             {
                 int sizeReadNow = buffer.Length;
 
-                // Shrinks the request only when a full buffer would overshoot targetbytePos - 1.
-                if (byteCount - 1 + buffer.Length > targetbytePos - 1)
+                // Shrinks the request only when a full buffer would overshoot targetbytePos.
+                if (byteCount + buffer.Length > targetbytePos)
                 {
-                    int sizeTrue = Convert.ToInt32(targetbytePos - 1 - byteCount);
+                    int sizeTrue = Convert.ToInt32(targetbytePos - byteCount);
 
                     if (sizeTrue < buffer.Length)
                         sizeReadNow = sizeTrue;
@@ -46,7 +45,7 @@ namespace HelperZone
                 byteCount += readed;
 
                 Array.Clear(buffer, 0, buffer.Length);
-            } while (byteCount < (targetbytePos - 2));
+            } while (readed > 0 && byteCount < targetbytePos);
 
             return byteCount;
         }

@@ -1,7 +1,8 @@
 // Replacement for HTTPFormParserAdvance.MultipartFormDataParser (a multipart/form-data parser that no package
-// registry serves), written from the app's calls: new MultipartFormDataParser(Stream), .Files, file part .Data.
-// It reads the whole body, takes the boundary from its first line, splits the parts and keeps those whose
-// Content-Disposition names a filename, each with its body as a MemoryStream.
+// registry serves), written from the app's calls: new MultipartFormDataParser(Stream), .Files, file part .Data,
+// .Parameters (field .Name, .Data). It reads the whole body, takes the boundary from its first line, splits the
+// parts and keeps those whose Content-Disposition names a filename as Files, each with its body as a MemoryStream,
+// and the others as Parameters, each with its body as UTF-8 text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,9 +18,16 @@ namespace HTTPFormParserAdvance
 		public Stream Data { get; set; }
 	}
 
+	public class ParameterPart
+	{
+		public string Name { get; set; }
+		public string Data { get; set; }
+	}
+
 	public class MultipartFormDataParser
 	{
 		public List<FilePart> Files { get; } = new List<FilePart>();
+		public List<ParameterPart> Parameters { get; } = new List<ParameterPart>();
 
 		public MultipartFormDataParser(Stream stream)
 		{
@@ -39,12 +47,15 @@ namespace HTTPFormParserAdvance
 				if (headEnd >= 0 && headEnd < end) {
 					string head = Encoding.UTF8.GetString(body, start, headEnd - start);
 					Match file = Regex.Match(head, "filename=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+					string name = Regex.Match(head, "\\bname=\"([^\"]*)\"", RegexOptions.IgnoreCase).Groups[1].Value;
 					if (file.Success) {
 						Files.Add(new FilePart {
-							Name = Regex.Match(head, "\\bname=\"([^\"]*)\"", RegexOptions.IgnoreCase).Groups[1].Value,
+							Name = name,
 							FileName = file.Groups[1].Value,
 							Data = new MemoryStream(body, headEnd + 4, end - headEnd - 4, false)
 						});
+					} else {
+						Parameters.Add(new ParameterPart { Name = name, Data = Encoding.UTF8.GetString(body, headEnd + 4, end - headEnd - 4) });
 					}
 				}
 				start = end + delimiter.Length + 2;

@@ -403,6 +403,13 @@ namespace and_eduplayer.httpops
                 Stream coreDataRaw = null;
                 try
                 {
+                    // A multipart body carries the fields as parts of their own, beside the file.
+                    HTTPFormParserAdvance.MultipartFormDataParser parser = null;
+                    if ((requestContent.ContentType ?? "").StartsWith("multipart/form-data"))
+                    {
+                        parser = new HTTPFormParserAdvance.MultipartFormDataParser(requestContent.InputStream);
+                        foreach (var field in parser.Parameters) { postParam[field.Name] = field.Data; }
+                    }
                     var component_id = postParam["component_id"];
                     var isBinary = postParam["is_binary"];
                     var type = postParam["type"];
@@ -412,9 +419,8 @@ namespace and_eduplayer.httpops
 
                     if (isBinary == "true")
                     {
-                        // For binary posts the body is parsed as multipart and only the first file
-                        // part is stored; no file part makes First() throw.
-                        HTTPFormParserAdvance.MultipartFormDataParser parser = new HTTPFormParserAdvance.MultipartFormDataParser(requestContent.InputStream);
+                        // For binary posts the body is multipart and only the first file part is
+                        // stored; no file part (or no multipart body) makes this throw.
                         coreDataRaw = parser.Files.First().Data;
                     }
                     else
