@@ -557,7 +557,8 @@ namespace and_eduplayer
                     }
                 } else if (dataID == HelperCommProtocol.MESSAGE_BUS_DATA_SEND_PAGE_INDEX_OPENED_CONTENT)
                 {
-                    var openedContentIndexPage = ((object[])evnt.Data)[0] as string;
+                    // [0] is the message id, as in every message here; the index follows it
+                    var openedContentIndexPage = ((object[])evnt.Data)[1] as string;
                     try
                     {
                         // A bad page index is ignored, so the previous value stays.

@@ -46,8 +46,8 @@ namespace HTTPFormParserAdvance
 				int headEnd = indexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), start);
 				if (headEnd >= 0 && headEnd < end) {
 					string head = Encoding.UTF8.GetString(body, start, headEnd - start);
-					Match file = Regex.Match(head, "filename=\"([^\"]*)\"", RegexOptions.IgnoreCase);
-					string name = Regex.Match(head, "\\bname=\"([^\"]*)\"", RegexOptions.IgnoreCase).Groups[1].Value;
+					Match file = Regex.Match(head, "filename=\"?([^\";\r\n]*)", RegexOptions.IgnoreCase);
+					string name = Regex.Match(head, "\\bname=\"?([^\";\r\n]*)", RegexOptions.IgnoreCase).Groups[1].Value;
 					if (file.Success) {
 						Files.Add(new FilePart {
 							Name = name,
