@@ -54,10 +54,14 @@ namespace Dratalin.Tests
 		[Fact]
 		public void installedPackageServesItsFilesBeforeTheObb()
 		{
-			LocalServer.installPackage(app, "pkgbook", "Buku Paket", new Dictionary<string, byte[]> { { "page1.html", Encoding.UTF8.GetBytes("<p>paket satu</p>") } });
+			byte[] large = Enumerable.Range(0, 700000).Select(i => (byte)(i * 7 % 251)).ToArray();
+			LocalServer.installPackage(app, "pkgbook", "Buku Paket", new Dictionary<string, byte[]> { { "page1.html", Encoding.UTF8.GetBytes("<p>paket satu</p>") }, { "video.bin", large } });
 
-			Assert.Equal((200, "<p>paket satu</p>", (string)null), read("bse-player/data/pkgbook/page1.html"));
+			Assert.Equal((200, "<p>paket satu</p>", (string)null), read("bse-player/data/pkgbook/page1.html?v=2"));
 			Assert.Equal((206, "paket", "bytes 3-7/17"), read("bse-player/data/pkgbook/page1.html", "bytes=3-7"));
+			// a range of several buffers (256 KiB each)
+			HttpResponseMessage ranged = LocalServer.send("bse-player/data/pkgbook/video.bin", null, null, "bytes=1000-650999");
+			Assert.Equal(large.Skip(1000).Take(650000).ToArray(), ranged.Content.ReadAsByteArrayAsync().Result);
 			JObject manifest = JObject.Parse(read("bse-player/data/pkgbook/pkgbook-manifest.json").body);
 			Assert.True((bool)manifest["delete"]);
 			Assert.Equal("http://localhost:13131/bse-player/data/pkgbook/cover.png", (string)manifest["screenshot"]);

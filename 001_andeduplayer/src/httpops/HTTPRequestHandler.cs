@@ -2303,8 +2303,9 @@ namespace and_eduplayer.httpops
                                         (temp_rest.IndexOf(HelperWebPattern.PATTERN_BASE_CONTENT_AUDIO + "/") == 0)
                                         ) {
 
-                                        int posS1 = temp_rest.IndexOf("/");
-                                        string rest2 = temp_rest.Substring(posS1+1);
+                                        // the path without its query, as the OBB lookup takes it
+                                        int posS1 = temp_restPath.IndexOf("/");
+                                        string rest2 = temp_restPath.Substring(posS1+1);
 
                                         widgetTargetCache = HelperAndroid.getContentPackageStoreResource(temp_pack, rest2);
 
@@ -2324,7 +2325,7 @@ namespace and_eduplayer.httpops
                                     else {
 
                                         // reformat target
-                                        fakeRest = temp_pack + "/" + temp_rest;
+                                        fakeRest = temp_pack + "/" + temp_restPath;
 
                                         HelperGeneral.log("perform use storepak file:" + fakeRest);
 
