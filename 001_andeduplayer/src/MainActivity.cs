@@ -557,7 +557,8 @@ namespace and_eduplayer
                     }
                 } else if (dataID == HelperCommProtocol.MESSAGE_BUS_DATA_SEND_PAGE_INDEX_OPENED_CONTENT)
                 {
-                    var openedContentIndexPage = ((object[])evnt.Data)[0] as string;
+                    // [0] is the message id, as in every message here; the index follows it
+                    var openedContentIndexPage = ((object[])evnt.Data)[1] as string;
                     try
                     {
                         // A bad page index is ignored, so the previous value stays.
@@ -2571,6 +2572,10 @@ namespace and_eduplayer
                 container.Commit();
 
                 //=== update all required lang 
+
+                // the pack is read by config_base.langUsed (here and at the next start), so it follows the choice
+                config_base.langUsed = targetLanguage.ToUpper();
+                HelperAndroid.savePrivateConfigFile(this, config_base.getXMLConfigByte(), config_base.configFile);
 
                 this.resetPlayer = true;
 
