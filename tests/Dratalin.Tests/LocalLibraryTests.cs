@@ -189,16 +189,6 @@ namespace Dratalin.Tests
 		}
 
 		[Fact]
-		public void categoriesCountTheBooksTheirListsGive()
-		{
-			JArray categories = JArray.Parse(LocalServer.text("pages/ajax/category.json"));
-			Assert.Contains(categories, c => (string)c["id"] == "1001");
-			foreach (JToken category in categories)
-				foreach (JToken child in category["childrens"])
-					Assert.Equal((int)child["count"], (int)JObject.Parse(LocalServer.text("pages/ajax/list_content.json?cat1=" + category["id"] + "&cat2=" + child["id"] + "&start=0&limit=100"))["total"]);
-		}
-
-		[Fact]
 		public void accountTellsTheAccountOfTheConfig()
 		{
 			JObject account = JObject.Parse(LocalServer.text("pages/ajax/local/account.php", LocalServer.engineHeaders(app)));

@@ -187,13 +187,10 @@ namespace and_eduplayer.managerdb {
 			string jsonData = "";
 			string itmDatas = "";
 			lock (accessLock) {
-				// only the books of this device and account, as every listing counts them
-				string scope = "(id_bound=?) and ( ((source_content=?) and (account_bound=?)) or ((source_content=?) and (account_bound=?)) )";
-				object[] scopeParams = { HelperAndroid.HelperCrypto.hashSHA1(config.systemID), HelperContent.SOURCE_CONTENT_PREINSTALLED, HelperContent.FENDAZA_AUTHOR_CODE, HelperContent.SOURCE_CONTENT_FENDAZA_MARKET, config.eduMarketID };
-				List<AppRootCategory> qr = maincon.Query<AppRootCategory>("select id,nama from AppRootCategory  where id in (select distinct root_category from AppContent where " + scope + ") order by id", scopeParams);
+				List<AppRootCategory> qr = maincon.Query<AppRootCategory>("select id,nama from AppRootCategory  where id in (select distinct root_category from AppContent) order by id");
 				if (qr.Count > 0) {
 					foreach (AppRootCategory catDat in qr) {
-						List<AppContentProcessList> qr2 = maincon.Query<AppContentProcessList>("select distinct recm_category, count(id) as count_group_category from AppContent  where root_category="+catDat.id+" and " + scope + " group by recm_category", scopeParams);
+						List<AppContentProcessList> qr2 = maincon.Query<AppContentProcessList>("select distinct recm_category, count(id) as count_group_category from AppContent  where root_category="+catDat.id+" group by recm_category");
 						string itmData = "{";
 						itmData += "\"id\":\"" + catDat.id + "\",";
 						itmData += "\"text\":\"" + catDat.nama + "\",";
