@@ -738,59 +738,134 @@ namespace and_eduplayer
 		}
 
 		/// <summary>
-		/// Signing and reply crypt of store requests over plain HTTP.
+		/// Signing and reply crypt of store requests over plain HTTP. Each request carries a fresh
+		/// nonce, the time (unix seconds) and sign = sha1(protocol + nonce + time + secret). The
+		/// store answers with the header edureply = sha1(secret + nonce + protocol), which only a
+		/// holder of the secret can give for this nonce; the body of a POST reply is the RJ256 crypt
+		/// (base64) of the text under the key md5(secret + nonce). GET replies (the handshake) come
+		/// with the header and carry their own crypt.
 		/// </summary>
 		public class NonSecureProtocolSystem
 		{
+			private int protocol;
+			private string nonce = "";
+			private string time = "";
+			private string sign = "";
+			private bool _initError = false;
+
 			public NonSecureProtocolSystem(int protocol, bool isPost)
 			{
-				throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book");
+				this.protocol = protocol;
+				try
+				{
+					if (HelperGeneral.DRATALIN_NON_HTTPS_SECRET_KEY == "")
+						throw new Exception("no secret");
+					nonce = HelperCrypto.hashSHA1(Guid.NewGuid().ToString() + DateTime.UtcNow.Ticks.ToString());
+					time = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+					sign = HelperCrypto.hashSHA1(protocol.ToString() + nonce + time + HelperGeneral.DRATALIN_NON_HTTPS_SECRET_KEY);
+				}
+				catch (Exception ex)
+				{
+					HelperGeneral.log("non secure protocol init error : " + ex.Message);
+					_initError = true;
+				}
 			}
 
 			public bool initError
 			{
-				get { throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book"); }
+				get { return _initError; }
 			}
 
+			/* form fields added to a POST */
 			public IEnumerable<KeyValuePair<string, string>> paramSectionPost
 			{
-				get { throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book"); }
+				get
+				{
+					return new List<KeyValuePair<string, string>>() {
+						new KeyValuePair<string, string>(HelperGeneral.DRATALIN_NON_HTTPS_PARAM_NONCE, nonce),
+						new KeyValuePair<string, string>(HelperGeneral.DRATALIN_NON_HTTPS_PARAM_TIME, time),
+						new KeyValuePair<string, string>(HelperGeneral.DRATALIN_NON_HTTPS_PARAM_SIGN, sign)
+					};
+				}
 			}
 
+			/* query string added to the address of a GET */
 			public string paramSectionGetFresh
 			{
-				get { throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book"); }
+				get
+				{
+					return "?" + HelperGeneral.DRATALIN_NON_HTTPS_PARAM_NONCE + "=" + nonce
+						+ "&" + HelperGeneral.DRATALIN_NON_HTTPS_PARAM_TIME + "=" + time
+						+ "&" + HelperGeneral.DRATALIN_NON_HTTPS_PARAM_SIGN + "=" + sign;
+				}
 			}
 
 			public bool validateReplyHeaderData(string headerValue)
 			{
-				throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book");
+				if (_initError || string.IsNullOrEmpty(headerValue))
+					return false;
+				return headerValue == HelperCrypto.hashSHA1(HelperGeneral.DRATALIN_NON_HTTPS_SECRET_KEY + nonce + protocol.ToString());
 			}
 
 			public string decryptReplyData(string body)
 			{
-				throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book");
+				CryptoPHP crypt = new CryptoPHP(HelperCrypto.hashMD5(HelperGeneral.DRATALIN_NON_HTTPS_SECRET_KEY + nonce), HelperEduStore.PHP_CRYPT_BASE_IV, true);
+				return crypt.DecryptRJ256(body.Trim());
 			}
 		}
 
 		/// <summary>
-		/// PHP compatible Rijndael with 256 bit blocks.
+		/// PHP compatible Rijndael with 256 bit blocks, as mcrypt's MCRYPT_RIJNDAEL_256 in CBC mode
+		/// does it : the text is padded with zero bytes to whole blocks (stripped again after the
+		/// decrypt), the result is base64. With mcryptSizes the key is padded with zero bytes to
+		/// 16, 24 or 32 bytes (cut at 32) and the IV to the 32 bytes of a block, as mcrypt takes
+		/// shorter ones; without it they must already have those sizes.
 		/// </summary>
 		public class CryptoPHP
 		{
-			public CryptoPHP(string key, string iv, bool flag)
+			private byte[] keyData;
+			private byte[] ivData;
+
+			public CryptoPHP(string key, string iv, bool mcryptSizes)
 			{
-				throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book");
+				keyData = Encoding.UTF8.GetBytes(key);
+				ivData = Encoding.UTF8.GetBytes(iv);
+				if (mcryptSizes)
+				{
+					keyData = fitSize(keyData, keyData.Length <= 16 ? 16 : (keyData.Length <= 24 ? 24 : 32));
+					ivData = fitSize(ivData, 32);
+				}
+			}
+
+			private static byte[] fitSize(byte[] data, int size)
+			{
+				byte[] result = new byte[size];
+				Buffer.BlockCopy(data, 0, result, 0, Math.Min(size, data.Length));
+				return result;
+			}
+
+			private byte[] process(bool encrypt, byte[] data)
+			{
+				Org.BouncyCastle.Crypto.BufferedBlockCipher cipher = new Org.BouncyCastle.Crypto.BufferedBlockCipher(
+					new Org.BouncyCastle.Crypto.Modes.CbcBlockCipher(new Org.BouncyCastle.Crypto.Engines.RijndaelEngine(256)));
+				cipher.Init(encrypt, new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(new Org.BouncyCastle.Crypto.Parameters.KeyParameter(keyData), ivData));
+				return cipher.DoFinal(data);
 			}
 
 			public string EncryptRJ256(string data)
 			{
-				throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book");
+				byte[] plain = Encoding.UTF8.GetBytes(data);
+				int blocks = Math.Max(1, (plain.Length + 31) / 32);
+				return Convert.ToBase64String(process(true, fitSize(plain, blocks * 32)));
 			}
 
 			public string DecryptRJ256(string data)
 			{
-				throw new NotImplementedException("Store server replacement and the store jobs: connect, market screen, browse, account, buy a book");
+				byte[] plain = process(false, Convert.FromBase64String(data));
+				int length = plain.Length;
+				while (length > 0 && plain[length - 1] == 0)
+					length--;
+				return Encoding.UTF8.GetString(plain, 0, length);
 			}
 		}
 	}

@@ -265,17 +265,6 @@ namespace and_eduplayer
                 return;//==== ignore it
             }
 
-            if (!HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
-            {
-                // In non-secure mode, any reply not starting with the ok prefix is replaced with
-                // an ok reply. In that mode the removal branch below is never taken.
-                if (outputstr.IndexOf("{\"status\":\"ok\"") != 0)
-                {
-                    //=== convert to json failed account is removed on server side
-                    outputstr = "{\"status\":\"ok\",\"message\":\"Akun sudah terhapus\"}";
-                }
-            }
-
             theSocket.Dispose();
 
             // The reply must begin with exactly {"status":"ok" at position 0. Leading whitespace
@@ -454,7 +443,7 @@ namespace and_eduplayer
                     // the config unchanged.
                     var newDYNScriptID = int.Parse(((object[])evnt.Data)[2] as string);
                     var tokenAccount = ((object[])evnt.Data)[3] as string;
-                    var tokenStartLive = long.Parse(((object[])evnt.Data)[4] as string);
+                    var tokenStartLive = Convert.ToInt64(((object[])evnt.Data)[4]);
                     config_base.edumarketConfig.dynamicServerID = newDynID;
                     config_base.edumarketConfig.marketTableID = newDYNScriptID;
                     config_base.tokenAccount = tokenAccount;
@@ -2304,8 +2293,23 @@ namespace and_eduplayer
             return this.config_base;
         }
 
+        /// <summary>
+        /// Opens the store screen; as for the player, config and DB state go as XML extras, and
+        /// the special order (EULA, connect) is read by MarketActivity.OnResume.
+        /// </summary>
         public void gotoMarketView(string specialCmd = "")
         {
+            Intent marketIntent = new Intent(this, typeof(MarketActivity));
+            marketIntent.SetFlags(ActivityFlags.ReorderToFront);
+            marketIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_BASE, config_base.getXMLDevInterop());
+            marketIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_EDUMARKET, config_base.edumarketConfig.getXMLDevInterop());
+            marketIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_DB, bossDB.getXMLDevInterop());
+            marketIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_ORIGIN, HelperAndroid.ACTIVITY_ORIGIN_MAIN);
+            if (specialCmd != "")
+            {
+                marketIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_SPECIAL, specialCmd);
+            }
+            StartActivity(marketIntent);
         }
 
         /// <summary>
@@ -2911,8 +2915,12 @@ namespace and_eduplayer
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_VT_GET_ALL_TRANSACTION_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/topup/get_transaction";
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GET_TRANSACTION_HISTORY_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/topup/get_history";
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_INPUT_VOUCHER_DIRECTLY_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/topup/isi";
-            HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GOOGLE_CHECK_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/check_topup/google";
+            HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GOOGLE_CHECK_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/check_topup/googlev2";
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_APPLE_CHECK_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/check_topup/apple";
+            HelperWebEduPattern.DRATALIN_VOUCHER_INIT_PAYMENT_GATEWAY_MIDTRANS = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/midtrans/init";
+            HelperWebEduPattern.DRATALIN_VOUCHER_VERIFY_PAYMENT_GATEWAY_MIDTRANS = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/midtrans/confirm";
+            HelperWebEduPattern.DRATALIN_VOUCHER_SYNC_BULK = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/midtrans/sync";
+            HelperWebEduPattern.DRATALIN_VOUCHER_GET_LOCAL_PRODUCT = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/midtrans/voucher";
             //============ restoration system API
             HelperWebEduPattern.RESTORATION_GET_LIST_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/device/getbyuserinactive";
             HelperWebEduPattern.RESTORATION_EXECUTE_RESTORE_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/device/restore";

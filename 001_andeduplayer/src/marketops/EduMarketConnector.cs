@@ -173,7 +173,7 @@ namespace and_eduplayer.marketops
                 // generate mid
                 if (jalratraUsername == "")
                 {
-                    jalratraUsername = (mainActivity as MainActivity).getConfigData().edumarketConfig.accountAttrId;
+                    jalratraUsername = coreConfig.edumarketConfig.accountAttrId;
                 }
 
                 // get mid first waktu jalratra account normal ting
@@ -405,7 +405,7 @@ namespace and_eduplayer.marketops
                     paramSection.Add(new KeyValuePair<string, string>("mid", midDataAccess));
 
 
-                    paramSection.Add(new KeyValuePair<string, string>(HelperWebEduPattern.DRATALIN_TOKEN_LANGUAGE, (mainActivity as MainActivity).getCurrentLanguage()));
+                    paramSection.Add(new KeyValuePair<string, string>(HelperWebEduPattern.DRATALIN_TOKEN_LANGUAGE, (mainActivity is MainActivity) ? (mainActivity as MainActivity).getCurrentLanguage() : coreConfig.langUsed));
                     if (!HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
                     {
                         paramSection.AddRange(nsec.paramSectionPost);
