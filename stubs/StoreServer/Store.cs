@@ -305,14 +305,17 @@ namespace StoreServer
 			return HelperHTTP.encodeHTTPRequest(StoreProtocol.encrypt(HelperEduStore.CLIENT_STATIC_KEY, reply));
 		}
 
-		/* email, password, mid : binds the device's session to the account */
+		/* email, password, mid : binds the device's session to the account; a device the account already
+		 * authorised may come without the password (the store screen reconnects so) */
 		private string login(Request req)
 		{
 			string email = field(req, "email");
 			string mid = field(req, "mid");
 			JArray accounts = (JArray)load("accounts.json");
 			JObject account = findBy(accounts, "email", email);
-			if (account == null || text(account, "password") != passwordHash(email, field(req, "password")))
+			JArray devices = (JArray)load("devices.json");
+			bool authorised = field(req, "password") == "" && devices.OfType<JObject>().Any(d => text(d, "mid") == mid && text(d, "account") == email && (bool)d["active"]);
+			if (account == null || (!authorised && text(account, "password") != passwordHash(email, field(req, "password"))))
 				return error("Wrong email or password");
 			if (!(bool)account["active"])
 				return error("The account is not activated yet");
@@ -323,7 +326,6 @@ namespace StoreServer
 			session["account"] = email;
 			save("sessions.json", sessions);
 
-			JArray devices = (JArray)load("devices.json");
 			JObject device = devices.OfType<JObject>().FirstOrDefault(d => text(d, "mid") == mid && text(d, "account") == email);
 			if (device == null) {
 				device = new JObject();
@@ -483,14 +485,23 @@ namespace StoreServer
 			return ok(new JObject(new JProperty("message", "Book bought"), new JProperty("id", text(book, "packageId")), new JProperty("points", points - price)));
 		}
 
-		/* the account's books */
+		/* the books an account holds : those it bought and the free ones */
+		private JArray heldBooks(JObject account)
+		{
+			JArray held = (JArray)account["books"].DeepClone();
+			foreach (JObject b in books(b => (long)b["price"] == 0))
+				if (!held.Any(h => h.ToString() == text(b, "packageId")))
+					held.Add(text(b, "packageId"));
+			return held;
+		}
+
 		private string ownedContent(Request req)
 		{
 			JObject session;
 			JObject account = accountOfToken(req, (JArray)load("accounts.json"), out session);
 			if (account == null)
 				return error("Session not valid");
-			return ok(new JObject(new JProperty("items", account["books"])));
+			return ok(new JObject(new JProperty("items", heldBooks(account))));
 		}
 
 		/* the account's deauthorised devices */
@@ -507,7 +518,7 @@ namespace StoreServer
 		}
 
 		/* mid (sha1 of this device's mid), nmid (id of a deauthorised device), password : this device takes the
-		 * old one's place and name; the account's books come back */
+		 * old one's place and name; the books the account holds come back */
 		private string restore(Request req)
 		{
 			JArray accounts = (JArray)load("accounts.json");
@@ -526,7 +537,7 @@ namespace StoreServer
 			current["name"] = old["name"];
 			old.Remove();
 			save("devices.json", devices);
-			return ok(new JObject(new JProperty("name", current["name"]), new JProperty("book_purchase", account["books"])));
+			return ok(new JObject(new JProperty("name", current["name"]), new JProperty("book_purchase", heldBooks(account))));
 		}
 
 		/* name : of the session's device */
@@ -632,8 +643,6 @@ namespace StoreServer
 				return error("Session not valid");
 			if (findBy((JArray)load("books.json"), "packageId", field(req, "id")) == null)
 				return error("Book not found");
-			if (field(req, "message").Trim() == "")
-				return error("The comment is empty");
 			JArray list = (JArray)load("comments.json");
 			list.Add(new JObject(new JProperty("book", field(req, "id")), new JProperty("name", account["name"]),
 				new JProperty("message", field(req, "message").Trim()), new JProperty("time", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"))));

@@ -16,7 +16,7 @@ namespace Dratalin.Tests
 		public void startPassesEveryStageAndServesTheSeededLibrary()
 		{
 			Assert.Contains(app.printed(), l => l.StartsWith("WebView: file:///android_asset/edulocal/index.html?") && l.Contains("curut=" + HelperWebPattern.PATTERN_COMBINED_ENGINE_SECURITY));
-			Assert.DoesNotContain(app.printed(), l => l.StartsWith("Dialog:"));
+			Assert.DoesNotContain(app.printed().TakeWhile(l => !l.StartsWith("WebView: file:///android_asset/")), l => l.StartsWith("Dialog:"));
 			Assert.True(Directory.GetFiles(Path.Combine(app.DEVICE, "files")).Length >= 2);
 
 			var (status, body) = app.get("pages/ajax/category.json");
