@@ -146,6 +146,29 @@ namespace Dratalin.Tests
 			return email;
 		}
 
+		/* ---------------- the plain HTTP protocol ---------------- */
+
+		[Fact]
+		public void storeRepliesAreBoundToTheSignedRequest()
+		{
+			HelperAndroid.NonSecureProtocolSystem mine = new HelperAndroid.NonSecureProtocolSystem(HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_POST, true);
+			HelperAndroid.NonSecureProtocolSystem other = new HelperAndroid.NonSecureProtocolSystem(HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_POST, true);
+			Dictionary<string, string> fields = mine.paramSectionPost.ToDictionary(f => f.Key, f => f.Value);
+			string nonce = StoreProtocol.checkRequest(HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_POST, fields);
+			Assert.NotNull(nonce);
+			Assert.Null(StoreProtocol.checkRequest(HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_GET, fields));
+
+			string header = StoreProtocol.replyHeader(HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_POST, nonce);
+			Assert.True(mine.validateReplyHeaderData(header));
+			Assert.False(other.validateReplyHeaderData(header));
+			Assert.False(mine.validateReplyHeaderData(""));
+			Assert.Equal("{\"status\":\"ok\"}", mine.decryptReplyData(StoreProtocol.replyBody(nonce, "{\"status\":\"ok\"}")));
+
+			/* unsigned requests are refused */
+			HttpResponseMessage unsigned = HTTP.PostAsync(storeURL + "/api/home", new FormUrlEncodedContent(new Dictionary<string, string>() { { "token", "x" } })).Result;
+			Assert.Equal(403, (int)unsigned.StatusCode);
+		}
+
 		/* ---------------- connect ---------------- */
 
 		[Fact]
