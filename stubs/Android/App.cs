@@ -5,7 +5,7 @@
 // Entry points for the host program and tests (static members of Android.App.Application unless named):
 //   string setupDevice(string deviceDir)     lays out the device folder (null: env DRATALIN_DEVICE_DIR, else
 //                                             "device" in the working dir) and returns its absolute path.
-//                                             FilesDir is <device>/files: the host points HOME there so that
+//                                             FilesDir is <device>/files: the host points the XDG documents folder there so that
 //                                             Environment.SpecialFolder.Personal gives it, as on Xamarin.Android.
 //   void runHost(Type mainLauncher, string deviceDir)
 //                                             runs the UI loop on the calling thread: starts mainLauncher

@@ -50,7 +50,7 @@ namespace Android.Content
 			return Path.Combine(Android.App.Application.deviceDir(), "external", "Android", "data", Android.App.Application.PACKAGE_NAME);
 		}
 
-		/* the folder Environment.SpecialFolder.Personal gives inside the host (HOME points there) */
+		/* the folder Environment.SpecialFolder.Personal gives inside the host (its XDG documents folder points there) */
 		public Java.IO.File FilesDir { get { return dir(Path.Combine(Android.App.Application.deviceDir(), "files")); } }
 		public Java.IO.File CacheDir { get { return dir(Path.Combine(Android.App.Application.deviceDir(), "cache")); } }
 		public Java.IO.File ExternalCacheDir { get { return dir(Path.Combine(externalAppDir(), "cache")); } }

@@ -20,8 +20,7 @@ namespace DratalinHost
 		public static void Main(string[] args)
 		{
 			string device = Application.setupDevice(null);
-			/* as on Xamarin.Android, SpecialFolder.Personal is the app's FilesDir */
-			System.Environment.SetEnvironmentVariable("HOME", Path.Combine(device, "files"));
+			pointPersonalFolderAt(device, Path.Combine(device, "files"));
 			installObb(Path.Combine(AppContext.BaseDirectory, "obb"), HelperAndroid.getObbFileObject(Application.Context).AbsolutePath);
 
 			Type launcher = typeof(MainActivity).Assembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -36,6 +35,18 @@ namespace DratalinHost
 			if (Looper.CRASH != null)
 				Console.Error.WriteLine(Looper.CRASH);
 			System.Environment.Exit(Looper.CRASH == null ? 0 : 1);
+		}
+
+		/// <summary>
+		/// As on Xamarin.Android, SpecialFolder.Personal (MyDocuments) is the app's FilesDir. On Linux .NET it is the
+		/// XDG documents folder, which the user-dirs file of this process's XDG config folder names.
+		/// </summary>
+		public static void pointPersonalFolderAt(string device, string filesDir)
+		{
+			string config = Path.Combine(device, "config");
+			Directory.CreateDirectory(config);
+			File.WriteAllText(Path.Combine(config, "user-dirs.dirs"), "XDG_DOCUMENTS_DIR=\"" + filesDir + "\"\n");
+			System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
 		}
 
 		/// <summary>

@@ -29,7 +29,7 @@ namespace Dratalin.Tests
 		{
 			DEVICE = Path.Combine(Path.GetTempPath(), "dratalin-test-" + Guid.NewGuid().ToString("N"));
 			Application.setupDevice(DEVICE);
-			System.Environment.SetEnvironmentVariable("HOME", Path.Combine(DEVICE, "files"));
+			DratalinHost.Program.pointPersonalFolderAt(DEVICE, Path.Combine(DEVICE, "files"));
 			DratalinHost.Program.installObb(Path.Combine(AppContext.BaseDirectory, "obb"), HelperAndroid.getObbFileObject(Application.Context).AbsolutePath);
 			Console.SetOut(output);
 			MAIN = Application.startHost(typeof(MainActivity), DEVICE);
@@ -73,6 +73,7 @@ namespace Dratalin.Tests
 		public void Dispose()
 		{
 			Application.quitHost();
+			try { Directory.Delete(DEVICE, true); } catch (IOException) { }
 		}
 
 		private class Recorder : TextWriter
