@@ -21,7 +21,7 @@ namespace and_eduplayer
 	/// private files and preferences, hashes and the local crypt, the message bus, the header gate
 	/// of the local server. One instance (androidAssistant) holds the Bluetooth gateway.
 	/// </summary>
-	public class HelperAndroid
+	public partial class HelperAndroid
 	{
 		/* 2015-11-25 : ANDROID SYSTEM */
 		public static HelperAndroid 	androidAssistant 					= null;
@@ -80,9 +80,6 @@ namespace and_eduplayer
 		public static string 	CREDENTIAL_REG_USER_PREFIX 					= "reg_user_";
 		public static string 	CREDENTIAL_REG_VOUCHER_PREFIX 				= "reg_voucher_";
 		public static string 	CREDENTIAL_REG_ACTIVATION_PREFIX 			= "reg_activation_";
-
-		/* the lab device controller, made by the Bluetooth gateway */
-		private ControllerBlue bravoMex = null;
 
 		public HelperAndroid()
 		{
@@ -147,14 +144,15 @@ namespace and_eduplayer
 		}
 
 		/// <summary>
-		/// Reverse name lookup of an address, "" when it has none.
+		/// Reverse name lookup of an address (a port after it is left out), "" when it has none.
 		/// </summary>
 		public static string GetMachineNameFromIPAddress(string ipAddress)
 		{
 			try
 			{
-				IPHostEntry entry = Dns.GetHostEntry(ipAddress);
-				if (entry != null && entry.HostName != null && entry.HostName != ipAddress)
+				string host = ipAddress.IndexOf(':') > 0 && ipAddress.IndexOf(':') == ipAddress.LastIndexOf(':') ? ipAddress.Substring(0, ipAddress.IndexOf(':')) : ipAddress;
+				IPHostEntry entry = Dns.GetHostEntry(host);
+				if (entry != null && entry.HostName != null && entry.HostName != host)
 					return entry.HostName;
 			}
 			catch (System.Exception)
@@ -527,30 +525,6 @@ namespace and_eduplayer
 		public static void removeGooglePurchaseUnconfirmedFile(Context ctx)
 		{
 			deleteFolderRecursive(getGooglePurchaseUnconfirmedDir(ctx), false);
-		}
-
-		#endregion
-
-		#region Bluetooth gateway (instance)
-
-		public string performURIProcessing(string uri, Dictionary<string, string> postParam)
-		{
-			throw new NotImplementedException("LAN server discovery, the Bluetooth lab-device gateway, and the websocket bridge");
-		}
-
-		/// <summary>
-		/// Turns the lab device controller off; nothing to do while the gateway has made none.
-		/// </summary>
-		public void deactivateBravoMex()
-		{
-			if (bravoMex == null)
-				return;
-			throw new NotImplementedException("LAN server discovery, the Bluetooth lab-device gateway, and the websocket bridge");
-		}
-
-		public void bleHardwareActivationEvent()
-		{
-			throw new NotImplementedException("LAN server discovery, the Bluetooth lab-device gateway, and the websocket bridge");
 		}
 
 		#endregion

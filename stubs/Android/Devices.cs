@@ -1,10 +1,26 @@
 // Stand-in for the Android host (Mono.Android): devices and networks - Android.Net (Uri, connectivity),
 // Android.Net.Wifi, Android.Net.Nsd, Android.Bluetooth, Android.Bluetooth.LE - plus the namespaces the
-// app names only in using lines. The host machine's network counts as the device's Wi-Fi; the
-// Bluetooth adapter sees no devices and NSD discovery finds nothing (a later issue fills them in).
+// app names only in using lines. The host machine's network counts as the device's Wi-Fi.
+// Settings (environment variables, read at each use):
+//   DRATALIN_NSD_SERVICES  the services NSD discovery finds, "name=host:port;name2=host2:port2" (found
+//                          resolved: Host and Port set); unset: discovery finds nothing.
+//   DRATALIN_BLE_DEVICE    the device ID of the one Bluetooth LE lab device in range (default LAB01; "none":
+//                          no device). It advertises "zd-" + the base-3 hash of its ID's ASCII bytes (the name
+//                          ControllerBlue looks for), holds the serial service 0000dfb0-... with characteristic
+//                          0000dfb1-..., acknowledges each write, and answers the frames "$|code#value|@" written
+//                          to it by notifications of at most 20 bytes: pairing 12 with its ID -> scs (another ID ->
+//                          fld), lab start 1002 -> scs, then every 500 ms a measurement "$|<lab id>#<value>|@"
+//                          (25 +- 5, a sine of the seconds since the start, period 10 s) until lab stop 1003 -> scs;
+//                          1004 -> its ID; any other code -> fld.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
 using System.Net.NetworkInformation;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using Android.Content;
 using Android.OS;
@@ -139,7 +155,7 @@ namespace Android.Net.Nsd
 		public int Port { get; set; }
 	}
 
-	/* discovery starts and stops, and finds no service */
+	/* discovery starts and stops, and finds the services DRATALIN_NSD_SERVICES lists */
 	public class NsdManager : Java.Lang.Object
 	{
 		private readonly Dictionary<IDiscoveryListener, string> discoveries = new Dictionary<IDiscoveryListener, string>();
@@ -148,11 +164,38 @@ namespace Android.Net.Nsd
 		{
 		}
 
+		/* each listed service is found, on a worker thread, while the discovery runs */
 		public void DiscoverServices(string serviceType, NsdProtocol protocolType, IDiscoveryListener listener)
 		{
 			lock (discoveries)
 				discoveries[listener] = serviceType;
 			listener.OnDiscoveryStarted(serviceType);
+			string setting = System.Environment.GetEnvironmentVariable("DRATALIN_NSD_SERVICES");
+			if (string.IsNullOrWhiteSpace(setting))
+				return;
+			ThreadPool.QueueUserWorkItem(o =>
+			{
+				foreach (string entry in setting.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+				{
+					lock (discoveries)
+					{
+						if (!discoveries.ContainsKey(listener))
+							return;
+					}
+					int eq = entry.IndexOf('=');
+					int colon = entry.LastIndexOf(':');
+					string host = entry.Substring(eq + 1, colon - eq - 1);
+					IPAddress address;
+					if (!IPAddress.TryParse(host, out address))
+						address = Dns.GetHostAddresses(host)[0];
+					NsdServiceInfo info = new NsdServiceInfo();
+					info.ServiceName = entry.Substring(0, eq);
+					info.ServiceType = serviceType;
+					info.Host = new Java.Net.InetAddress(host, address.ToString());
+					info.Port = int.Parse(entry.Substring(colon + 1));
+					listener.OnServiceFound(info);
+				}
+			});
 		}
 
 		public void StopServiceDiscovery(IDiscoveryListener listener)
@@ -231,14 +274,21 @@ namespace Android.Bluetooth
 
 		public BluetoothAdapter Adapter { get { return BluetoothAdapter.DefaultAdapter; } }
 
+		/* the lab device while a GATT connection to it is open */
 		public IList<BluetoothDevice> GetConnectedDevices(ProfileType profile)
 		{
-			return new List<BluetoothDevice>();
+			List<BluetoothDevice> result = new List<BluetoothDevice>();
+			LabDevice lab = LabDevice.inRange();
+			if (lab != null && lab.isConnected())
+				result.Add(lab.device);
+			return result;
 		}
 	}
 
 	public class BluetoothAdapter : Java.Lang.Object
 	{
+		public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
+
 		private static readonly BluetoothAdapter DEFAULT = new BluetoothAdapter();
 		private readonly BluetoothLeScanner scanner = new BluetoothLeScanner();
 
@@ -252,12 +302,17 @@ namespace Android.Bluetooth
 
 		public BluetoothDevice GetRemoteDevice(string address)
 		{
+			LabDevice lab = LabDevice.inRange();
+			if (lab != null && lab.device.Address == address)
+				return lab.device;
 			return new BluetoothDevice(address);
 		}
 	}
 
 	public class BluetoothDevice : Java.Lang.Object
 	{
+		internal LabDevice lab;
+
 		public string Address { get; private set; }
 		public string Name { get; internal set; }
 
@@ -266,37 +321,88 @@ namespace Android.Bluetooth
 			Address = address;
 		}
 
-		/* no UUIDs are cached for a device never seen */
+		/* no UUIDs are cached for a device never bonded */
 		public ParcelUuid[] GetUuids()
 		{
 			return null;
 		}
 
-		/* no device answers: the connection never comes up */
+		/* the lab device connects (OnConnectionStateChange); any other device never comes up */
 		public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback)
 		{
-			return new BluetoothGatt(this, callback);
+			BluetoothGatt gatt = new BluetoothGatt(this, callback);
+			if (lab != null)
+				lab.connect(gatt);
+			return gatt;
 		}
 	}
 
 	public class BluetoothGatt : Java.Lang.Object
 	{
 		private readonly List<BluetoothGattService> services = new List<BluetoothGattService>();
+		internal readonly BluetoothGattCallback callback;
+		internal bool closed = false;
+		internal bool notifying = false;
 
 		public BluetoothDevice Device { get; private set; }
 
 		internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback)
 		{
 			Device = device;
+			this.callback = callback;
 		}
 
 		public IList<BluetoothGattService> Services { get { return services; } }
 
-		public bool RequestConnectionPriority(GattConnectionPriority connectionPriority) { return false; }
-		public bool DiscoverServices() { return false; }
-		public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic) { return false; }
-		public bool SetCharacteristicNotification(BluetoothGattCharacteristic characteristic, bool enable) { return false; }
-		public void Close() { }
+		public bool RequestConnectionPriority(GattConnectionPriority connectionPriority) { return Device.lab != null && !closed; }
+
+		/* the lab device's serial service comes by OnServicesDiscovered */
+		public bool DiscoverServices()
+		{
+			if (Device.lab == null || closed)
+				return false;
+			Device.lab.post(this, () =>
+			{
+				if (services.Count == 0)
+				{
+					BluetoothGattService serial = new BluetoothGattService(Java.Util.UUID.FromString(LabDevice.SERIAL_SERVICE));
+					serial.Characteristics.Add(new BluetoothGattCharacteristic(Java.Util.UUID.FromString(LabDevice.SERIAL_CHARACTERISTIC)));
+					services.Add(serial);
+				}
+				callback.OnServicesDiscovered(this, GattStatus.Success);
+			});
+			return true;
+		}
+
+		/* the value is taken now; the write is acknowledged (OnCharacteristicWrite), then the device reads it */
+		public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic)
+		{
+			if (Device.lab == null || closed)
+				return false;
+			byte[] value = (byte[])characteristic.GetValue().Clone();
+			Device.lab.post(this, () =>
+			{
+				callback.OnCharacteristicWrite(this, characteristic, GattStatus.Success);
+				Device.lab.received(this, value);
+			});
+			return true;
+		}
+
+		public bool SetCharacteristicNotification(BluetoothGattCharacteristic characteristic, bool enable)
+		{
+			if (Device.lab == null || closed)
+				return false;
+			notifying = enable;
+			return true;
+		}
+
+		/* no callback follows a close */
+		public void Close()
+		{
+			closed = true;
+			if (Device.lab != null)
+				Device.lab.disconnect(this);
+		}
 	}
 
 	public class BluetoothGattService : Java.Lang.Object
@@ -337,6 +443,174 @@ namespace Android.Bluetooth
 		public byte[] GetValue()
 		{
 			return value;
+		}
+	}
+
+	/* the lab device of DRATALIN_BLE_DEVICE (see the top of this file); its radio is one worker thread that runs
+	   the callbacks of the connection in order */
+	internal sealed class LabDevice
+	{
+		internal const string SERIAL_SERVICE = "0000dfb0-0000-1000-8000-00805f9b34fb";
+		internal const string SERIAL_CHARACTERISTIC = "0000dfb1-0000-1000-8000-00805f9b34fb";
+		private const int NOTIFY_LENGTH = 20;
+		private const int MEASURE_INTERVAL = 500;
+
+		private static readonly Dictionary<string, LabDevice> DEVICES = new Dictionary<string, LabDevice>();
+
+		internal readonly BluetoothDevice device;
+		private readonly string deviceID;
+		private readonly BlockingCollection<Action> radio = new BlockingCollection<Action>();
+		private BluetoothGatt gatt;
+		private string input = "";
+		private string labID;
+		private DateTime labStart;
+		private Timer measure;
+
+		private LabDevice(string deviceID)
+		{
+			this.deviceID = deviceID;
+			int hash = 0;
+			foreach (byte bt in Encoding.ASCII.GetBytes(deviceID))
+				hash = hash * 3 + bt - 48;
+			byte[] mac = SHA1.HashData(Encoding.ASCII.GetBytes(deviceID));
+			device = new BluetoothDevice(string.Join(":", new ArraySegment<byte>(mac, 0, 6).Select(b => b.ToString("X2"))));
+			device.Name = "zd-" + hash.ToString(CultureInfo.InvariantCulture);
+			device.lab = this;
+			Thread thread = new Thread(() =>
+			{
+				foreach (Action action in radio.GetConsumingEnumerable())
+					action();
+			});
+			thread.IsBackground = true;
+			thread.Start();
+		}
+
+		internal static LabDevice inRange()
+		{
+			string id = System.Environment.GetEnvironmentVariable("DRATALIN_BLE_DEVICE");
+			if (string.IsNullOrWhiteSpace(id))
+				id = "LAB01";
+			if (id == "none")
+				return null;
+			lock (DEVICES)
+			{
+				LabDevice lab;
+				if (!DEVICES.TryGetValue(id, out lab))
+					DEVICES[id] = lab = new LabDevice(id);
+				return lab;
+			}
+		}
+
+		internal bool isConnected()
+		{
+			lock (this)
+				return gatt != null;
+		}
+
+		/* runs an action of the connection on the radio thread, unless that connection was closed meanwhile */
+		internal void post(BluetoothGatt from, Action action)
+		{
+			radio.Add(() =>
+			{
+				if (!from.closed)
+					action();
+			});
+		}
+
+		internal void connect(BluetoothGatt newGatt)
+		{
+			lock (this)
+			{
+				gatt = newGatt;
+				input = "";
+			}
+			post(newGatt, () => newGatt.callback.OnConnectionStateChange(newGatt, GattStatus.Success, ProfileState.Connected));
+		}
+
+		internal void disconnect(BluetoothGatt oldGatt)
+		{
+			lock (this)
+			{
+				if (gatt != oldGatt)
+					return;
+				gatt = null;
+				stopMeasure();
+			}
+		}
+
+		/* written bytes gather until a frame ends with "@"; each whole frame is answered */
+		internal void received(BluetoothGatt from, byte[] value)
+		{
+			input += Encoding.Latin1.GetString(value);
+			int end;
+			while ((end = input.IndexOf('@')) >= 0)
+			{
+				string frame = input.Substring(0, end + 1);
+				input = input.Substring(end + 1);
+				int front = frame.IndexOf("$|");
+				if (front < 0 || !frame.EndsWith("|@"))
+					continue;
+				string[] parts = frame.Substring(front + 2, frame.Length - front - 4).Split('#');
+				if (parts.Length != 2)
+					continue;
+				answer(from, parts[0], parts[1]);
+			}
+		}
+
+		private void answer(BluetoothGatt from, string code, string value)
+		{
+			string reply = "fld";
+			if (code == "12")
+				reply = value == deviceID ? "scs" : "fld";
+			else if (code == "1002")
+			{
+				lock (this)
+				{
+					stopMeasure();
+					labID = value;
+					labStart = DateTime.UtcNow;
+					measure = new Timer(o => post(from, () => notify(from, "$|" + labID + "#" + reading() + "|@")), null, MEASURE_INTERVAL, MEASURE_INTERVAL);
+				}
+				reply = "scs";
+			}
+			else if (code == "1003")
+			{
+				lock (this)
+					stopMeasure();
+				reply = "scs";
+			}
+			else if (code == "1004")
+				reply = deviceID;
+			notify(from, "$|" + code + "#" + reply + "|@");
+		}
+
+		private string reading()
+		{
+			double seconds = (DateTime.UtcNow - labStart).TotalSeconds;
+			return (25 + 5 * Math.Sin(2 * Math.PI * seconds / 10)).ToString("0.00", CultureInfo.InvariantCulture);
+		}
+
+		private void stopMeasure()
+		{
+			if (measure != null)
+			{
+				measure.Dispose();
+				measure = null;
+			}
+		}
+
+		/* notifications carry at most 20 bytes each; each is a characteristic value of its own */
+		private void notify(BluetoothGatt from, string text)
+		{
+			if (!from.notifying || from.closed)
+				return;
+			byte[] bytes = Encoding.Latin1.GetBytes(text);
+			for (int pos = 0; pos < bytes.Length; pos += NOTIFY_LENGTH)
+			{
+				BluetoothGattCharacteristic chunk = new BluetoothGattCharacteristic(Java.Util.UUID.FromString(SERIAL_CHARACTERISTIC));
+				chunk.SetValue(new ArraySegment<byte>(bytes, pos, Math.Min(NOTIFY_LENGTH, bytes.Length - pos)).ToArray());
+				from.callback.OnCharacteristicChanged(from, chunk);
+			}
 		}
 	}
 
@@ -406,15 +680,39 @@ namespace Android.Bluetooth.LE
 		public virtual void OnScanResult([GeneratedEnum] ScanCallbackType callbackType, ScanResult result) { }
 	}
 
-	/* scanning sees no advertising device */
+	/* a scan sees the lab device in range (if a filter lets it through) once, 100 ms after it starts */
 	public sealed class BluetoothLeScanner : Java.Lang.Object
 	{
+		private readonly HashSet<ScanCallback> scanning = new HashSet<ScanCallback>();
+
 		internal BluetoothLeScanner()
 		{
 		}
 
-		public void StartScan(IList<ScanFilter> filters, ScanSettings settings, ScanCallback callback) { }
-		public void StopScan(ScanCallback callback) { }
+		public void StartScan(IList<ScanFilter> filters, ScanSettings settings, ScanCallback callback)
+		{
+			lock (scanning)
+				scanning.Add(callback);
+			Android.Bluetooth.LabDevice lab = Android.Bluetooth.LabDevice.inRange();
+			if (lab == null || !filters.Any(f => f.ServiceUuid == null || f.ServiceUuid.Uuid.ToString() == Android.Bluetooth.LabDevice.SERIAL_SERVICE))
+				return;
+			ThreadPool.QueueUserWorkItem(o =>
+			{
+				Thread.Sleep(100);
+				lock (scanning)
+				{
+					if (!scanning.Contains(callback))
+						return;
+				}
+				callback.OnScanResult(ScanCallbackType.AllMatches, new ScanResult(lab.device));
+			});
+		}
+
+		public void StopScan(ScanCallback callback)
+		{
+			lock (scanning)
+				scanning.Remove(callback);
+		}
 	}
 }
 

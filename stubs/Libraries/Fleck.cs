@@ -1,7 +1,7 @@
 // Replacement for Fleck (the WebSocket server library, not served by any package registry), written from the
 // app's calls in websocket/WSController.cs: new WebSocketServer(location, supportDualStack),
-// RestartAfterListenError, Start(Action<IWebSocketConnection>), Dispose(), and on each connection
-// OnOpen, OnClose, OnMessage(string), Send(string).
+// RestartAfterListenError, Start(Action<IWebSocketConnection>), Dispose() (stops listening: the port is free),
+// and on each connection OnOpen, OnClose, OnMessage(string), Send(string), Close().
 // An RFC 6455 server: a TcpListener, the HTTP upgrade handshake done here (Sec-WebSocket-Accept), then
 // framing (masked client frames in, unmasked frames out, ping/pong, close) by System.Net.WebSockets.WebSocket.
 // Text messages only reach OnMessage; binary messages are read and dropped.
@@ -24,6 +24,7 @@ namespace Fleck
 		Action OnClose { get; set; }
 		Action<string> OnMessage { get; set; }
 		Task Send(string message);
+		void Close();
 	}
 
 	public class WebSocketServer : IDisposable
@@ -190,6 +191,19 @@ namespace Fleck
 					upgrade = true;
 			}
 			return upgrade ? key : null;
+		}
+
+		/* sends the close frame, then ends the connection (OnClose follows) */
+		public void Close()
+		{
+			if (socket != null && socket.State == WebSocketState.Open)
+			{
+				sendLock.Wait();
+				try { socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait(1000); }
+				catch (Exception) { }
+				finally { sendLock.Release(); }
+			}
+			client.Close();
 		}
 
 		public async Task Send(string message)

@@ -939,7 +939,7 @@ namespace and_eduplayer.bravomex
 
             if (this.ble_status == ControllerBlue.OPERATION_BLE_IDLE)
             {
-                // This reports labActivityStarted, which is never changed inside this class.
+                // This reports labActivityStarted, as the device's reply set it.
                 eventBlue.bluetoothLabStartedEvent(this.labActivityStarted);
             }
         }
@@ -1103,6 +1103,26 @@ namespace and_eduplayer.bravomex
                         else
                         {
                             this.ble_status = OPERATION_BLE_FAILED_ERROR;
+                        }
+                    }
+                }
+                // The reply to a lab start or stop brings the status back to idle, so the wait
+                // raises its event and the reader parses again; a start reply sets whether the lab
+                // runs.
+                else if (this.ble_status == OPERATION_BLE_STARTING_LAB_ACTIVITY || this.ble_status == OPERATION_BLE_STOPPING_LAB_ACTIVITY)
+                {
+                    String[] labReply;
+                    if (this.isDataFormatValid(data, out labReply) && labReply != null && labReply.Length == 2)
+                    {
+                        if (this.ble_status == OPERATION_BLE_STARTING_LAB_ACTIVITY && labReply[0] == HelperBlue.BLUE_CONTROL_CODE_START_LAB_ACTIVITY)
+                        {
+                            this.labActivityStarted = labReply[1] == HelperBlue.BLUE_MSG_OPS_SUCCESS;
+                            this.ble_status = OPERATION_BLE_IDLE;
+                        }
+                        else if (this.ble_status == OPERATION_BLE_STOPPING_LAB_ACTIVITY && labReply[0] == HelperBlue.BLUE_CONTROL_CODE_STOP_LAB_ACTIVITY)
+                        {
+                            this.labActivityStarted = labReply[1] != HelperBlue.BLUE_MSG_OPS_SUCCESS;
+                            this.ble_status = OPERATION_BLE_IDLE;
                         }
                     }
                 }

@@ -23,12 +23,19 @@ namespace and_eduplayer.websocket
         private void createServerSocket()
         {
             isStarted = false;
+            // The old server is disposed (its port released) and its clients closed before the
+            // reference is dropped.
             if (server != null)
             {
+                server.Dispose();
                 server = null;
             }
             if (allConnections != null)
             {
+                foreach (IWebSocketConnection socket in allConnections.ToList())
+                {
+                    socket.Close();
+                }
                 allConnections = null;
             }
             server = new WebSocketServer("ws://0.0.0.0:" + listeningPort.ToString(), true);
