@@ -48,11 +48,11 @@ namespace and_eduplayer
 				{
 					return blueList();
 				}
-				else if (uri.IndexOf(HelperWebPattern.BROWSER_CONSOLE_BLUE_REQUEST_PAIRING_ENGINE) >= 0 || uri.IndexOf(HelperWebPattern.BROWSER_CONSOLE_BLUE_REQUEST_PAIRING_DESIGNER) >= 0)
+				else if (uri.IndexOf(HelperWebPattern.BROWSER_CONSOLE_BLUE_REQUEST_PAIRING_ENGINE) >= 0)
 				{
 					return blueConnect(getBluePostValue(postParam, "id"), getBluePostValue(postParam, "widget"));
 				}
-				else if (uri.IndexOf(HelperWebPattern.BROWSER_CONSOLE_BLUE_REQUEST_UNPAIRING_ENGINE) >= 0 || uri.IndexOf(HelperWebPattern.BROWSER_CONSOLE_BLUE_REQUEST_UNPAIRING_DESIGNER) >= 0)
+				else if (uri.IndexOf(HelperWebPattern.BROWSER_CONSOLE_BLUE_REQUEST_UNPAIRING_ENGINE) >= 0)
 				{
 					return blueDisconnect();
 				}

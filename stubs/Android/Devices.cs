@@ -454,6 +454,8 @@ namespace Android.Bluetooth
 		internal const string SERIAL_CHARACTERISTIC = "0000dfb1-0000-1000-8000-00805f9b34fb";
 		private const int NOTIFY_LENGTH = 20;
 		private const int MEASURE_INTERVAL = 500;
+		/* a connection comes up after the link is made, not inside ConnectGatt */
+		private const int CONNECT_TIME = 100;
 
 		private static readonly Dictionary<string, LabDevice> DEVICES = new Dictionary<string, LabDevice>();
 
@@ -524,7 +526,11 @@ namespace Android.Bluetooth
 				gatt = newGatt;
 				input = "";
 			}
-			post(newGatt, () => newGatt.callback.OnConnectionStateChange(newGatt, GattStatus.Success, ProfileState.Connected));
+			post(newGatt, () =>
+			{
+				Thread.Sleep(CONNECT_TIME);
+				newGatt.callback.OnConnectionStateChange(newGatt, GattStatus.Success, ProfileState.Connected);
+			});
 		}
 
 		internal void disconnect(BluetoothGatt oldGatt)
