@@ -265,6 +265,17 @@ namespace and_eduplayer
                 return;//==== ignore it
             }
 
+            if (!HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
+            {
+                // In non-secure mode, any reply not starting with the ok prefix means the account
+                // is removed on the server side, and the removal branch below is taken.
+                if (outputstr.IndexOf("{\"status\":\"ok\"") != 0)
+                {
+                    //=== convert to json failed account is removed on server side
+                    outputstr = "{\"status\":\"error\",\"message\":\"Akun sudah terhapus\"}";
+                }
+            }
+
             theSocket.Dispose();
 
             // The reply must begin with exactly {"status":"ok" at position 0. Leading whitespace
