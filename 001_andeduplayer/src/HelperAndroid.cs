@@ -379,13 +379,11 @@ namespace and_eduplayer
 			return getPackageDirFromStore(contentID);
 		}
 
-		/* an empty staging folder for a new download */
+		/* the staging folder of a download; the files an earlier try left there resume */
 		public static bool preparePathNewPackageFromStore(string contentID)
 		{
 			Java.IO.File dir = getDirNameNewMarketContentPre(contentID);
-			if (!deleteFolderRecursive(dir, false))
-				return false;
-			return dir.Mkdirs();
+			return dir.Exists() || dir.Mkdirs();
 		}
 
 		/* installed and staged folders of a content */

@@ -157,7 +157,7 @@ namespace HelperZone
                         String date = "";
                         try
                         {
-                            date = this.response.Headers.GetValues(HelperWebEduPattern.HTTP_HEADER_EDU_VERSION_CONTROL).FirstOrDefault().Trim();
+                            date = this.response.Headers.GetValues(HelperWebEduPattern.HTTP_HEADER_EDU_RENTAL_LIMIT_DAY).FirstOrDefault().Trim();
                         }
                         catch (Exception)
                         {

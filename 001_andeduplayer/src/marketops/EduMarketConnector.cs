@@ -113,6 +113,11 @@ namespace and_eduplayer.marketops
 
                 coreConfig.edumarketConfig.hasEnterMarket = true;
 
+                // the download and resource services sign their store requests with this session
+                if (mainActivity is MainActivity)
+                {
+                    (mainActivity as MainActivity).reupdateBinderData();
+                }
             }
             catch (Exception ex)
             {

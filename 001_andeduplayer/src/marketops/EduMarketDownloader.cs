@@ -643,6 +643,11 @@ namespace and_eduplayer.marketops
                 this.currentJob.progress = 99;
                 this.sendProgressInfo(currentJob.contentID, DOWNLOAD_JOB_PROCESS, currentJob.progress.ToString());
             }
+            else
+            {
+                // a cancel between stages ends as canceled, as one inside a download does
+                throw new System.Exception("Job canceled");
+            }
             HelperAndroid.logAndroid("Download ops finish :" + currentJob.contentID + " / " + currentJob.contentTitle);
         }
         private static int DOWNLOAD_FILES_PROGRESS_INIT = 3;
@@ -824,6 +829,8 @@ namespace and_eduplayer.marketops
                             SetContentTitle(this.downloadCompleteErrorTitle).
                             SetSmallIcon(Resource.Drawable.icon).
                             SetContentText(this.downloadCompleteErrorDescriptionNeedUpdate);
+                        NotificationManager notificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
+                        notificationManager.Notify(15152, builder.Build());
                     }
                 }
             }
@@ -860,7 +867,6 @@ namespace and_eduplayer.marketops
             {
                 this.coreThreadStarted = true;
                 EduDownloadJob currentJobHint = await this.jobData.DequeueAsync();
-                EduDownloadJob currentJobDuplicate = this.jobDataDuplicate[currentJobHint.contentID];
                 // premature end operation
                 bool workNow = false;
 
@@ -1255,14 +1261,20 @@ namespace and_eduplayer.marketops
             }
             this.socket = new EduHTTPClient(linkTarget,HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET);
             // Resume applies only to files downloaded with progress. The length of the partial
-            // file becomes the Range offset and the starting sizeDownloaded, so progress continues
+            // file becomes the Range offset and is added to sizeDownloaded, so progress continues
             // from there.
             if (useProgress && localFileSave.Exists())
             {
                 downloadOffset = localFileSave.Length();
                 if (downloadOffset > 0)
                 {
-                    this.currentJob.sizeDownloaded = downloadOffset;
+                    this.currentJob.sizeDownloaded += downloadOffset;
+                    // a file already whole on disk is kept: a Range from its end would be refused
+                    if (downloadOffset == sizeValidation)
+                    {
+                        socket.Dispose();
+                        return;
+                    }
                     HelperAndroid.logAndroid("single download RESUME " + localFileSave.AbsolutePath + " at : " + downloadOffset.ToString());
                     socket.addRangeHeader("bytes", downloadOffset, null);
                 }
@@ -1645,7 +1657,7 @@ namespace and_eduplayer.marketops
 
             }
         }
-        // Only canceled or failed jobs can be retried. An empty dbID keeps the DB ID already
+        // Only canceled or failed jobs can be retried. An empty title or dbID keeps the one already
         // stored for this content.
         public async void retryDownload(string contentID, string contentTitle,  string dbID="")
         {
@@ -1665,6 +1677,9 @@ namespace and_eduplayer.marketops
             }
             if (validationPassed)
             {
+                // the page's retry carries no title, the market's no DB id: the stored ones are kept
+                contentTitle = contentTitle == "" ? this.jobTitleMap[contentID] : contentTitle;
+                dbID = dbID == "" ? this.jobDBIDMap[contentID] : dbID;
                 EduDownloadJob job = new EduDownloadJob(contentID, contentTitle, dbID);
                 EduDownloadJob jobx = new EduDownloadJob(contentID, contentTitle, dbID);
                 this.jobTitleMap[contentID] = contentTitle;

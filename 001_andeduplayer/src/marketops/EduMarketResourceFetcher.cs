@@ -889,7 +889,7 @@ namespace and_eduplayer.marketops
 
 			            //// send current progress
 			            //// DATA PERCENTAGE
-                        int newPercentage = (int)((decimal)((double)(currentJob.jobByteCompleted + count) / (double)currentJob.jobSize * 100));
+                        int newPercentage = (int)((decimal)((double)currentJob.jobByteCompleted / (double)currentJob.jobSize * 100));
 			            if (newPercentage < 0) 
                         {
 				            newPercentage = 0;
@@ -988,7 +988,7 @@ namespace and_eduplayer.marketops
 
             if (currentJob.tipe != EDUMARKET_RESOURCE_COMPONENT) 
             {
-                string nameOnContentpackage = HelperWebPattern.PATTERN_BASE_BSE_PLAYER + "/" + HelperWebPattern.PATTERN_BASE_BSE_CONTENT + "/" + currentContentID + "/" + (currentJob.tipe == EDUMARKET_RESOURCE_AUDIO ? HelperWebPattern.PATTERN_BASE_CONTENT_AUDIO : HelperWebPattern.PATTERN_BASE_CONTENT_VIDEO) + "/" + currentJob.resourceName;
+                string nameOnContentpackage = HelperWebPattern.PATTERN_BASE_BSE_PLAYER + "/" + HelperWebPattern.PATTERN_BASE_BSE_CONTENT + "/" + currentJob.currentContentID + "/" + (currentJob.tipe == EDUMARKET_RESOURCE_AUDIO ? HelperWebPattern.PATTERN_BASE_CONTENT_AUDIO : HelperWebPattern.PATTERN_BASE_CONTENT_VIDEO) + "/" + currentJob.resourceName;
                 HelperGeneral.log("Processing extraction process with piece name : " + nameOnContentpackage);
                 this.serviceSendMessageBus(HelperCommProtocol.MESSAGE_BUS_ID_TO_PLAYER,new List<string>{HelperCommProtocol.MESSAGE_BUS_DATA_RESOURCE_PROGRESS,currentJob.uniqueID,"-999"});
 

@@ -385,7 +385,7 @@ namespace and_eduplayer.msgcomm
 					if (command.Length == 3) {
 						String cid = command [1];
 						String curl = command [2];
-						(mainActivity as MainActivity).getDownloaderThread ().retryDownload (cid, curl ,"");
+						(mainActivity as MainActivity).getDownloaderThread ().retryDownload (cid, "", curl);
 					}
 				}
 			} else if (data.ToLower ().IndexOf (HelperCommProtocol.BROWSER_CONSOLE_EM_DL_RETRY_MARKET.ToLower ()) >= 0) {
@@ -397,7 +397,7 @@ namespace and_eduplayer.msgcomm
 						String curl = command [3];
 
 						HelperAndroid.sendMessageBus (mainActivity,HelperCommProtocol.MESSAGE_BUS_ID_TO_MAIN, new Object[]{
-							HelperCommProtocol.MESSAGE_BUS_ID_TO_MAIN,
+							HelperCommProtocol.MESSAGE_BUS_DATA_RETRY_DOWNLOAD_FROM_MARKET,
 							cid,
 							ctitle,
 							curl
