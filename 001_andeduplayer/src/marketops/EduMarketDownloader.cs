@@ -131,7 +131,8 @@ namespace and_eduplayer.marketops
             }
             saveCurrentJobCondition(affectedJob);
             HelperAndroid.logAndroid("downloader service thread destroyed");
-            if (this._coreThread != null)
+            // a service bound but never started has no worker to wait for
+            if (this._coreThread != null && this.coreThreadStarted)
             {
                 this._coreThread.Join();
             }

@@ -117,7 +117,7 @@ namespace and_eduplayer.marketops
             saveCurrentJobCondition();
 
             HelperAndroid.logAndroid("resource fetcher thread destroyed");
-            if (_coreThread != null) 
+            if (_coreThread != null && coreThreadStarted) 
             {
                 _coreThread.Join();
             }
