@@ -109,7 +109,8 @@ namespace StoreServer
 			book = findBy((JArray)load("books.json"), "packageId", target);
 			if (book == null)
 				return "book not found";
-			if (file == target + HelperEduStore.DEPLOY_SAMPLE_PAGE_ID_POSTFIX + HelperEduStore.MARKET_EXTENSION_PACKAGE && (bool)book["sample"])
+			/* a book with a sample : its store manifest and its sample package for anyone signed in */
+			if ((bool)book["sample"] && (file == target + HelperEduStore.MARKET_CONTENT_MANIFEST_PACKAGE || file == target + HelperEduStore.DEPLOY_SAMPLE_PAGE_ID_POSTFIX + HelperEduStore.MARKET_EXTENSION_PACKAGE))
 				return null;
 			return heldBooks(account).Any(b => b.ToString() == target) ? null : "the book is not owned";
 		}

@@ -168,9 +168,10 @@ namespace Dratalin.Tests
 		}
 
 		[Fact]
-		public void aBookTheAccountDoesNotOwnFailsAndItsRetryKeepsTheTitle()
+		public void aBookTheAccountDoesNotOwnFailsItsRetryKeepsTheTitleAndItsSampleDownloads()
 		{
 			signIn();
+			forget("sci101-SAMPLE");
 			LocalServer.text("pages/ajax/category.json");
 			string failed = "'" + main.translateLang("market.download_mgr.queue_failed") + "')";
 			int before = app.printed().Count;
@@ -186,6 +187,12 @@ namespace Dratalin.Tests
 
 			say("edu_download_clear_from_list||sci101");
 			Assert.DoesNotContain(main.getDownloaderThread().getAllDownloadList(), l => l.StartsWith("sci101^"));
+
+			before = app.printed().Count;
+			say("edu_download_start_sample||sci101||79||Plants");
+			AppFixture.waitFor(() => progress(before, "sci101-SAMPLE").Any(l => l.Contains("'SAMPLE-Plants',100,")), "the sample");
+			Assert.Equal(3, main.getBossDB().getContentVersion("sci101-SAMPLE"));
+			Assert.True(HelperAndroid.getPackageFromStore("sci101-SAMPLE").Exists());
 		}
 
 		[Fact]
@@ -216,8 +223,18 @@ namespace Dratalin.Tests
 			before.setConfigDataInterop(config.getXMLDevInterop(), config.edumarketConfig.getXMLDevInterop());
 			before.setBossDBInterop(main.getBossDB().getXMLDevInterop());
 			before.postNewJob(BOOK, "Shapes", "77");
+			before.postNewJob("lang301", "Reading", "78");
+			before.cancelDownload("lang301");
 			Assert.True(before.checkIfContentInDownloadQueue(BOOK));
+			Assert.False(before.checkIfContentInDownloadQueue("lang301"));
 			before.OnUnbind(null);
+			/* the saved queue (the service's private file) : the queued job, not the canceled one */
+			string saved = Path.Combine(app.DEVICE, "files", HelperAndroid.HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_SERVICE_FILENAME_BASE));
+			using (FileStream input = File.OpenRead(saved)) {
+				JObject queue = JObject.Parse(Encoding.UTF8.GetString(HelperAndroid.HelperCrypto.cryptSystemData(false, input, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE)).ToArray()));
+				Assert.Equal(new[] { BOOK }, ((JObject)queue["jobMap"]).Properties().Select(p => p.Name));
+				Assert.Equal("Shapes", (string)queue["jobTitleMap"][BOOK]);
+			}
 
 			/* started again by the system: the saved queue runs */
 			EduMarketDownloader after = new EduMarketDownloader();
