@@ -2327,7 +2327,7 @@ namespace and_eduplayer
             if (this.resetPlayer)
             {
                 screensaver.SetFlags(ActivityFlags.ClearTop);
-                screensaver.SetFlags(ActivityFlags.NewTask);
+                screensaver.AddFlags(ActivityFlags.NewTask);
                 this.resetPlayer = false;
             } else
             {
