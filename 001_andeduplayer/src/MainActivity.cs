@@ -1487,6 +1487,8 @@ namespace and_eduplayer
                                         if (googleFiles.Count > 0)
                                         {
                                             
+                                            // androidInAppVoucherMap gets the points of each Google product from the store's voucher list
+                                            EduMarketAndroidBillingHandlerV2.helperGetAllProductJSON(this, googleInAppManager);
                                             // Indonesian grouping. For example, currencyNominal
                                             // "50000" gives the title "Voucher 50.000".
                                             var thousandSeparator = NumberFormat.GetNumberInstance(new Java.Util.Locale("id", "ID"));

@@ -19,7 +19,7 @@ namespace StoreServer
 	/// the files and writes back what it changed, so a file edited between requests counts.
 	/// Nobody has points or books unless the accounts file is given them.
 	/// </summary>
-	public class Store
+	public partial class Store
 	{
 		public int port;
 		private string dataDir;
@@ -127,7 +127,10 @@ namespace StoreServer
 
 				int protocol = req.method == "POST" ? HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_POST : HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_GET;
 				string nonce = StoreProtocol.checkRequest(protocol, req.fields);
-				if (nonce == null) {
+				string plain = nonce == null ? midtransRoute(req) : null;
+				if (plain != null) {
+					body = plain;
+				} else if (nonce == null) {
 					status = 403;
 					body = "unsigned request";
 				} else {
@@ -201,7 +204,7 @@ namespace StoreServer
 				case "/api/chanel/": return channels(req);
 				case "/api/chanel/book": return channelBooks(req);
 			}
-			return null;
+			return voucherRoute(req);
 		}
 
 		private static string ok(JObject data)

@@ -2686,6 +2686,7 @@ namespace and_eduplayer.managerdb {
 				lock (accessLock) {
 					try {
 						maincon.Insert(db);
+						ret_val = true;
 					} catch (Exception ex) {
 						HelperGeneral.log("controller db save data failed : " + ex.Message + " ==> " + ex.StackTrace);
 						ret_val = false;

@@ -845,7 +845,7 @@ namespace and_eduplayer.paygate
 				{
 					redirectField = ",\"redirect_url_exist\":\"" + redirectUrl + "\"";
 				}
-				return "{\"status\":\"error\",\"payment_status\": \"" + STATUS_PAYMENT_ERROR + "\",\"error_msg\": \"\",\"method_payment\": \"" + methodPayment + "\",\"voucher\": \"" + voucherKind + "\",\"voucher_name\": \"" + ((midtransVoucherItem)voucherItem).item_name + "\",\"voucher_price\": " + ((midtransVoucherItem)voucherItem).price.ToString() + ",\"voucher_poin\": " + ((midtransVoucherItem)voucherItem).point.ToString() + ",\"server_response_data\": {}" + redirectField + "}";
+				return "{\"status\":\"ok\",\"payment_status\": \"" + paymentStatus + "\",\"error_msg\": \"\",\"method_payment\": \"" + methodPayment + "\",\"voucher\": \"" + voucherKind + "\",\"voucher_name\": \"" + ((midtransVoucherItem)voucherItem).item_name + "\",\"voucher_price\": " + ((midtransVoucherItem)voucherItem).price.ToString() + ",\"voucher_poin\": " + ((midtransVoucherItem)voucherItem).point.ToString() + ",\"server_response_data\": {}" + redirectField + "}";
 			}
 			return result;
 		}
