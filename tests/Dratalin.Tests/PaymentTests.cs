@@ -84,6 +84,11 @@ namespace Dratalin.Tests
 
 		private JObject post(string route, params string[] fields)
 		{
+			return JObject.Parse(postText(route, fields));
+		}
+
+		private string postText(string route, params string[] fields)
+		{
 			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://localhost:" + HelperHTTP.HTTP_SERVER_PORT + "/" + HelperWebPattern.PATTERN_COMBINED_ENGINE_SECURITY + "/pages/ajax/online/" + route);
 			foreach (KeyValuePair<string, string> h in keyHeaders())
 				request.Headers.Add(h.Key, h.Value);
@@ -94,7 +99,7 @@ namespace Dratalin.Tests
 			HttpResponseMessage response = HTTP.Send(request);
 			string body = response.Content.ReadAsStringAsync().Result;
 			Assert.True(200 == (int)response.StatusCode, route + " answered " + (int)response.StatusCode + " " + body);
-			return JObject.Parse(body);
+			return body;
 		}
 
 		private static JToken state(string file, string empty = "[]")
@@ -308,8 +313,11 @@ namespace Dratalin.Tests
 
 			JObject pending = new JObject(new JProperty("status_code", "201"), new JProperty("transaction_status", "pending"), new JProperty("order_id", "MT-V10-1-2"),
 				new JProperty("transaction_time", "2026-12-14 10:00:00"));
-			Assert.Equal("error", (string)post("midtrans_confirm.php", "gateway", "midtrans", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api",
-				"response_data", HelperHTTP.encodeHTTPRequest(pending.ToString()))["status"]);
+			string refused = postText("midtrans_confirm.php", "gateway", "midtrans", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api",
+				"response_data", HelperHTTP.encodeHTTPRequest(pending.ToString()));
+			/* strict JSON, as the page's JSON.parse reads it */
+			using (System.Text.Json.JsonDocument reply = System.Text.Json.JsonDocument.Parse(refused))
+				Assert.Equal("error", reply.RootElement.GetProperty("status").GetString());
 
 			/* the test's own settlement, as Snap's page would report it : confirmed to the store, which gives no points for a report */
 			pending["status_code"] = "200";

@@ -336,7 +336,7 @@ namespace and_eduplayer.paygate
 
 		public string performSuccessPurchaseNotifyDratalinVoucher(string rawRequestData)
 		{
-			string result = "{\"status\":\"error\",\"payment_status\": \"" + STATUS_PAYMENT_ERROR + "\",\"error_msg\": \"\",}";
+			string result = "{\"status\":\"error\",\"payment_status\": \"" + STATUS_PAYMENT_ERROR + "\",\"error_msg\": \"\"}";
 			object voucherItem = null;
 			string gatewayOrigin = PAYMENT_GATEWAY_ORIGIN_MIDTRANS;
 			string paymentStatus = "";
@@ -393,7 +393,7 @@ namespace and_eduplayer.paygate
 			{
 				HelperZone.HelperGeneral.log("purchase connector success purchase error error : " + ex.Message + " --> " + ex.StackTrace);
 				paymentStatus = STATUS_PAYMENT_ERROR;
-				return "{\"status\":\"error\",\"payment_status\": \"" + STATUS_PAYMENT_ERROR + "\",\"error_msg\": \"\",}";
+				return "{\"status\":\"error\",\"payment_status\": \"" + STATUS_PAYMENT_ERROR + "\",\"error_msg\": \"\"}";
 			}
 			HelperZone.HelperGeneral.log("purchase connector success purchase will verify to dratalin");
 			try
