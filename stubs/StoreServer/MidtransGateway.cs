@@ -1,6 +1,5 @@
 // Stand-in for the Midtrans payment gateway (api.midtrans.com/v2 and app.midtrans.com/snap/v1): the calls the app makes,
-// Snap token, charge, order status and cancel. Nobody pays here: every charge stays pending and no order is ever settled,
-// except by a test's own call to settleForTest.
+// Snap token, charge, order status and cancel. Nobody pays here: every charge stays pending and no order is ever settled.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,18 +46,6 @@ namespace StoreServer
 			listener.Close();
 		}
 
-		/* a test's own call : the buyer paid the order */
-		public void settleForTest(string orderId)
-		{
-			lock (orders) {
-				JObject order = orders[orderId];
-				order["status_code"] = "200";
-				order["status_message"] = "Success, transaction is found";
-				order["transaction_status"] = "settlement";
-				order["settlement_time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-			}
-		}
-
 		private async Task serve()
 		{
 			while (listener.IsListening) {
@@ -100,7 +87,7 @@ namespace StoreServer
 						reply = new JObject(new JProperty("status_code", "404"), new JProperty("status_message", "Not found"));
 					}
 				}
-				Console.WriteLine("Midtrans gateway: " + ctx.Request.HttpMethod + " " + path + " -> " + reply["status_code"] + " " + reply["transaction_status"]);
+				Console.WriteLine("Midtrans gateway: " + ctx.Request.HttpMethod + " " + path + " -> " + status + " " + reply["transaction_status"]);
 			} catch (Exception ex) {
 				status = 500;
 				reply = new JObject(new JProperty("status_code", "500"), new JProperty("status_message", ex.Message));
@@ -142,7 +129,7 @@ namespace StoreServer
 			return order;
 		}
 
-		/* a pending order is cancelled; a settled one cannot change */
+		/* a pending order is cancelled; one cancelled already cannot change */
 		private static JObject cancel(JObject order)
 		{
 			if ((string)order["transaction_status"] != "pending")
