@@ -129,7 +129,10 @@ namespace StoreServer
 				string nonce = StoreProtocol.checkRequest(protocol, req.fields);
 				if (nonce != null && download(ctx, req, protocol, nonce))
 					return;
-				if (nonce == null) {
+				string plain = nonce == null ? midtransRoute(req) : null;
+				if (plain != null) {
+					body = plain;
+				} else if (nonce == null) {
 					status = 403;
 					body = "unsigned request";
 				} else {
@@ -203,7 +206,7 @@ namespace StoreServer
 				case "/api/chanel/": return channels(req);
 				case "/api/chanel/book": return channelBooks(req);
 			}
-			return null;
+			return voucherRoute(req);
 		}
 
 		private static string ok(JObject data)
