@@ -27,36 +27,14 @@ namespace StoreServer
 		public static MidtransGateway start(int port)
 		{
 			MidtransGateway gateway = new MidtransGateway();
-			if (port == 0) {
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-			}
+			gateway.listener = Store.listen(ref port, gateway.answer);
 			gateway.port = port;
-			gateway.listener = new HttpListener();
-			gateway.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			gateway.listener.Start();
-			Task.Run(gateway.serve);
 			return gateway;
 		}
 
 		public void stop()
 		{
 			listener.Close();
-		}
-
-		private async Task serve()
-		{
-			while (listener.IsListening) {
-				HttpListenerContext ctx;
-				try {
-					ctx = await listener.GetContextAsync();
-				} catch (Exception) {
-					return;
-				}
-				_ = Task.Run(() => answer(ctx));
-			}
 		}
 
 		private void answer(HttpListenerContext ctx)

@@ -34,36 +34,40 @@ namespace StoreServer
 			store.dataDir = dataDir;
 			store.stateDir = stateDir;
 			Directory.CreateDirectory(stateDir);
+			store.listener = listen(ref port, store.answer);
+			store.port = port;
+			return store;
+		}
+
+		/* an HttpListener on 127.0.0.1 at the port (0 : a free one), each request answered on the pool */
+		public static HttpListener listen(ref int port, Action<HttpListenerContext> answer)
+		{
 			if (port == 0) {
 				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 				probe.Start();
 				port = ((IPEndPoint)probe.LocalEndpoint).Port;
 				probe.Stop();
 			}
-			store.port = port;
-			store.listener = new HttpListener();
-			store.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			store.listener.Start();
-			Task.Run(store.serve);
-			return store;
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			listener.Start();
+			Task.Run(async () => {
+				while (listener.IsListening) {
+					HttpListenerContext ctx;
+					try {
+						ctx = await listener.GetContextAsync();
+					} catch (Exception) {
+						return;
+					}
+					_ = Task.Run(() => answer(ctx));
+				}
+			});
+			return listener;
 		}
 
 		public void stop()
 		{
 			listener.Close();
-		}
-
-		private async Task serve()
-		{
-			while (listener.IsListening) {
-				HttpListenerContext ctx;
-				try {
-					ctx = await listener.GetContextAsync();
-				} catch (Exception) {
-					return;
-				}
-				_ = Task.Run(() => answer(ctx));
-			}
 		}
 
 		/* ---------------- data files ---------------- */
