@@ -5,6 +5,7 @@ using System.Text;
 using and_eduplayer;
 using HelperZone;
 using Xunit;
+using static Dratalin.Tests.LocalServer;
 
 namespace Dratalin.Tests
 {
@@ -20,39 +21,31 @@ namespace Dratalin.Tests
 			Environment.SetEnvironmentVariable("DRATALIN_BLE_DEVICE", DEVICE_ID);
 		}
 
-		private static Dictionary<string, string> form(params string[] pairs)
-		{
-			Dictionary<string, string> fields = new Dictionary<string, string>();
-			for (int i = 0; i + 1 < pairs.Length; i += 2)
-				fields[pairs[i]] = pairs[i + 1];
-			return fields;
-		}
-
 		[Fact]
 		public void labDeviceIsListedConnectedRunsALabWhoseDataReachesThePageAndDisconnects()
 		{
 			string deviceName = HelperBlue.BLE_JALRATRA_DEVICE_NAME + HelperBlue.hashZBLE(Encoding.ASCII.GetBytes(DEVICE_ID));
-			Dictionary<string, string> keys = LanRoutes.keyHeaders(app);
+			Dictionary<string, string> keys = engineHeaders(app);
 
-			var list = LanRoutes.post("pages/ajax/local/bluetooth-list.php", form(), keys);
-			Assert.Equal(200, list.status);
-			Assert.Contains("\"devices\":[{\"name\":\"" + deviceName + "\",\"address\":", list.body);
+			/* text() asserts the 200 */
+			string list = text("pages/ajax/local/bluetooth-list.php", keys, form());
+			Assert.Contains("\"devices\":[{\"name\":\"" + deviceName + "\",\"address\":", list);
 
-			var connect = LanRoutes.post("pages/ajax/local/bluetooth-connect.php", form("id", DEVICE_ID, "widget", "w1"), keys);
-			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NORMAL + "\",\"lab\":false,\"device\":\"" + deviceName + "\"}", connect.body);
+			string connect = text("pages/ajax/local/bluetooth-connect.php", keys, form("id", DEVICE_ID, "widget", "w1"));
+			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NORMAL + "\",\"lab\":false,\"device\":\"" + deviceName + "\"}", connect);
 
 			int before = app.printed().Count;
-			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NORMAL + "\",\"lab\":true}", LanRoutes.post("bluetooth/prepare", form("lab", "7")).body);
+			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NORMAL + "\",\"lab\":true}", text("bluetooth/prepare", null, form("lab", "7")));
 			AppFixture.waitFor(() => app.printed().Skip(before).Count(l => l.StartsWith("WebView: javascript:Bluetooth.push('w1','7','")) >= 2, "two measurements");
 			string measurement = app.printed().Skip(before).First(l => l.StartsWith("WebView: javascript:Bluetooth.push('w1','7','"));
 			double value = double.Parse(measurement.Split('\'')[5], System.Globalization.CultureInfo.InvariantCulture);
 			Assert.InRange(value, 20.0, 30.0);
 
-			Assert.Contains("\"status\":\"ok\"", LanRoutes.post("bluetooth/execute", form("data", "$|1004#|@")).body);
+			Assert.Contains("\"status\":\"ok\"", text("bluetooth/execute", null, form("data", "$|1004#|@")));
 			AppFixture.waitFor(() => app.printed().Skip(before).Contains("WebView: javascript:Bluetooth.push('w1','1004','" + DEVICE_ID + "','1')"), "the device's answer");
 
-			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NORMAL + "\",\"lab\":false}", LanRoutes.post("bluetooth/unprepare", form()).body);
-			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NOT_CONNECTED + "\",\"lab\":false}", LanRoutes.post("pages/ajax/local/bluetooth-disconnect.php", form(), keys).body);
+			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NORMAL + "\",\"lab\":false}", text("bluetooth/unprepare", null, form()));
+			Assert.Equal("{\"status\":\"ok\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NOT_CONNECTED + "\",\"lab\":false}", text("pages/ajax/local/bluetooth-disconnect.php", keys, form()));
 		}
 
 		[Fact]
@@ -63,21 +56,21 @@ namespace Dratalin.Tests
 			Assert.Equal(HelperBlue.hashZBLE(Encoding.ASCII.GetBytes(DEVICE_ID)), HelperBlue.hashZBLE(Encoding.ASCII.GetBytes(otherID)));
 			string refused = "{\"status\":\"error\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NOT_CONNECTED + "\",\"lab\":false}";
 
-			Assert.Equal(refused, LanRoutes.post("pages/ajax/local/bluetooth-connect.php", form("id", otherID, "widget", "w2"), LanRoutes.keyHeaders(app)).body);
-			Assert.Equal(refused, LanRoutes.post("bluetooth/prepare", form("lab", "7")).body);
-			Assert.Equal(refused, LanRoutes.post("bluetooth/unprepare", form()).body);
-			Assert.Equal(refused, LanRoutes.post("bluetooth/execute", form("data", "$|1004#|@")).body);
+			Assert.Equal(refused, text("pages/ajax/local/bluetooth-connect.php", engineHeaders(app), form("id", otherID, "widget", "w2")));
+			Assert.Equal(refused, text("bluetooth/prepare", null, form("lab", "7")));
+			Assert.Equal(refused, text("bluetooth/unprepare", null, form()));
+			Assert.Equal(refused, text("bluetooth/execute", null, form("data", "$|1004#|@")));
 		}
 
 		[Fact]
 		public void mainScreenResumingTurnsTheLabDeviceOff()
 		{
-			Assert.Contains("\"status\":\"ok\"", LanRoutes.post("pages/ajax/local/bluetooth-connect.php", form("id", DEVICE_ID, "widget", "w3"), LanRoutes.keyHeaders(app)).body);
+			Assert.Contains("\"status\":\"ok\"", text("pages/ajax/local/bluetooth-connect.php", engineHeaders(app), form("id", DEVICE_ID, "widget", "w3")));
 
 			/* as MainActivity.OnResume does */
 			HelperAndroid.androidAssistant.deactivateBravoMex();
 
-			Assert.Equal("{\"status\":\"error\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NOT_CONNECTED + "\",\"lab\":false}", LanRoutes.post("bluetooth/prepare", form("lab", "7")).body);
+			Assert.Equal("{\"status\":\"error\",\"state\":\"" + HelperBlue.BLUE_STATUS_IDLE_NOT_CONNECTED + "\",\"lab\":false}", text("bluetooth/prepare", null, form("lab", "7")));
 		}
 	}
 }

@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
 using Android.Content;
-using Android.OS;
-using Android.Webkit;
 using and_eduplayer;
 using and_eduplayer.managerdb;
 using and_eduplayer.marketops;
@@ -17,6 +12,7 @@ using Newtonsoft.Json.Linq;
 using Plugin.InAppBilling;
 using StoreServer;
 using Xunit;
+using static Dratalin.Tests.LocalServer;
 
 namespace Dratalin.Tests
 {
@@ -32,75 +28,24 @@ namespace Dratalin.Tests
 		private static Store STORE;
 		private static MidtransGateway GATEWAY;
 		private static string STATE;
-		private static readonly HttpClient HTTP = new HttpClient();
 
 		public PaymentTests(AppFixture app)
 		{
 			this.app = app;
 			lock (typeof(PaymentTests)) {
-				if (STORE == null) {
-					STATE = Path.Combine(app.DEVICE, "pay-store-state");
-					STORE = Store.start(0, Path.Combine(AppContext.BaseDirectory, "store-data"), STATE);
+				if (GATEWAY == null) {
 					GATEWAY = MidtransGateway.start(0);
 					DratalinHost.Program.pointMidtransAt("http://127.0.0.1:" + GATEWAY.port);
 					DratalinHost.Program.installPlayProducts(Path.Combine(AppContext.BaseDirectory, "play", "vouchers.json"));
-					HTTP.DefaultRequestHeaders.UserAgent.ParseAdd(HelperWebPattern.JALRATRA_SECURITY_USER_AGENT);
 				}
 			}
-			say("edu_set_ip_server||127.0.0.1:" + STORE.port);
+			STATE = useStore(app, ref STORE, "pay-store-state");
 		}
 
 		private MainActivity main { get { return (MainActivity)app.MAIN; } }
 		private ConfigBase config { get { return main.getConfigData(); } }
 
 		/* ---------------- helpers ---------------- */
-
-		private static void say(string line)
-		{
-			Looper.MainLooper.runAndWait(() => WebView.currentWebView().postConsoleMessage(line));
-			Looper.MainLooper.runAndWait(() => { });
-		}
-
-		private static string sha1(string data)
-		{
-			return Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(data))).ToLowerInvariant();
-		}
-
-		private Dictionary<string, string> keyHeaders()
-		{
-			string pageKey = Guid.NewGuid().ToString("N");
-			string appKey = app.console("edu_private_html_engine||" + pageKey, "setprivateapp(").Split('\'')[1];
-			string data = Guid.NewGuid().ToString("N");
-			string key = sha1(data + appKey);
-			return new Dictionary<string, string>() { { "x-edu-sec-data", data }, { "x-edu-sec-key", key }, { "x-edu-sec-recheck", sha1(key + pageKey) } };
-		}
-
-		private JObject page(string route)
-		{
-			var (status, body) = app.get("pages/ajax/online/" + route, keyHeaders());
-			Assert.True(200 == status, route + " answered " + status + " " + body);
-			return JObject.Parse(body);
-		}
-
-		private JObject post(string route, params string[] fields)
-		{
-			return JObject.Parse(postText(route, fields));
-		}
-
-		private string postText(string route, params string[] fields)
-		{
-			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://localhost:" + HelperHTTP.HTTP_SERVER_PORT + "/" + HelperWebPattern.PATTERN_COMBINED_ENGINE_SECURITY + "/pages/ajax/online/" + route);
-			foreach (KeyValuePair<string, string> h in keyHeaders())
-				request.Headers.Add(h.Key, h.Value);
-			List<KeyValuePair<string, string>> form = new List<KeyValuePair<string, string>>();
-			for (int i = 0; i < fields.Length; i += 2)
-				form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-			request.Content = new FormUrlEncodedContent(form);
-			HttpResponseMessage response = HTTP.Send(request);
-			string body = response.Content.ReadAsStringAsync().Result;
-			Assert.True(200 == (int)response.StatusCode, route + " answered " + (int)response.StatusCode + " " + body);
-			return body;
-		}
 
 		private static JToken state(string file, string empty = "[]")
 		{
@@ -126,11 +71,11 @@ namespace Dratalin.Tests
 		{
 			string email = "p" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@school.example";
 			if (config.accountEdu != "")
-				post("deotorisasi.php");
-			Assert.Equal("ok", (string)post("register.php", "email", email, "password", "secret1", "name", "Payer")["status"]);
+				app.post("deotorisasi.php");
+			Assert.Equal("ok", (string)app.post("register.php", "email", email, "password", "secret1", "name", "Payer")["status"]);
 			string code = (string)state("outbox.json").Last(m => (string)m["to"] == email)["body"];
-			Assert.Equal("ok", (string)post("activate.php", "code", code)["status"]);
-			Assert.Equal("Connection OK", (string)post("login.php", "email", email, "password", "secret1")["message"]);
+			Assert.Equal("ok", (string)app.post("activate.php", "code", code)["status"]);
+			Assert.Equal("Connection OK", (string)app.post("login.php", "email", email, "password", "secret1")["message"]);
 			return email;
 		}
 
@@ -145,36 +90,36 @@ namespace Dratalin.Tests
 		public void aBankTransferVoucherWaitsForTheStoreAndGivesNoPoints()
 		{
 			string email = signIn();
-			Assert.Equal(new[] { 20000L, 50000L, 100000L }, page("get_voucher.php")["data"].Select(v => (long)v["nominal"]));
-			Assert.Equal(new[] { "bca", "mandiri" }, page("get_bank.php")["data"].Select(b => (string)b["id"]));
+			Assert.Equal(new[] { 20000L, 50000L, 100000L }, app.page("get_voucher.php")["data"].Select(v => (long)v["nominal"]));
+			Assert.Equal(new[] { "bca", "mandiri" }, app.page("get_bank.php")["data"].Select(b => (string)b["id"]));
 
-			JObject bought = post("buy_voucher.php", "nominal", "20000", "bank", "bca");
+			JObject bought = app.post("buy_voucher.php", "nominal", "20000", "bank", "bca");
 			Assert.Equal("ok", (string)bought["status"]);
 			string id = (string)bought["data"]["id"];
 			Assert.Equal("waiting_transfer", (string)bought["data"]["status"]);
-			Assert.Equal("error", (string)post("buy_voucher.php", "nominal", "123", "bank", "bca")["status"]);
+			Assert.Equal("error", (string)app.post("buy_voucher.php", "nominal", "123", "bank", "bca")["status"]);
 
-			JObject confirmed = post("confirm.php", "nominal", "20000", "id", id, "bank", "bca", "name", "Payer", "time_transfer", "2026-12-14 10:00");
+			JObject confirmed = app.post("confirm.php", "nominal", "20000", "id", id, "bank", "bca", "name", "Payer", "time_transfer", "2026-12-14 10:00");
 			Assert.Equal("waiting_verification", (string)confirmed["data"]["status"]);
-			Assert.Equal(new[] { id }, page("get_transaction.php")["data"].Select(t => (string)t["id"]));
+			Assert.Equal(new[] { id }, app.page("get_transaction.php")["data"].Select(t => (string)t["id"]));
 			Assert.Equal(0, points(email));
 
-			Assert.Equal("ok", (string)post("del_transaction.php", "id", id)["status"]);
-			Assert.Empty(page("get_transaction.php")["data"]);
+			Assert.Equal("ok", (string)app.post("del_transaction.php", "id", id)["status"]);
+			Assert.Empty(app.page("get_transaction.php")["data"]);
 		}
 
 		[Fact]
 		public void aVoucherCodeCountsOnlyWhenTheStoreIssuedItAndOnlyOnce()
 		{
 			string email = signIn();
-			Assert.Equal("The voucher code is not valid", (string)post("inject_voucher.php", "code", "ABCD-1234")["message"]);
+			Assert.Equal("The voucher code is not valid", (string)app.post("inject_voucher.php", "code", "ABCD-1234")["message"]);
 			Assert.Equal(0, points(email));
 
 			changeState("voucher_codes.json", c => c.Add(new JObject(new JProperty("code", "ABCD-1234"), new JProperty("points", 50000))));
-			JObject used = post("inject_voucher.php", "code", "ABCD-1234");
+			JObject used = app.post("inject_voucher.php", "code", "ABCD-1234");
 			Assert.Equal("ok", (string)used["status"]);
 			Assert.Equal(50000, points(email));
-			Assert.Equal("error", (string)post("inject_voucher.php", "code", "ABCD-1234")["status"]);
+			Assert.Equal("error", (string)app.post("inject_voucher.php", "code", "ABCD-1234")["status"]);
 		}
 
 		/* ---------------- Google Play ---------------- */
@@ -183,7 +128,7 @@ namespace Dratalin.Tests
 		public void googleVouchersAreListedAndABuyEndsUnpaid()
 		{
 			string email = signIn();
-			JObject list = page("get_local_voucher.php");
+			JObject list = app.page("get_local_voucher.php");
 			Assert.Equal("ok", (string)list["status"]);
 			Assert.Equal(new[] { "dratalin_voucher_20k", "dratalin_voucher_50k", "dratalin_voucher_100k" }, list["data"].Select(p => (string)p["productId"]));
 			Assert.Equal("IDR 25.000", (string)list["data"][0]["price"]);
@@ -239,25 +184,25 @@ namespace Dratalin.Tests
 			HelperAndroid.removeGooglePurchaseUnconfirmedFile(main);
 			Assert.False(Directory.Exists(Path.Combine(main.FilesDir.AbsolutePath, HelperAndroid.GOOGLE_PURCHASE_UNCONFIRMED_FOLDER)));
 
-			JToken listed = page("get_unsync_voucher.php")["data"].Single();
+			JToken listed = app.page("get_unsync_voucher.php")["data"].Single();
 			Assert.Equal(orderId, (string)listed["order_id"]);
 			Assert.Equal(20000, (long)listed["voucher_poin"]);
 			Assert.Equal("20250304_050607", (string)listed["order_time"]);
 
 			/* Google Play holds no such purchase : it is not consumed, the order stays */
-			Assert.Equal("ok", (string)page("submit_unsync_voucher.php")["status"]);
+			Assert.Equal("ok", (string)app.page("submit_unsync_voucher.php")["status"]);
 			Assert.Equal(VoucherPurchaseConnector.STATUS_UNCONFIRMED_NEED_CONSUME_BEFORE_SYNC, pendingOrders()[orderId].status_payment);
 			Assert.Equal(0, points(email));
 
 			/* the test's own purchase at Google Play : consumed, but the store's check at Google does not know it */
 			InAppBillingImplementation.addPurchaseForTest(ItemType.InAppPurchase, new InAppBillingPurchase() { Id = orderId, ProductId = "dratalin_voucher_20k", PurchaseToken = token, State = PurchaseState.Purchased });
-			page("submit_unsync_voucher.php");
+			app.page("submit_unsync_voucher.php");
 			Assert.Equal(VoucherPurchaseConnector.STATUS_UNCONFIRMED_NEED_SYNC, pendingOrders()[orderId].status_payment);
 			Assert.Equal(0, points(email));
 
 			/* the test's own record of it at Google's side of the store : counted once, the order is done */
 			changeState("google_purchases.json", p => p.Add(new JObject(new JProperty("purchaseToken", token), new JProperty("productId", "dratalin_voucher_20k"))));
-			page("submit_unsync_voucher.php");
+			app.page("submit_unsync_voucher.php");
 			Assert.False(pendingOrders().ContainsKey(orderId));
 			Assert.Equal(20000, points(email));
 		}
@@ -268,12 +213,12 @@ namespace Dratalin.Tests
 		public void aMidtransBankTransferIsKeptPendingAndStaysPendingAfterSync()
 		{
 			string email = signIn();
-			Assert.Equal(new[] { "midtrans_voucher_20k", "midtrans_voucher_50k", "midtrans_voucher_100k", "midtrans_voucher_200k" }, page("get_midtrans_voucher.php")["data"].Select(v => (string)v["id"]));
+			Assert.Equal(new[] { "midtrans_voucher_20k", "midtrans_voucher_50k", "midtrans_voucher_100k", "midtrans_voucher_200k" }, app.page("get_midtrans_voucher.php")["data"].Select(v => (string)v["id"]));
 
-			JObject paid = post("midtrans_init.php", "voucher", "midtrans_voucher_20k", "method_payment", "midtrans_bank_transfer");
+			JObject paid = app.post("midtrans_init.php", "voucher", "midtrans_voucher_20k", "method_payment", "midtrans_bank_transfer");
 			Assert.Equal("ok", (string)paid["status"]);
 			Assert.Equal("pending", (string)paid["payment_status"]);
-			JToken order = page("get_unsync_voucher.php")["data"].Single();
+			JToken order = app.page("get_unsync_voucher.php")["data"].Single();
 			string orderId = (string)order["order_id"];
 			Assert.StartsWith("MT-V02-", orderId);
 			Assert.Equal("pending", (string)order["status_payment"]);
@@ -281,7 +226,7 @@ namespace Dratalin.Tests
 			/* the store heard of the order as the gateway answered it */
 			Assert.Equal("pending", (string)state("midtrans.json", "{}")["orders"].Single(o => (string)o["order_id"] == orderId)["response"]["transaction_status"]);
 
-			JObject synced = page("submit_unsync_voucher.php");
+			JObject synced = app.page("submit_unsync_voucher.php");
 			Assert.Equal("ok", (string)synced["status"]);
 			Assert.Equal("pending", pendingOrders()[orderId].status_payment);
 			Assert.Equal(0, points(email));
@@ -291,14 +236,14 @@ namespace Dratalin.Tests
 		public void aMidtransRedirectPaymentGivesTheBankPageAndACancelledOrderLeavesOnSync()
 		{
 			signIn();
-			JObject paid = post("midtrans_init.php", "voucher", "midtrans_voucher_50k", "method_payment", "midtrans_bri_epay");
+			JObject paid = app.post("midtrans_init.php", "voucher", "midtrans_voucher_50k", "method_payment", "midtrans_bri_epay");
 			Assert.Equal("pending", (string)paid["payment_status"]);
 			Assert.StartsWith("http://127.0.0.1:" + GATEWAY.port + "/v2/bri_epay/redirect/", (string)paid["redirect_url_exist"]);
 			string orderId = pendingOrders().Keys.Single();
 
 			/* the buyer cancels at the gateway : the sync drops the order */
 			Assert.Equal("cancel", (string)JObject.Parse(HTTP.PostAsync("http://127.0.0.1:" + GATEWAY.port + "/v2/" + orderId + "/cancel", null).Result.Content.ReadAsStringAsync().Result)["transaction_status"]);
-			page("submit_unsync_voucher.php");
+			app.page("submit_unsync_voucher.php");
 			Assert.Empty(pendingOrders());
 		}
 
@@ -306,14 +251,14 @@ namespace Dratalin.Tests
 		public void snapStartsWithTheStoresVerificationAndOnlyASettlementIsConfirmed()
 		{
 			string email = signIn();
-			JObject snap = post("midtrans_init.php", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api");
+			JObject snap = app.post("midtrans_init.php", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api");
 			Assert.Equal("indirect_init", (string)snap["payment_status"]);
 			string token = (string)snap["server_response_data"]["token"];
 			Assert.Equal(token, (string)state("midtrans.json", "{}")["inits"].Last()["purchase_token"]);
 
 			JObject pending = new JObject(new JProperty("status_code", "201"), new JProperty("transaction_status", "pending"), new JProperty("order_id", "MT-V10-1-2"),
 				new JProperty("transaction_time", "2026-12-14 10:00:00"));
-			string refused = postText("midtrans_confirm.php", "gateway", "midtrans", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api",
+			string refused = app.postText("midtrans_confirm.php", "gateway", "midtrans", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api",
 				"response_data", HelperHTTP.encodeHTTPRequest(pending.ToString()));
 			/* strict JSON, as the page's JSON.parse reads it */
 			using (System.Text.Json.JsonDocument reply = System.Text.Json.JsonDocument.Parse(refused))
@@ -322,7 +267,7 @@ namespace Dratalin.Tests
 			/* the test's own settlement, as Snap's page would report it : confirmed to the store, which gives no points for a report */
 			pending["status_code"] = "200";
 			pending["transaction_status"] = "settlement";
-			JObject settled = post("midtrans_confirm.php", "gateway", "midtrans", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api",
+			JObject settled = app.post("midtrans_confirm.php", "gateway", "midtrans", "voucher", "midtrans_voucher_100k", "method_payment", "midtrans_snap_api",
 				"response_data", HelperHTTP.encodeHTTPRequest(pending.ToString()));
 			Assert.Equal("completed", (string)settled["payment_status"]);
 			Assert.Equal(0, points(email));
@@ -335,7 +280,7 @@ namespace Dratalin.Tests
 			say("edu_midtrans_pay_pending");
 			AppFixture.waitFor(() => app.printed().Skip(before).Contains("WebView: " + HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS), "the engine reload");
 			/* the reloaded page asks for its home list */
-			Assert.Equal(200, app.get("pages/ajax/local/home.php", keyHeaders()).status);
+			Assert.Equal(200, app.get("pages/ajax/local/home.php", engineHeaders(app)).status);
 			AppFixture.waitFor(() => app.printed().Skip(before).Contains("WebView: javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "('pending')"), "the Midtrans notice");
 		}
 	}

@@ -3,18 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
-using Android.App;
-using Android.OS;
-using Android.Webkit;
 using and_eduplayer;
 using and_eduplayer.marketops;
 using HelperZone;
 using Newtonsoft.Json.Linq;
 using StoreServer;
 using Xunit;
+using static Dratalin.Tests.LocalServer;
 
 namespace Dratalin.Tests
 {
@@ -30,22 +27,14 @@ namespace Dratalin.Tests
 		private readonly AppFixture app;
 		private static Store STORE;
 		private static string STATE;
-		private static readonly HttpClient HTTP = new HttpClient();
 
 		public PlayerTests(AppFixture app)
 		{
 			this.app = app;
-			lock (typeof(PlayerTests)) {
-				if (STORE == null) {
-					STATE = Path.Combine(app.DEVICE, "download-store");
-					STORE = Store.start(0, Path.Combine(AppContext.BaseDirectory, "store-data"), STATE);
-					HTTP.DefaultRequestHeaders.UserAgent.ParseAdd(HelperWebPattern.JALRATRA_SECURITY_USER_AGENT);
-				}
-			}
 			if (!(onScreen() is MainActivity))
 				say("edu_player_goto_engine");
 			AppFixture.waitFor(() => onScreen() is MainActivity, "the main screen");
-			say("edu_set_ip_server||127.0.0.1:" + STORE.port);
+			STATE = useStore(app, ref STORE, "download-store");
 		}
 
 		private MainActivity main { get { return (MainActivity)app.MAIN; } }
@@ -53,45 +42,20 @@ namespace Dratalin.Tests
 
 		/* ---------------- helpers ---------------- */
 
-		private static Activity onScreen()
-		{
-			Activity top = null;
-			Looper.MainLooper.runAndWait(() => top = Application.topActivity());
-			return top;
-		}
-
-		private static void say(string line)
-		{
-			Looper.MainLooper.runAndWait(() => WebView.currentWebView().postConsoleMessage(line));
-			Looper.MainLooper.runAndWait(() => { });
-		}
-
-		private JObject post(string route, params string[] fields)
-		{
-			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://localhost:" + HelperHTTP.HTTP_SERVER_PORT + "/" + HelperWebPattern.PATTERN_COMBINED_ENGINE_SECURITY + "/pages/ajax/online/" + route);
-			foreach (KeyValuePair<string, string> h in LocalServer.engineHeaders(app))
-				request.Headers.Add(h.Key, h.Value);
-			List<KeyValuePair<string, string>> form = new List<KeyValuePair<string, string>>();
-			for (int i = 0; i < fields.Length; i += 2)
-				form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-			request.Content = new FormUrlEncodedContent(form);
-			return JObject.Parse(HTTP.Send(request).Content.ReadAsStringAsync().Result);
-		}
-
 		/* a new account of this store, signed in through the app (a device of another store's account leaves it first) */
 		private void signIn()
 		{
 			if (config.accountEdu != "")
-				post("deotorisasi.php");
+				app.post("deotorisasi.php");
 			if (config.accountEdu != "") {
 				config.edumarketConfig.reset(true);
 				config.deauthorizeData();
 			}
 			string email = "p" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@school.example";
-			Assert.Equal("ok", (string)post("register.php", "email", email, "password", "secret1", "name", "Pupil")["status"]);
+			Assert.Equal("ok", (string)app.post("register.php", "email", email, "password", "secret1", "name", "Pupil")["status"]);
 			string code = (string)JArray.Parse(File.ReadAllText(Path.Combine(STATE, "outbox.json"))).Last(m => (string)m["to"] == email)["body"];
-			Assert.Equal("ok", (string)post("activate.php", "code", code)["status"]);
-			Assert.Equal("Connection OK", (string)post("login.php", "email", email, "password", "secret1")["message"]);
+			Assert.Equal("ok", (string)app.post("activate.php", "code", code)["status"]);
+			Assert.Equal("Connection OK", (string)app.post("login.php", "email", email, "password", "secret1")["message"]);
 		}
 
 		/* the page's download lines for a book, from the printed line number on */

@@ -3,17 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Security.Cryptography;
-using System.Text;
-using Android.App;
 using Android.OS;
-using Android.Webkit;
 using and_eduplayer;
 using and_eduplayer.marketops;
 using HelperZone;
 using Newtonsoft.Json.Linq;
 using StoreServer;
 using Xunit;
+using static Dratalin.Tests.LocalServer;
 
 namespace Dratalin.Tests
 {
@@ -27,19 +24,11 @@ namespace Dratalin.Tests
 		private readonly AppFixture app;
 		private static Store STORE;
 		private static string STATE;
-		private static readonly HttpClient HTTP = new HttpClient();
 
 		public StoreTests(AppFixture app)
 		{
 			this.app = app;
-			lock (typeof(StoreTests)) {
-				if (STORE == null) {
-					STATE = Path.Combine(app.DEVICE, "store-state");
-					STORE = Store.start(0, Path.Combine(AppContext.BaseDirectory, "store-data"), STATE);
-					HTTP.DefaultRequestHeaders.UserAgent.ParseAdd(HelperWebPattern.JALRATRA_SECURITY_USER_AGENT);
-				}
-			}
-			say("edu_set_ip_server||127.0.0.1:" + STORE.port);
+			STATE = useStore(app, ref STORE, "store-state");
 		}
 
 		private MainActivity main { get { return (MainActivity)app.MAIN; } }
@@ -47,57 +36,6 @@ namespace Dratalin.Tests
 		private string storeURL { get { return "http://127.0.0.1:" + STORE.port; } }
 
 		/* ---------------- helpers ---------------- */
-
-		private static Activity onScreen()
-		{
-			Activity top = null;
-			Looper.MainLooper.runAndWait(() => top = Application.topActivity());
-			return top;
-		}
-
-		/* a console line of the page on screen, with no reply awaited */
-		private static void say(string line)
-		{
-			Looper.MainLooper.runAndWait(() => WebView.currentWebView().postConsoleMessage(line));
-			Looper.MainLooper.runAndWait(() => { });
-		}
-
-		private static string sha1(string data)
-		{
-			return Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(data))).ToLowerInvariant();
-		}
-
-		/* the key headers of the engine page's action routes */
-		private Dictionary<string, string> keyHeaders()
-		{
-			string pageKey = Guid.NewGuid().ToString("N");
-			string appKey = app.console("edu_private_html_engine||" + pageKey, "setprivateapp(").Split('\'')[1];
-			string data = Guid.NewGuid().ToString("N");
-			string key = sha1(data + appKey);
-			return new Dictionary<string, string>() { { "x-edu-sec-data", data }, { "x-edu-sec-key", key }, { "x-edu-sec-recheck", sha1(key + pageKey) } };
-		}
-
-		private JObject page(string route)
-		{
-			var (status, body) = app.get("pages/ajax/online/" + route, keyHeaders());
-			Assert.Equal(200, status);
-			return JObject.Parse(body);
-		}
-
-		private JObject post(string route, params string[] fields)
-		{
-			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://localhost:" + HelperHTTP.HTTP_SERVER_PORT + "/" + HelperWebPattern.PATTERN_COMBINED_ENGINE_SECURITY + "/pages/ajax/online/" + route);
-			foreach (KeyValuePair<string, string> h in keyHeaders())
-				request.Headers.Add(h.Key, h.Value);
-			List<KeyValuePair<string, string>> form = new List<KeyValuePair<string, string>>();
-			for (int i = 0; i < fields.Length; i += 2)
-				form.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-			request.Content = new FormUrlEncodedContent(form);
-			HttpResponseMessage response = HTTP.Send(request);
-			string body = response.Content.ReadAsStringAsync().Result;
-			Assert.True(200 == (int)response.StatusCode, route + " answered " + (int)response.StatusCode + " " + body);
-			return JObject.Parse(body);
-		}
 
 		private static JArray state(string file)
 		{
@@ -127,16 +65,16 @@ namespace Dratalin.Tests
 		private string newAccount(string password = "secret1")
 		{
 			string email = "u" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@school.example";
-			Assert.Equal("ok", (string)post("register.php", "email", email, "password", password, "name", "Pupil " + email.Substring(1, 4))["status"]);
-			Assert.Equal("ok", (string)post("activate.php", "code", lastMail(email))["status"]);
+			Assert.Equal("ok", (string)app.post("register.php", "email", email, "password", password, "name", "Pupil " + email.Substring(1, 4))["status"]);
+			Assert.Equal("ok", (string)app.post("activate.php", "code", lastMail(email))["status"]);
 			return email;
 		}
 
 		private JObject login(string email, string password)
 		{
 			if (config.accountEdu != "")
-				post("deotorisasi.php");
-			return post("login.php", "email", email, "password", password);
+				app.post("deotorisasi.php");
+			return app.post("login.php", "email", email, "password", password);
 		}
 
 		private string signIn(string password = "secret1")
@@ -214,7 +152,7 @@ namespace Dratalin.Tests
 			string oldToken = config.tokenAccount;
 			config.tokenStartLive = DateTime.Now.AddHours(-12).Ticks;
 
-			JObject home = page("home.php");
+			JObject home = app.page("home.php");
 			Assert.Equal("ok", (string)home["status"]);
 			Assert.NotEqual(oldToken, config.tokenAccount);
 			Assert.Equal((string)state("sessions.json").Last()["token"], config.tokenAccount);
@@ -314,21 +252,21 @@ namespace Dratalin.Tests
 		public void browseAnswersFromTheCatalogue()
 		{
 			signIn();
-			Assert.Equal(new[] { "1", "2", "3" }, page("primary_category.php")["data"].Select(c => (string)c["id"]));
-			Assert.Equal(new[] { "21", "22" }, page("second_category.php?primaryid=2")["data"].Select(c => (string)c["id"]));
-			Assert.Equal(new[] { "starter001", "math202" }, page("gettype.php?type=free")["items"].Select(b => (string)b["packageId"]));
-			Assert.Equal("math202", (string)page("gettype.php?type=release")["items"][0]["packageId"]);
-			Assert.Equal(new[] { "math201" }, page("search.php?s=algebra")["items"].Select(b => (string)b["packageId"]));
-			Assert.Equal(new[] { "sci102" }, page("getbycategory.php?primaryid=1&secondid=12")["items"].Select(b => (string)b["packageId"]));
+			Assert.Equal(new[] { "1", "2", "3" }, app.page("primary_category.php")["data"].Select(c => (string)c["id"]));
+			Assert.Equal(new[] { "21", "22" }, app.page("second_category.php?primaryid=2")["data"].Select(c => (string)c["id"]));
+			Assert.Equal(new[] { "starter001", "math202" }, app.page("gettype.php?type=free")["items"].Select(b => (string)b["packageId"]));
+			Assert.Equal("math202", (string)app.page("gettype.php?type=release")["items"][0]["packageId"]);
+			Assert.Equal(new[] { "math201" }, app.page("search.php?s=algebra")["items"].Select(b => (string)b["packageId"]));
+			Assert.Equal(new[] { "sci102" }, app.page("getbycategory.php?primaryid=1&secondid=12")["items"].Select(b => (string)b["packageId"]));
 
-			JObject detail = page("detail.php?id=sci101-SAMPLE");
+			JObject detail = app.page("detail.php?id=sci101-SAMPLE");
 			Assert.Equal("sci101", (string)detail["packageId"]);
 			Assert.Equal(500, (int)detail["price"]);
 			Assert.False((bool)detail["isInstall"]);
 			Assert.False((bool)detail["owned"]);
 
-			Assert.Equal(new[] { "ch1", "ch2" }, page("getchanel.php")["data"].Select(c => (string)c["id"]));
-			JObject channel = page("getbychanel.php?id=ch2");
+			Assert.Equal(new[] { "ch1", "ch2" }, app.page("getchanel.php")["data"].Select(c => (string)c["id"]));
+			JObject channel = app.page("getbychanel.php?id=ch2");
 			Assert.True((bool)channel["items"].First(b => (string)b["packageId"] == "starter001")["isInstall"]);
 			Assert.False((bool)channel["items"].First(b => (string)b["packageId"] == "math202")["isInstall"]);
 		}
@@ -337,11 +275,11 @@ namespace Dratalin.Tests
 		public void commentsAreListedAndASubmittedOneJoinsThem()
 		{
 			string email = signIn();
-			int before = page("comment.php?id=math201")["data"].Count();
-			Assert.Equal("ok", (string)post("submitcomment.php", "id", "math201", "message", "Nice exercises")["status"]);
+			int before = app.page("comment.php?id=math201")["data"].Count();
+			Assert.Equal("ok", (string)app.post("submitcomment.php", "id", "math201", "message", "Nice exercises")["status"]);
 
-			JToken mine = page("comment.php?id=math201")["data"].Last();
-			Assert.Equal(before + 1, page("comment.php?id=math201")["data"].Count());
+			JToken mine = app.page("comment.php?id=math201")["data"].Last();
+			Assert.Equal(before + 1, app.page("comment.php?id=math201")["data"].Count());
 			Assert.Equal("Nice exercises", (string)mine["message"]);
 			Assert.Equal((string)account(email)["name"], (string)mine["name"]);
 		}
@@ -352,15 +290,15 @@ namespace Dratalin.Tests
 		public void registerActivateAndForgotPassword()
 		{
 			if (config.accountEdu != "")
-				post("deotorisasi.php");
+				app.post("deotorisasi.php");
 			string email = "u" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@school.example";
-			Assert.Equal("ok", (string)post("register.php", "email", email, "password", "first1", "name", "Ana")["status"]);
-			Assert.Equal("The email is already registered", (string)post("register.php", "email", email, "password", "x", "name", "Ana")["message"]);
+			Assert.Equal("ok", (string)app.post("register.php", "email", email, "password", "first1", "name", "Ana")["status"]);
+			Assert.Equal("The email is already registered", (string)app.post("register.php", "email", email, "password", "x", "name", "Ana")["message"]);
 			Assert.Equal("The account is not activated yet", (string)login(email, "first1")["message"]);
-			Assert.Equal("error", (string)post("activate.php", "code", "000")["status"]);
-			Assert.Equal("ok", (string)post("activate.php", "code", lastMail(email))["status"]);
+			Assert.Equal("error", (string)app.post("activate.php", "code", "000")["status"]);
+			Assert.Equal("ok", (string)app.post("activate.php", "code", lastMail(email))["status"]);
 
-			Assert.Equal("ok", (string)post("forgot_password.php", "email", email)["status"]);
+			Assert.Equal("ok", (string)app.post("forgot_password.php", "email", email)["status"]);
 			Assert.Equal("Wrong email or password", (string)login(email, "first1")["message"]);
 			Assert.Equal("Connection OK", (string)login(email, lastMail(email))["message"]);
 			Assert.Equal("Ana", config.edumarketConfig.accountAttrName);
@@ -370,12 +308,12 @@ namespace Dratalin.Tests
 		public void deauthorisedDeviceIsRestoredWithItsNameAndBooks()
 		{
 			string email = signIn();
-			Assert.Equal("Kitchen tablet", (string)post("changedevicename.php", "name", "Kitchen tablet")["name"]);
+			Assert.Equal("Kitchen tablet", (string)app.post("changedevicename.php", "name", "Kitchen tablet")["name"]);
 			Assert.Equal("Kitchen tablet", config.edumarketConfig.deviceAttrname);
 			string oldMid = config.midEdu;
 			changeState("accounts.json", a => ((JArray)a.OfType<JObject>().First(x => (string)x["email"] == email)["books"]).Add("lang301"));
 
-			Assert.Equal("ok", (string)post("deotorisasi.php")["status"]);
+			Assert.Equal("ok", (string)app.post("deotorisasi.php")["status"]);
 			Assert.Equal("", config.accountEdu);
 			Assert.False((bool)state("devices.json").First(d => (string)d["mid"] == oldMid)["active"]);
 
@@ -384,27 +322,27 @@ namespace Dratalin.Tests
 			Assert.Equal("Connection OK", (string)login(email, "secret1")["message"]);
 			Assert.NotEqual(oldMid, config.midEdu);
 			Assert.Equal("Android device 2", config.edumarketConfig.deviceAttrname);
-			JArray list = (JArray)page("getrestorelist.php")["data"];
+			JArray list = (JArray)app.page("getrestorelist.php")["data"];
 			JToken old = list.Single();
 			Assert.Equal("Kitchen tablet", (string)old["name"]);
 
-			Assert.Equal("error", (string)post("restoresys.php", "device", (string)old["id"], "password", "wrong")["status"]);
-			JObject restored = post("restoresys.php", "device", (string)old["id"], "password", "secret1");
+			Assert.Equal("error", (string)app.post("restoresys.php", "device", (string)old["id"], "password", "wrong")["status"]);
+			JObject restored = app.post("restoresys.php", "device", (string)old["id"], "password", "secret1");
 			Assert.Equal(new[] { "lang301", "starter001", "math202" }, restored["book_purchase"].Select(b => (string)b));
 			Assert.Equal("Kitchen tablet", config.edumarketConfig.deviceAttrname);
-			Assert.Empty((JArray)page("getrestorelist.php")["data"]);
+			Assert.Empty((JArray)app.page("getrestorelist.php")["data"]);
 		}
 
 		[Fact]
 		public void removeAccountNeedsThePassword()
 		{
 			string email = signIn();
-			post("remove_acc.php", "pwd", "wrong");
+			app.post("remove_acc.php", "pwd", "wrong");
 			Assert.NotNull(account(email));
 			Assert.Equal("", config.accountEdu);
 
 			login(email, "secret1");
-			post("remove_acc.php", "pwd", "secret1");
+			app.post("remove_acc.php", "pwd", "secret1");
 			Assert.Null(account(email));
 			Assert.DoesNotContain(state("devices.json"), d => (string)d["account"] == email);
 			Assert.Equal("Wrong email or password", (string)login(email, "secret1")["message"]);
@@ -416,17 +354,17 @@ namespace Dratalin.Tests
 		public void buyIsRefusedWhenThePointsDoNotCoverThePrice()
 		{
 			string email = signIn();
-			JObject refused = post("buy.php", "id", "sci101", "password", "secret1");
+			JObject refused = app.post("buy.php", "id", "sci101", "password", "secret1");
 			Assert.Equal("error", (string)refused["status"]);
 			Assert.Equal("Not enough points: the book costs 500, the account has 0", (string)refused["message"]);
 
 			changeState("accounts.json", a => a.OfType<JObject>().First(x => (string)x["email"] == email)["points"] = 600);
-			Assert.Equal("Wrong password", (string)post("buy.php", "id", "sci101", "password", "wrong")["message"]);
-			JObject bought = post("buy.php", "id", "sci101", "password", "secret1");
+			Assert.Equal("Wrong password", (string)app.post("buy.php", "id", "sci101", "password", "wrong")["message"]);
+			JObject bought = app.post("buy.php", "id", "sci101", "password", "secret1");
 			Assert.Equal("ok", (string)bought["status"]);
 			Assert.Equal(100, (int)bought["points"]);
-			Assert.True((bool)page("detail.php?id=sci101")["owned"]);
-			Assert.Equal("The book is already owned", (string)post("buy.php", "id", "sci101", "password", "secret1")["message"]);
+			Assert.True((bool)app.page("detail.php?id=sci101")["owned"]);
+			Assert.Equal("The book is already owned", (string)app.post("buy.php", "id", "sci101", "password", "secret1")["message"]);
 		}
 	}
 }
