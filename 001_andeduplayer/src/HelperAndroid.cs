@@ -144,15 +144,14 @@ namespace and_eduplayer
 		}
 
 		/// <summary>
-		/// Reverse name lookup of an address (a port after it is left out), "" when it has none.
+		/// Reverse name lookup of an address, "" when it has none.
 		/// </summary>
 		public static string GetMachineNameFromIPAddress(string ipAddress)
 		{
 			try
 			{
-				string host = ipAddress.IndexOf(':') > 0 && ipAddress.IndexOf(':') == ipAddress.LastIndexOf(':') ? ipAddress.Substring(0, ipAddress.IndexOf(':')) : ipAddress;
-				IPHostEntry entry = Dns.GetHostEntry(host);
-				if (entry != null && entry.HostName != null && entry.HostName != host)
+				IPHostEntry entry = Dns.GetHostEntry(ipAddress);
+				if (entry != null && entry.HostName != null && entry.HostName != ipAddress)
 					return entry.HostName;
 			}
 			catch (System.Exception)

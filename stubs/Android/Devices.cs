@@ -155,7 +155,8 @@ namespace Android.Net.Nsd
 		public int Port { get; set; }
 	}
 
-	/* discovery starts and stops, and finds the services DRATALIN_NSD_SERVICES lists */
+	/* discovery starts and stops, and finds the services DRATALIN_NSD_SERVICES names; as on Android, a found
+	   service has its name and type only (no host or port until it is resolved) */
 	public class NsdManager : Java.Lang.Object
 	{
 		private readonly Dictionary<IDiscoveryListener, string> discoveries = new Dictionary<IDiscoveryListener, string>();
@@ -164,7 +165,7 @@ namespace Android.Net.Nsd
 		{
 		}
 
-		/* each listed service is found, on a worker thread, while the discovery runs */
+		/* each named service is found, on a worker thread, while the discovery runs */
 		public void DiscoverServices(string serviceType, NsdProtocol protocolType, IDiscoveryListener listener)
 		{
 			lock (discoveries)
@@ -182,17 +183,9 @@ namespace Android.Net.Nsd
 						if (!discoveries.ContainsKey(listener))
 							return;
 					}
-					int eq = entry.IndexOf('=');
-					int colon = entry.LastIndexOf(':');
-					string host = entry.Substring(eq + 1, colon - eq - 1);
-					IPAddress address;
-					if (!IPAddress.TryParse(host, out address))
-						address = Dns.GetHostAddresses(host)[0];
 					NsdServiceInfo info = new NsdServiceInfo();
-					info.ServiceName = entry.Substring(0, eq);
+					info.ServiceName = entry;
 					info.ServiceType = serviceType;
-					info.Host = new Java.Net.InetAddress(host, address.ToString());
-					info.Port = int.Parse(entry.Substring(colon + 1));
 					listener.OnServiceFound(info);
 				}
 			});

@@ -221,19 +221,6 @@ namespace Java.Net
 {
 	public class InetAddress : Java.Lang.Object
 	{
-		public string HostName { get; private set; }
-		public string HostAddress { get; private set; }
-
-		public InetAddress(string hostName, string hostAddress)
-		{
-			HostName = hostName;
-			HostAddress = hostAddress;
-		}
-
-		public override string ToString()
-		{
-			return (HostName ?? "") + "/" + HostAddress;
-		}
 	}
 }
 

@@ -39,9 +39,9 @@ namespace and_eduplayer.httpops
 			// Host is null-conditional because a found service may not be resolved yet, so it
 			// often logs empty.
 			HelperGeneral.log("discovery found :"+serviceInfo.ServiceName+"/"+serviceInfo.ServiceType+" -> "+serviceInfo.Host?.ToString()+" : "+serviceInfo.Port.ToString());
-			// A resolved service is listed by its address and port (host:port, as the page hands it
-			// to edu_set_ip_server); an unresolved one by its name, dots turned into dashes.
-			refMain.addDiscoveryItem(serviceInfo.Host != null ? serviceInfo.Host.HostAddress + ":" + serviceInfo.Port.ToString() : serviceInfo.ServiceName.Replace('.','-'));
+			// The LAN server announces itself under its address with dashes for dots, so dashes
+			// become dots again before the address reaches the found-devices list. A null ServiceName would throw here.
+			refMain.addDiscoveryItem(serviceInfo.ServiceName.Replace('-','.'));
 
 
 		}
