@@ -2340,7 +2340,7 @@ namespace and_eduplayer
             if (this.resetPlayer)
             {
                 screensaver.SetFlags(ActivityFlags.ClearTop);
-                screensaver.AddFlags(ActivityFlags.NewTask);
+                screensaver.SetFlags(ActivityFlags.NewTask);
                 this.resetPlayer = false;
             } else
             {
@@ -2933,7 +2933,7 @@ namespace and_eduplayer
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_VT_GET_ALL_TRANSACTION_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/topup/get_transaction";
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GET_TRANSACTION_HISTORY_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/topup/get_history";
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_INPUT_VOUCHER_DIRECTLY_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/topup/isi";
-            HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GOOGLE_CHECK_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/check_topup/googlev2";
+            HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GOOGLE_CHECK_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/check_topup/google";
             HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_APPLE_CHECK_PATTERN_ADAPTER = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/check_topup/apple";
             HelperWebEduPattern.DRATALIN_VOUCHER_INIT_PAYMENT_GATEWAY_MIDTRANS = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/midtrans/init";
             HelperWebEduPattern.DRATALIN_VOUCHER_VERIFY_PAYMENT_GATEWAY_MIDTRANS = HelperWebEduPattern.FENDAZA_MARKET_SOCKET_SECURE_NAME_API + "/midtrans/confirm";

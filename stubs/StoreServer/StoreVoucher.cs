@@ -28,7 +28,7 @@ namespace StoreServer
 				case "/api/topup/del_transaction": return deleteTransaction(req);
 				case "/api/topup/get_transaction": return transactions(req);
 				case "/api/topup/isi": return injectVoucher(req);
-				case "/api/check_topup/googlev2": return checkGooglePurchase(req);
+				case "/api/check_topup/google": return checkGooglePurchase(req);
 			}
 			return null;
 		}

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Xml.Linq;
+using Android.OS;
 using and_eduplayer;
 using and_eduplayer.marketops;
 using HelperZone;
@@ -245,6 +246,32 @@ namespace Dratalin.Tests
 			}
 			Assert.Equal("", config.openedPlayerID);
 			Assert.Equal(-1, player.currentPageIndex);
+		}
+
+		[Fact]
+		public void aBookOpenedAfterALanguageChangeAndAReturnToTheEngineIsServed()
+		{
+			Dictionary<string, string> engine = LocalServer.engineHeaders(app);
+			say("edu_player_init||starter001");
+			AppFixture.waitFor(() => onScreen() is PlayerActivity, "the player");
+			say("edu_player_goto_engine");
+			AppFixture.waitFor(() => onScreen() is MainActivity, "the main screen");
+			try {
+				say("edu_player_change_language||eng");
+				AppFixture.waitFor(() => main.getCurrentLanguage() == "ENG", "the language change");
+				int before = app.printed().Count;
+				say("edu_player_init||starter001");
+				string url = null;
+				AppFixture.waitFor(() => (url = app.printed().Skip(before).FirstOrDefault(l => l.StartsWith("WebView: " + HelperWebPattern.PATTERN_COMBINED_PLAYER_ACCESS_LOCAL + "starter001&curut="))) != null, "the player page");
+				Assert.Contains("&lang=ENG", url);
+				Assert.False(main.IsFinishing);
+				Assert.Equal(200, read(url.Split("&curut=")[1].Split('&')[0], "bse-player/data/starter001/page1.html").status);
+				Assert.Contains("\"title\":\"Recently Opened\"", LocalServer.text("pages/ajax/local/home.php", engine));
+			} finally {
+				say("edu_player_goto_engine");
+				AppFixture.waitFor(() => onScreen() is MainActivity, "the main screen again");
+				Looper.MainLooper.runAndWait(() => main.changeLanguage("ID"));
+			}
 		}
 
 		[Fact]

@@ -113,7 +113,7 @@ namespace Dratalin.Tests
 		public void theStoreAddressSetFromThePageCoversEveryStoreRoute()
 		{
 			Assert.StartsWith(storeURL + "/api/", HelperWebEduPattern.ONLINE_JALRATRA_SERVER_ACC_RECHECK_PATTERN_ADAPTER());
-			Assert.Equal(storeURL + "/api/check_topup/googlev2", HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GOOGLE_CHECK_PATTERN_ADAPTER);
+			Assert.Equal(storeURL + "/api/check_topup/google", HelperWebEduPattern.ONLINE_JALRATRA_SERVER_CT_GOOGLE_CHECK_PATTERN_ADAPTER);
 			Assert.Equal(storeURL + "/api/midtrans/init", HelperWebEduPattern.DRATALIN_VOUCHER_INIT_PAYMENT_GATEWAY_MIDTRANS);
 			Assert.Equal(storeURL + "/api/midtrans/confirm", HelperWebEduPattern.DRATALIN_VOUCHER_VERIFY_PAYMENT_GATEWAY_MIDTRANS);
 			Assert.Equal(storeURL + "/api/midtrans/sync", HelperWebEduPattern.DRATALIN_VOUCHER_SYNC_BULK);
