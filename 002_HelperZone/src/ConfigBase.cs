@@ -272,7 +272,7 @@ namespace HelperZone
             this.systemID = "";
             this.configFile = "";
             this.dbName = "";
-            this.eulaMarketAgree = true;
+            this.eulaMarketAgree = false;
             this.devEdu = "";
             this.langUsed = HelperLangpack.LANGUAGE_DEFAULT;
             this.labID = "";
@@ -580,8 +580,7 @@ namespace HelperZone
             bool isValid = false;
             string accountEdu="";
             string systemID = "";
-            // A missing eula element counts as not agreed. This differs from the default
-            // constructor, which starts as agreed.
+            // A missing eula element counts as not agreed, as on a new device.
             bool eula = false;
             string midData = "";
             // Without a lang element the default language is kept, and it must still pass the

@@ -31,9 +31,13 @@ namespace Dratalin.Tests
 		{
 			ConfigBase cfg = loggedIn();
 			ConfigBase read = new ConfigBase();
+			/* a new device has not agreed to the store's EULA; the agreement is kept in the file */
+			Assert.False(read.eulaMarketAgree);
+			cfg.eulaMarketAgree = true;
 
 			Assert.True(read.validateConfigFile(XElement.Parse(System.Text.Encoding.UTF8.GetString(cfg.getXMLConfigByte()))));
 			Assert.Equal(cfg.systemID, read.systemID);
+			Assert.True(read.eulaMarketAgree);
 			Assert.Equal("reader@example.org", read.accountEdu);
 			Assert.Equal("Tom & Jerry <school>", read.edumarketConfig.accountAttrName);
 			Assert.Equal(cfg.tokenStartLive, read.tokenStartLive);

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using Android.OS;
 using and_eduplayer;
 using and_eduplayer.marketops;
@@ -194,8 +196,9 @@ namespace Dratalin.Tests
 			try {
 				AppFixture.waitFor(() => app.printed().Skip(before).Contains("WebView: " + HelperWebPattern.PATTERN_EDUMARKET_EULA), "the EULA page");
 
+				before = app.printed().Count;
 				say("edu_market_eula_accept");
-				AppFixture.waitFor(() => market.getConfigData().edumarketConfig.marketPhase == "after success connect", "the connect from the market");
+				AppFixture.waitFor(() => app.printed().Skip(before).Contains("WebView: " + storeURL + "/etalase"), "the store page after the connect");
 				JObject session = (JObject)state("sessions.json").Last();
 				Assert.Equal(email, (string)session["account"]);
 				Assert.Equal((string)session["token"], market.getConfigData().tokenAccount);
@@ -209,6 +212,32 @@ namespace Dratalin.Tests
 				AppFixture.waitFor(() => onScreen() is MainActivity, "the main screen again");
 				/* the system may end the store screen in the background; the next test gets a new one */
 				Looper.MainLooper.runAndWait(() => market.Finish());
+			}
+		}
+
+		[Fact]
+		public void aConnectFromTheMarketScreenThatFailsEndsInItsErrorDialog()
+		{
+			signIn();
+			config.eulaMarketAgree = true;
+			config.tokenStartLive = 0;
+			TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+			closed.Start();
+			say("edu_set_ip_server||127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+			closed.Stop();
+			int before = app.printed().Count;
+
+			say("edu_goto_market");
+			AppFixture.waitFor(() => onScreen() is MarketActivity, "the market screen");
+			MarketActivity market = (MarketActivity)onScreen();
+			try {
+				AppFixture.waitFor(() => market.getConfigData().edumarketConfig.marketError != "", "the connect error");
+				AppFixture.waitFor(() => app.printed().Skip(before).Any(l => l.StartsWith("Dialog: ") && l.EndsWith(": " + market.getConfigData().edumarketConfig.marketError)), "the error dialog");
+			} finally {
+				say("edu_market_close");
+				AppFixture.waitFor(() => onScreen() is MainActivity, "the main screen again");
+				Looper.MainLooper.runAndWait(() => market.Finish());
+				say("edu_set_ip_server||127.0.0.1:" + STORE.port);
 			}
 		}
 

@@ -118,6 +118,11 @@ namespace and_eduplayer.marketops
                 {
                     (mainActivity as MainActivity).reupdateBinderData();
                 }
+                // the store screen shows the store page the connect gave
+                else if (mainActivity is MarketActivity)
+                {
+                    mainActivity.RunOnUiThread(() => (mainActivity as MarketActivity).loadSpecificURL(coreConfig.edumarketConfig.lastEduURL));
+                }
             }
             catch (Exception ex)
             {
@@ -138,6 +143,10 @@ namespace and_eduplayer.marketops
 
                 coreConfig.edumarketConfig.hasEnterMarket = false;
 
+                if (mainActivity is MarketActivity)
+                {
+                    (mainActivity as MarketActivity).hideInitDialog(true, false, coreConfig.edumarketConfig.marketError);
+                }
 
             }
 
