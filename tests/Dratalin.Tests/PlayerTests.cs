@@ -86,12 +86,12 @@ namespace Dratalin.Tests
 			return before;
 		}
 
-		private string openInPlayer()
+		private string openInPlayer(string id = BOOK)
 		{
 			int before = app.printed().Count;
-			say("edu_player_init||" + BOOK);
+			say("edu_player_init||" + id);
 			string url = null;
-			AppFixture.waitFor(() => (url = app.printed().Skip(before).FirstOrDefault(l => l.StartsWith("WebView: " + HelperWebPattern.PATTERN_COMBINED_PLAYER_ACCESS_LOCAL + BOOK + "&curut="))) != null, "the player page");
+			AppFixture.waitFor(() => (url = app.printed().Skip(before).FirstOrDefault(l => l.StartsWith("WebView: " + HelperWebPattern.PATTERN_COMBINED_PLAYER_ACCESS_LOCAL + id + "&curut="))) != null, "the player page");
 			Assert.IsType<PlayerActivity>(onScreen());
 			return url.Split("&curut=")[1].Split('&')[0];
 		}
@@ -252,20 +252,16 @@ namespace Dratalin.Tests
 		public void aBookOpenedAfterALanguageChangeAndAReturnToTheEngineIsServed()
 		{
 			Dictionary<string, string> engine = LocalServer.engineHeaders(app);
-			say("edu_player_init||starter001");
-			AppFixture.waitFor(() => onScreen() is PlayerActivity, "the player");
+			openInPlayer("starter001");
 			say("edu_player_goto_engine");
 			AppFixture.waitFor(() => onScreen() is MainActivity, "the main screen");
 			try {
 				say("edu_player_change_language||eng");
 				AppFixture.waitFor(() => main.getCurrentLanguage() == "ENG", "the language change");
-				int before = app.printed().Count;
-				say("edu_player_init||starter001");
-				string url = null;
-				AppFixture.waitFor(() => (url = app.printed().Skip(before).FirstOrDefault(l => l.StartsWith("WebView: " + HelperWebPattern.PATTERN_COMBINED_PLAYER_ACCESS_LOCAL + "starter001&curut="))) != null, "the player page");
-				Assert.Contains("&lang=ENG", url);
+				string root = openInPlayer("starter001");
+				Assert.Contains(app.printed(), l => l.Contains("&curut=" + root + "&lang=ENG&"));
 				Assert.False(main.IsFinishing);
-				Assert.Equal(200, read(url.Split("&curut=")[1].Split('&')[0], "bse-player/data/starter001/page1.html").status);
+				Assert.Equal(200, read(root, "bse-player/data/starter001/page1.html").status);
 				Assert.Contains("\"title\":\"Recently Opened\"", LocalServer.text("pages/ajax/local/home.php", engine));
 			} finally {
 				say("edu_player_goto_engine");
