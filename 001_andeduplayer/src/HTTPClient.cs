@@ -95,13 +95,16 @@ namespace and_eduplayer
 
                 }else if (requestRangeEnd >= 0 && requestRangeStart <0)
                 {
+                    //suffix range: last N bytes
+                    requestRangeStart = Math.Max(0, dataSize - requestRangeEnd);
+                    requestRangeEnd = dataSize - 1;
                     strHeaders = "HTTP/1.1 " + strCode + "\n"
                             + "Access-Control-Allow-Origin: * \n"
                                 + "Access-Control-Allow-Headers: accept,origin," + HTTPSecuritySystem.JALRATRA_SECURITY_HEADER_CHECK_KEY_DATA + "," + HTTPSecuritySystem.JALRATRA_SECURITY_HEADER_CHECK_KEY_SECURITY + "," + HTTPSecuritySystem.JALRATRA_SECURITY_HEADER_CHECK_KEY_RECHECK_SECURITY + " \n"
                                 + "Content-type: " + mimeType + "\n"
-                                + "Content-Length:" + (dataSize - requestRangeEnd).ToString() + "\n"
+                                + "Content-Length:" + (requestRangeEnd - requestRangeStart + 1).ToString() + "\n"
                                 + "Accept-Ranges: bytes\n"
-                                + "Content-Range: bytes 0-" + requestRangeEnd.ToString() + "/" + dataSize.ToString() + "\n\n";
+                                + "Content-Range: bytes " + requestRangeStart.ToString() + "-" + requestRangeEnd.ToString() + "/" + dataSize.ToString() + "\n\n";
                 }
                 else
                 {
