@@ -182,6 +182,8 @@ namespace and_eduplayer
                 {
 
                 }
+                    if (zipStream != null) zipStream.Close();
+                    if (zipSource != null) zipSource.Close();
                     context.Response.OutputStream.Close();
             }
             catch (Exception x)
@@ -257,7 +259,7 @@ namespace and_eduplayer
             else
             {
                 context.Response.ContentType = mimeType;
-                context.Response.StatusCode = HelperZone.HelperHTTP.HTTP_CODE_OK;
+                context.Response.StatusCode = (int)HttpStatusCode.PartialContent;
                 if (requestRangeEnd < 0 && requestRangeStart >= 0)
                 {
 
@@ -269,12 +271,14 @@ namespace and_eduplayer
                 }
                 else if (requestRangeEnd >= 0 && requestRangeStart <0)
                 {
+                    requestRangeStart = Math.Max(0, dataSize - requestRangeEnd);
+                    requestRangeEnd = dataSize - 1;
 
                     context.Response.AddHeader("Accept-Ranges", "bytes");
 
                     
-                    context.Response.AddHeader("Content-Range", "bytes 0-"+requestRangeEnd.ToString()+"/" + dataSize.ToString());
-                    context.Response.ContentLength64 = dataSize - requestRangeEnd;
+                    context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart.ToString() + "-" + requestRangeEnd.ToString() + "/" + dataSize.ToString());
+                    context.Response.ContentLength64 = requestRangeEnd - requestRangeStart + 1;
 
                 }
                 else
