@@ -172,6 +172,15 @@ namespace and_eduplayer.httpops
         }
 
         /// <summary>
+        /// Escape a value for use inside a JSON string literal
+        /// </summary>
+        private static string escapeJsonText(object value)
+        {
+            string quoted = Newtonsoft.Json.JsonConvert.ToString(value == null ? "" : value.ToString());
+            return quoted.Substring(1, quoted.Length - 2);
+        }
+
+        /// <summary>
         /// Performing action and return
         /// </summary>
         public StorageAPIResult performURIProcessing()
@@ -213,8 +222,8 @@ namespace and_eduplayer.httpops
                         );
                     if (datas.Count > 0)
                     {
-                        // JSON is built by string concatenation with no escaping; a quote in a
-                        // description or date ends up raw in the output.
+                        // JSON is built by string concatenation; type, description and date are
+                        // escaped before they go into the output.
                         var strX = "[";
                         foreach (var item in datas)
                         {
@@ -224,9 +233,9 @@ namespace and_eduplayer.httpops
                             strX = strX + "{";
                             strX = strX + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + item.id + "\",";
                             strX = strX + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + ordinalX + ",";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + item.data_type + "\",";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + item.description + "\",";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + item.date_marker + "\"";
+                            strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(item.data_type) + "\",";
+                            strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(item.description) + "\",";
+                            strX = strX + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + escapeJsonText(item.date_marker) + "\"";
                             strX = strX + "},";
                         }
                         // Drops the trailing comma left after the last object.
@@ -377,8 +386,8 @@ namespace and_eduplayer.httpops
                         strX = strX + "{";
                         strX = strX + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
                         strX = strX + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + ordinalX + ",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + type + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + info + "\",";
+                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
+                        strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
                         strX = strX + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
                         strX = strX + "}";
                         strX = strX + "]";
@@ -454,15 +463,15 @@ namespace and_eduplayer.httpops
                         zipStream.PutNextEntry(newEntry);
 
                         // An empty text value counts as binary, so the raw stream is read; for a
-                        // non-binary post with empty core_data coreDataRaw is null and the read
-                        // throws.
+                        // non-binary post with empty core_data coreDataRaw is null and nothing
+                        // is written.
                         if (coreData != "")
                         {
                             //utf8 data
                             var dataByte = Encoding.UTF8.GetBytes(coreData);
                             zipStream.Write(dataByte, 0, dataByte.Length);
                         }
-                        else
+                        else if (coreDataRaw != null)
                         {
                             int byteCounter = 0;
                             byte[] buffer = new byte[HelperZone.HelperStreamByte.BUFFER_SIZE_OPERATION];
@@ -502,8 +511,8 @@ namespace and_eduplayer.httpops
                         strX = strX + "{";
                         strX = strX + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
                         strX = strX + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + ordinalX + ",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + type + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + info + "\",";
+                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
+                        strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
                         strX = strX + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
                         strX = strX + "}";
                         strX = strX + "]";
