@@ -186,12 +186,14 @@ namespace and_eduplayer.httpops
                             // translation containing a double quote or backslash would make the
                             // reply invalid JSON.
                             resSTR = @"{""status"":""error"",""message"":""" + (mainActivity as MainActivity).translateLang("market.connect_no_wifi") + @"""}";
+                            (mainActivity as MainActivity).getConfigData().edumarketConfig.getDratalinConnectionLock(false);
+                            HelperGeneral.log("jalratra adapter EXIT3 LOCK");
+                            return resSTR;
                         }
                     }
 
-                    // When permission is refused, the error reply set above is not returned here.
-                    // Control falls through, releases the lock, and the route handler below still
-                    // runs and overwrites resSTR.
+                    // When permission is refused, the error reply set above has already been
+                    // returned after the lock was released.
                     if (processPermission == true)
                     {
                         //dratalin adapater is a part of web evaluation, so that's why i used V1 .
