@@ -1863,8 +1863,8 @@ namespace and_eduplayer.httpops
 
                                 zipFile = new ZipFile(HelperAndroid.getObbFileObject(mainActivity).AbsolutePath);
 
-                                // The OBB zip is kept in zipFile, so the catch paths further down
-                                // can close it.
+                                // The OBB zip is kept in zipFile, so it can be closed once the
+                                // version check is done.
                                 zipFile.Password = HelperAndroid.DEPLOY_OBB_PASSWORD;
 
                                 fakeRest = HelperWebPattern.PATTERN_BASE_CONTENT_COMPONENT_WIDGETS + "/" + widgetID + "/" + HelperContent.WIDGET_MANIFEST_NAME;
@@ -1927,6 +1927,11 @@ namespace and_eduplayer.httpops
 								}
 
 
+							}
+
+							if (zipFile != null)
+							{
+								zipFile.Close();
 							}
 
 							// The download job is queued and the request then fails with a 500, so
@@ -2076,6 +2081,11 @@ namespace and_eduplayer.httpops
 
                             }
 
+                            if (zipFile != null)
+                            {
+                                zipFile.Close();
+                            }
+
                             // The media type of the queued job follows the folder the path starts
                             // with, and the version passed is always 0.
                             if (needAVfetch)
@@ -2130,6 +2140,8 @@ namespace and_eduplayer.httpops
 
                             if (widgetTarget.Exists())
                             {
+
+                                needAVfetchFromExternalDisk = false;
 
                                 HelperGeneral.log("fetch widget data NON OBB :" + fakeRest);
 
