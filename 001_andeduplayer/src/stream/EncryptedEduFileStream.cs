@@ -69,19 +69,19 @@ namespace and_eduplayer.stream
         {
             _position = _position + count;
             //reading 
-            byte[] buffer = new byte[array.Length];
-            var countreads = base.Read(buffer, offset, count);
+            byte[] buffer = new byte[count];
+            var countreads = base.Read(buffer, 0, count);
             if (countreads == array.Length)
             {
                 byte[] blockres = new byte[countreads];
                 ScrambleByteRightDec(buffer, getCryptPasswordByte(), ref blockres);
                 //copy result to output array
-                Array.Copy(blockres, 0, array, 0, countreads);
+                Array.Copy(blockres, 0, array, offset, countreads);
             }
             else
             {
                 //last block does not need to decrypt
-                Array.Copy(buffer, 0, array, 0, countreads);
+                Array.Copy(buffer, 0, array, offset, countreads);
             }
             return countreads;
         }
@@ -122,9 +122,9 @@ namespace and_eduplayer.stream
             }
             else
             {
-                _position += (count-offset);
-                dataread = new byte[count - offset];
-                Array.Copy(array, offset, dataread, 0, count - offset);
+                _position += count;
+                dataread = new byte[count];
+                Array.Copy(array, offset, dataread, 0, count);
             }
 
             if (dopassenc)
