@@ -166,9 +166,9 @@ namespace HelperZone
             json[JSON_LIST_CONTENT_DELETABLE] = flagDeletable;
             json[JSON_LIST_CONTENT_PLAYER_SCALE] = playerWebviewScale;
 
-            String srcCoverImage = json[JSON_KEY_COVER_IMAGE].Value<String>();
+            String srcCoverImage = json[JSON_KEY_COVER_IMAGE]?.Value<String>();
             // An empty cover path is left as is rather than being turned into a bare player URL.
-            if (srcCoverImage != "")
+            if (!String.IsNullOrEmpty(srcCoverImage))
             {
                 int startIndexLocalPath = srcCoverImage.IndexOf("data/");
                 if (startIndexLocalPath >= 1)
