@@ -376,9 +376,9 @@ namespace HelperZone
         }
         public String toJSONText()
         {
-            // The fragment is a single object, not an array, so it describes one item. Text values
+            // The fragment is an array holding a single object, so it describes one item. Text values
             // are escaped and numbers are written bare.
-            return @"""item_details"":{""id"":" + JsonConvert.ToString(_id) + @",""price"":" + _price.ToString() + @",""quantity"":" + _quantity.ToString() + @",""name"":" + JsonConvert.ToString(_item_name) + @",""brand"":" + JsonConvert.ToString(_brand) + @",""category"":" + JsonConvert.ToString(_category) + @",""merchant_name"":" + JsonConvert.ToString(_merchant_name) + "}";
+            return @"""item_details"":[{""id"":" + JsonConvert.ToString(_id) + @",""price"":" + _price.ToString() + @",""quantity"":" + _quantity.ToString() + @",""name"":" + JsonConvert.ToString(_item_name) + @",""brand"":" + JsonConvert.ToString(_brand) + @",""category"":" + JsonConvert.ToString(_category) + @",""merchant_name"":" + JsonConvert.ToString(_merchant_name) + "}]";
         }
     }
     public class midtransCustomerDetail
