@@ -454,9 +454,12 @@ namespace and_eduplayer
                     }
                     else if (requestRangeEnd >= 0 && requestRangeStart < 0)
                     {
+                        // bytes=-N asks for the last N bytes
+                        requestRangeStart = Math.Max(0, dataSizeCryptedReal - requestRangeEnd);
+                        requestRangeEnd = dataSizeCryptedReal - 1;
                         context.Response.AddHeader("Accept-Ranges", "bytes");
-                        context.Response.AddHeader("Content-Range", "bytes 0-" + requestRangeEnd + "/" + dataSizeCryptedReal);
-                        context.Response.ContentLength64 = (dataSizeCryptedReal - requestRangeEnd);
+                        context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + requestRangeEnd + "/" + dataSizeCryptedReal);
+                        context.Response.ContentLength64 = (requestRangeEnd - requestRangeStart + 1);
                     }
                     else {
 
