@@ -127,8 +127,14 @@ namespace Dratalin.Tests
 			Assert.True((bool)item["binary"]);
 			Assert.Equal(new byte[] { 0, 1, 2, 250 }, LocalServer.send("bse-player/storagesys/getitem", null, new FormUrlEncodedContent(new Dictionary<string, string> { { "uid", (string)item["uid"] } })).Content.ReadAsByteArrayAsync().Result);
 
+			// a text item saved again with quotes in its info and empty text
+			string resaved = LocalServer.text("bse-player/storagesys/saveitem", null, new Dictionary<string, string> { { "component_id", "quiz" }, { "is_binary", "false" }, { "type", "answer" }, { "info", "try \"2\"" }, { "update_uid", uid }, { "core_data", "" } });
+			Assert.Equal("try \"2\"", (string)JArray.Parse(resaved)[0]["info"]);
+			Assert.Equal("", LocalServer.text("bse-player/storagesys/getitem", null, new Dictionary<string, string> { { "uid", uid } }));
+
 			JArray list = JArray.Parse(LocalServer.text("bse-player/storagesys/getlist", null, new Dictionary<string, string> { { "component_id", "quiz" }, { "filter", "" } }));
 			Assert.Equal(new[] { "answer", "drawing" }, list.Select(i => (string)i["type"]).OrderBy(t => t));
+			Assert.Equal(new[] { "sketch", "try \"2\"" }, list.Select(i => (string)i["info"]).OrderBy(t => t));
 
 			Assert.Equal("OK", LocalServer.text("bse-player/storagesys/delitem", null, new Dictionary<string, string> { { "uid", uid } }));
 			Assert.Single(JArray.Parse(LocalServer.text("bse-player/storagesys/getlist", null, new Dictionary<string, string> { { "component_id", "quiz" }, { "filter", "" } })));
