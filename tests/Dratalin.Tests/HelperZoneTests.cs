@@ -253,6 +253,8 @@ namespace Dratalin.Tests
 			HelperContent.modifyContentManifest("{\"screenshot\":\"\"}", false, true, 1f, out bool nav, out Dictionary<string, string> chapters);
 			Assert.False(nav);
 			Assert.Empty(chapters);
+			// a manifest with no cover key is returned without one
+			Assert.False(JObject.Parse(HelperContent.modifyContentManifest("{\"packageid\":\"p3\"}", false, true, 1f, out nav, out chapters)).ContainsKey("screenshot"));
 			Assert.Equal("p2", HelperContent.getContentManifestFromJSON("[{\"packageid\":\"p2\",\"version\":3}]")[0].packageid);
 		}
 	}
