@@ -259,7 +259,7 @@ namespace and_eduplayer
             else
             {
                 context.Response.ContentType = mimeType;
-                context.Response.StatusCode = (int)HttpStatusCode.PartialContent;
+                context.Response.StatusCode = HelperZone.HelperHTTP.HTTP_CODE_PARTIAL_CONTENT;
                 if (requestRangeEnd < 0 && requestRangeStart >= 0)
                 {
 
