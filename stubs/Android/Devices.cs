@@ -2,8 +2,8 @@
 // Android.Net.Wifi, Android.Net.Nsd, Android.Bluetooth, Android.Bluetooth.LE - plus the namespaces the
 // app names only in using lines. The host machine's network counts as the device's Wi-Fi.
 // Settings (environment variables, read at each use):
-//   DRATALIN_NSD_SERVICES  the services NSD discovery finds, "name=host:port;name2=host2:port2" (found
-//                          resolved: Host and Port set); unset: discovery finds nothing.
+//   DRATALIN_NSD_SERVICES  the service names NSD discovery finds, "name;name2" (e.g. "127-0-0-1", a found
+//                          service has its name and type only); unset: discovery finds nothing.
 //   DRATALIN_BLE_DEVICE    the device ID of the one Bluetooth LE lab device in range (default LAB01; "none":
 //                          no device). It advertises "zd-" + the base-3 hash of its ID's ASCII bytes (the name
 //                          ControllerBlue looks for), holds the serial service 0000dfb0-... with characteristic
