@@ -206,7 +206,7 @@ namespace and_eduplayer
                     }
 
 
-                } while ((bytesRead > 0) && (bytesRead > 0));
+                } while (bytesRead > 0);
 
 
                 response = null;

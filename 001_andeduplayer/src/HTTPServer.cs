@@ -62,12 +62,12 @@ namespace and_eduplayer
             dataSize = 0;
             ICSharpCode.SharpZipLib.Zip.ZipFile zipSource= null;
             System.IO.Stream zipStream = null;
-            string orgTadZipPath = "";
+            string cacheFileName = "";
             
             HelperZone.HelperGeneral.log("On http request system static server thread : " + URL);
 
             httpops.HTTPRequestHandler ops = new httpops.HTTPRequestHandler(URL, ref mainActivity);
-            ops.performOperation(out status_code, out mimeType, out data,out dataSize, out zipSource, out zipStream, out orgTadZipPath,null , null);
+            ops.performOperation(out status_code, out mimeType, out data,out dataSize, out zipSource, out zipStream, out cacheFileName,null , null);
 
 
 		}

@@ -145,10 +145,10 @@ namespace and_eduplayer
                 Int64 dataSize;
                 ICSharpCode.SharpZipLib.Zip.ZipFile zipSource = null;
                 Stream zipStream = null;
-                string orgTadZipPath = "";
+                string cacheFileName = "";
 
                 httpops.HTTPRequestHandler ops = new httpops.HTTPRequestHandler(URI, ref mainActivity);
-                ops.performOperation(out status_code, out mimeType, out data, out dataSize, out zipSource, out zipStream, out orgTadZipPath, null, null);
+                ops.performOperation(out status_code, out mimeType, out data, out dataSize, out zipSource, out zipStream, out cacheFileName, null, null);
 
 
               
@@ -163,7 +163,7 @@ namespace and_eduplayer
                     byte[] arrB = System.Text.Encoding.UTF8.GetBytes(strHtml);
 
 
-                    context.Response.ContentType = "text/html";
+                    context.Response.ContentType = HelperZone.HelperHTTP.MIME_HTML;
                     context.Response.ContentLength64 = strHtml.Length;
                     context.Response.StatusCode = status_code;
                     context.Response.OutputStream.Write(arrB, 0, arrB.Length);
@@ -405,7 +405,7 @@ namespace and_eduplayer
 
 
 
-                    } while ((bytesRead > 0) && (bytesRead > 0));
+                    } while (bytesRead > 0);
                 }//direct stream write
                     context.Response.OutputStream.Flush();
                     HelperZone.HelperGeneral.log("write final data with header response done");

@@ -217,7 +217,7 @@ namespace and_eduplayer
                 ZipFile refZip = null;
                 System.IO.Stream refDisposalStream = null;
 
-                string filename_ops_1 = "";
+                string cacheFileName = "";
 
                 HTTPRequestHandler handler = new HTTPRequestHandler(uriS, ref mainActivity);
 
@@ -234,7 +234,7 @@ namespace and_eduplayer
                         out dataSize_final, 
                         out refZip, 
                         out refDisposalStream, 
-                        out filename_ops_1,
+                        out cacheFileName,
                         context.Request,
                         postData);
                     if (data_final == null)
@@ -251,19 +251,19 @@ namespace and_eduplayer
                     dataSize_final = data_final.Length;
                     refZip = null;
                     refDisposalStream = null;
-                    filename_ops_1 = "";
+                    cacheFileName = "";
                 }
 
                 if (status_final != HelperHTTP.HTTP_CODE_BAD_REQUEST)
                 {
-                    SendFinalData(uriS, context, status_final, mime_final, data_final, dataSize_final, rangeStart, rangeEnd, refZip, refDisposalStream, filename_ops_1);
+                    SendFinalData(uriS, context, status_final, mime_final, data_final, dataSize_final, rangeStart, rangeEnd, refZip, refDisposalStream, cacheFileName);
                 }
                 else {
                     string reasonStr = status_final + " " + ((HttpStatusCode)status_final).ToString();
                     string body = @"<html><body><h1>My bro, "+ reasonStr + @"</h1></body></html>";
                     byte[] buffer = Encoding.UTF8.GetBytes(body);
 
-                    context.Response.ContentType = "text/html";
+                    context.Response.ContentType = HelperHTTP.MIME_HTML;
                     context.Response.ContentLength64 = body.Length;
                     context.Response.StatusCode = status_final;
                     context.Response.OutputStream.Write(buffer, 0, buffer.Length);
@@ -394,7 +394,7 @@ namespace and_eduplayer
             long requestRangeEnd,
             ZipFile refZip,
             System.IO.Stream refDisposalStream, 
-            string filename_ops_1)
+            string cacheFileName)
         {
 
             
@@ -406,7 +406,7 @@ namespace and_eduplayer
             {
 
 
-                Int64 dataSizeCryptedReal = 0;
+                Int64 realDataSize = 0;
 
                 int dataSizeEncrypted = 0;
                 byte[] infoDataSizeEncrypted = new byte[HelperZone.HelperStreamByte.AV_DIGITS_INFO];
@@ -418,19 +418,19 @@ namespace and_eduplayer
 
                 int readHeader = data.Read(encryptedAll, 0, encryptedAll.Length);
 
-                byte[] cryptedHeader;
+                byte[] decryptedHeader;
                 using (MemoryStream cryptedSource = new MemoryStream(encryptedAll))
                 {
 
-                    using (System.IO.MemoryStream cryptedHeaderStream = (System.IO.MemoryStream)HelperCrypto.cryptSystemData(false, (System.IO.Stream)cryptedSource, HelperCrypto.hashSHA1(HelperZone.HelperStreamByte.AV_DATA_ENCRYPTED_SALT + filename_ops_1)))
+                    using (System.IO.MemoryStream decryptedHeaderStream = HelperCrypto.cryptSystemData(false, cryptedSource, HelperCrypto.hashSHA1(HelperZone.HelperStreamByte.AV_DATA_ENCRYPTED_SALT + cacheFileName)))
                     {
-                        cryptedHeader = new byte[cryptedHeaderStream.Length];
-                        cryptedHeaderStream.Read(cryptedHeader, 0, cryptedHeader.Length);
+                        decryptedHeader = new byte[decryptedHeaderStream.Length];
+                        decryptedHeaderStream.Read(decryptedHeader, 0, decryptedHeader.Length);
                     }
                 }
 
-                int dataHeaderSize = cryptedHeader.Length;
-                dataSizeCryptedReal = dataSize - HelperZone.HelperStreamByte.AV_DIGITS_INFO - dataSizeEncrypted + cryptedHeader.Length;
+                int dataHeaderSize = decryptedHeader.Length;
+                realDataSize = dataSize - HelperZone.HelperStreamByte.AV_DIGITS_INFO - dataSizeEncrypted + decryptedHeader.Length;
 
 
                 HelperZone.HelperGeneral.log("request AV encryptedByteSize:" + dataSizeEncrypted);
@@ -439,7 +439,7 @@ namespace and_eduplayer
                 if (requestRangeEnd < 0 && requestRangeStart < 0)
                 {
                     context.Response.ContentType = mimeType;
-                    context.Response.ContentLength64 = dataSizeCryptedReal;
+                    context.Response.ContentLength64 = realDataSize;
                     context.Response.StatusCode = Code;
                 }
                 else {
@@ -449,30 +449,30 @@ namespace and_eduplayer
                     if (requestRangeEnd < 0 && requestRangeStart >= 0)
                     {
                         context.Response.AddHeader("Accept-Ranges", "bytes");
-                        context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + (dataSizeCryptedReal - 1) + "/" + dataSizeCryptedReal);
-                        context.Response.ContentLength64 = (dataSizeCryptedReal - requestRangeStart);
+                        context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + (realDataSize - 1) + "/" + realDataSize);
+                        context.Response.ContentLength64 = (realDataSize - requestRangeStart);
                     }
                     else if (requestRangeEnd >= 0 && requestRangeStart < 0)
                     {
                         // bytes=-N asks for the last N bytes
-                        requestRangeStart = Math.Max(0, dataSizeCryptedReal - requestRangeEnd);
-                        requestRangeEnd = dataSizeCryptedReal - 1;
+                        requestRangeStart = Math.Max(0, realDataSize - requestRangeEnd);
+                        requestRangeEnd = realDataSize - 1;
                         context.Response.AddHeader("Accept-Ranges", "bytes");
-                        context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + requestRangeEnd + "/" + dataSizeCryptedReal);
+                        context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + requestRangeEnd + "/" + realDataSize);
                         context.Response.ContentLength64 = (requestRangeEnd - requestRangeStart + 1);
                     }
                     else {
 
                         context.Response.AddHeader("Accept-Ranges", "bytes");
-                        context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + requestRangeEnd + "/" + dataSizeCryptedReal);
+                        context.Response.AddHeader("Content-Range", "bytes " + requestRangeStart + "-" + requestRangeEnd + "/" + realDataSize);
                         context.Response.ContentLength64 = (requestRangeEnd - requestRangeStart + 1);
                     }
                 }
 
-                HelperZone.HelperGeneral.log("AV response stream for uri : " + URI + " has length : " + context.Response.ContentLength64 + " with range : " + requestRangeStart + "-" + requestRangeEnd + " --- mime type : " + context.Response.ContentType+ " ==> riil size : "+ dataSizeCryptedReal);
+                HelperZone.HelperGeneral.log("AV response stream for uri : " + URI + " has length : " + context.Response.ContentLength64 + " with range : " + requestRangeStart + "-" + requestRangeEnd + " --- mime type : " + context.Response.ContentType+ " ==> riil size : "+ realDataSize);
 
                 // data read cached
-                System.IO.Stream dataHeader = new System.IO.MemoryStream(cryptedHeader);
+                System.IO.Stream dataHeader = new System.IO.MemoryStream(decryptedHeader);
                
                     
                 try
@@ -501,12 +501,12 @@ namespace and_eduplayer
                         {
                             if (data.CanSeek)
                             {
-                                HelperZone.HelperGeneral.log("AV seek stream data to the position : " + requestRangeStart + " /// " + (dataSizeEncrypted + HelperZone.HelperStreamByte.AV_DIGITS_INFO+ dataHeaderSize - cryptedHeader.Length + (requestRangeStart - dataHeaderSize)));
-                                data.Seek(dataSizeEncrypted + HelperZone.HelperStreamByte.AV_DIGITS_INFO+ dataHeaderSize - cryptedHeader.Length+ (requestRangeStart - dataHeaderSize), SeekOrigin.Begin);
+                                HelperZone.HelperGeneral.log("AV seek stream data to the position : " + requestRangeStart + " /// " + (dataSizeEncrypted + HelperZone.HelperStreamByte.AV_DIGITS_INFO+ dataHeaderSize - decryptedHeader.Length + (requestRangeStart - dataHeaderSize)));
+                                data.Seek(dataSizeEncrypted + HelperZone.HelperStreamByte.AV_DIGITS_INFO+ dataHeaderSize - decryptedHeader.Length+ (requestRangeStart - dataHeaderSize), SeekOrigin.Begin);
                             }
                             else
                             {
-                                long moved = HelperZone.HelperStreamByte.moveStreamPositionData(ref data, dataSizeEncrypted + HelperZone.HelperStreamByte.AV_DIGITS_INFO + dataHeaderSize - cryptedHeader.Length + (requestRangeStart - dataHeaderSize));
+                                long moved = HelperZone.HelperStreamByte.moveStreamPositionData(ref data, dataSizeEncrypted + HelperZone.HelperStreamByte.AV_DIGITS_INFO + dataHeaderSize - decryptedHeader.Length + (requestRangeStart - dataHeaderSize));
                                 HelperZone.HelperGeneral.log("AV moving stream data to the position : " + requestRangeStart + " -->" + moved);
                             }
                         }
@@ -561,7 +561,7 @@ namespace and_eduplayer
                                 HelperZone.HelperGeneral.log("AV chuncked read from encrypted header");
                                 if (requestRangeEnd >= 0)
                                 {
-                                    int dataHeaderLength = (int) dataHeaderSize - 1;
+                                    int dataHeaderLength = dataHeaderSize - 1;
                                     if (requestRangeEnd < dataHeaderLength) {
                                         dataHeaderLength = System.Convert.ToInt32(requestRangeEnd);
                                         chunckSizeForThisRead = dataHeaderLength;
@@ -699,7 +699,7 @@ namespace and_eduplayer
 
                             }
 
-                        } while (realNumberBytes > 0 && realNumberBytes > 0);
+                        } while (realNumberBytes > 0);
 
 
                     }
@@ -908,7 +908,7 @@ namespace and_eduplayer
 
                         }
 
-                    } while (realNumberBytes > 0 && realNumberBytes > 0);
+                    } while (realNumberBytes > 0);
                 }
                     
 

@@ -294,7 +294,7 @@ namespace and_eduplayer
 			activity.RunOnUiThread(() => {
 				Intent intent = new Intent(Intent.ActionCreateDocument);
 				intent.AddCategory(Intent.CategoryOpenable);
-				intent.SetType("image/jpeg");
+				intent.SetType(HelperHTTP.MIME_JPEG);
 				intent.PutExtra(Intent.ExtraTitle, fileName);
 				activity.StartActivityForResult(intent, REQUEST_SAVE_IMAGE_TO_STORAGE);
 			});

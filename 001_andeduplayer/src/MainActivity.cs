@@ -182,7 +182,7 @@ namespace and_eduplayer
         /// </summary>
         private async void execAccountRecheck()
         {
-            EduHTTPClient theSocket = new EduHTTPClient(HelperWebEduPattern.ONLINE_JALRATRA_SERVER_ACC_RECHECK_PATTERN_ADAPTER(), HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET);
+            EduHTTPClient httpClient = new EduHTTPClient(HelperWebEduPattern.ONLINE_JALRATRA_SERVER_ACC_RECHECK_PATTERN_ADAPTER(), HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET);
             HelperAndroid.NonSecureProtocolSystem nsec = null;
             // In non-secure mode the request carries extra parameters from nsec, and the reply
             // header and body are checked and decrypted through the same nsec instance.
@@ -193,7 +193,7 @@ namespace and_eduplayer
                 // touching any account data.
                 if (nsec.initError)
                 {
-                    theSocket.Dispose();
+                    httpClient.Dispose();
                     this.is_retesting_account = false;
                     this.had_success_retest_account = false;
                     return;
@@ -224,12 +224,12 @@ namespace and_eduplayer
             string outputstr = "";
             try
             {
-                HttpStatusCode responsecode = await theSocket.postAsync(content);
+                HttpStatusCode responsecode = await httpClient.postAsync(content);
 
                 //=== check security
                 if (responsecode != HttpStatusCode.OK)
                 {
-                    theSocket.Dispose();
+                    httpClient.Dispose();
                     HelperGeneral.log("Protocol error - " + responsecode.ToString());
                     this.is_retesting_account = false;
                     this.had_success_retest_account = false;
@@ -238,11 +238,11 @@ namespace and_eduplayer
 
                 if (!HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
                 {
-                    string reply_header = theSocket.getSpecificHeaderFieldValue(HelperGeneral.DRATALIN_NON_HTTPS_REPLY_HEADER_KEY);
+                    string reply_header = httpClient.getSpecificHeaderFieldValue(HelperGeneral.DRATALIN_NON_HTTPS_REPLY_HEADER_KEY);
                     // A reply header that fails validation is dropped before the body is read.
                     if (!nsec.validateReplyHeaderData(reply_header))
                     {
-                        theSocket.Dispose();
+                        httpClient.Dispose();
                         HelperGeneral.log("Non secure protocol error: init system");
                         this.is_retesting_account = false;
                         this.had_success_retest_account = false;
@@ -250,7 +250,7 @@ namespace and_eduplayer
                     }
                 }
 
-                outputstr = await theSocket.ReadAsStringAsync();
+                outputstr = await httpClient.ReadAsStringAsync();
                 if (!HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
                 {
                     outputstr = nsec.decryptReplyData(outputstr);
@@ -276,7 +276,7 @@ namespace and_eduplayer
                 }
             }
 
-            theSocket.Dispose();
+            httpClient.Dispose();
 
             // The reply must begin with exactly {"status":"ok" at position 0. Leading whitespace
             // or a different key order counts as not ok and removes the account locally.
@@ -405,13 +405,13 @@ namespace and_eduplayer
                 }
                 else if(dataID == HelperCommProtocol.MESSAGE_BUS_DATA_ADAPT_RESOURCE_THREAD)
                 {
-                    var item = ((object[])evnt.Data)[1] as string;
+                    var contentId = ((object[])evnt.Data)[1] as string;
                     // int.Parse throws on a non-number. The outer catch logs it and drops the
                     // message.
-                    var threadID = int.Parse(((object[])evnt.Data)[2] as string);
+                    var pageID = int.Parse(((object[])evnt.Data)[2] as string);
                     if (resFetcherIsBound)
                     {
-                        resFetcherBinder.GetResourceFetcherService().changeSystemParameter(item, threadID);
+                        resFetcherBinder.GetResourceFetcherService().changeSystemParameter(contentId, pageID);
                     }
                 }
                 else if (dataID == HelperCommProtocol.MESSAGE_BUS_DATA_SEND_RESOURCE_DOWNLOAD_JOB)
@@ -437,8 +437,7 @@ namespace and_eduplayer
                 }
                 else if (dataID == HelperCommProtocol.MESSAGE_BUS_DATA_SEND_LAST_EDU_URL)
                 {
-                    var eduURL = ((object[])evnt.Data)[1] as string;
-                    config_base.edumarketConfig.lastEduURL = eduURL;
+                    config_base.edumarketConfig.lastEduURL = ((object[])evnt.Data)[1] as string;
                 }
                 else if(dataID == HelperCommProtocol.MESSAGE_BUS_DATA_RETRY_DOWNLOAD_FROM_MARKET)
                 {
@@ -472,8 +471,7 @@ namespace and_eduplayer
                     config_base.edumarketConfig.accountAttrName = accountName;
                 } else if (dataID == HelperCommProtocol.MESSAGE_BUS_DATA_SEND_RANDOM_ROOT_DATA)
                 {
-                    var data = ((object[])evnt.Data)[1] as string;
-                    REF_WEBSERVER_RANDOM_ROOT = data;
+                    REF_WEBSERVER_RANDOM_ROOT = ((object[])evnt.Data)[1] as string;
                 } else if (dataID == HelperCommProtocol.MESSAGE_BUS_DATA_RELOAD_STATE)
                 {
                     string item = "javascript:" + HelperCommProtocol.JS_SCRIPT_RELOAD_SYSTEM_SMOOTH + "()";
@@ -779,26 +777,26 @@ namespace and_eduplayer
             
             HelperAndroid.HTTPSecuritySystem.genPrivateKeyBsePlayer();
 
-            ISharedPreferences detectInit = GetSharedPreferences(HelperContent.DRATALIN_AUTHOR_CODE, FileCreationMode.Private);
-            this.initLang = detectInit.GetString(HelperLangpack.LANGUAGE_CODE_ID, "");
+            ISharedPreferences prefs = GetSharedPreferences(HelperContent.DRATALIN_AUTHOR_CODE, FileCreationMode.Private);
+            this.initLang = prefs.GetString(HelperLangpack.LANGUAGE_CODE_ID, "");
             
 
-            this.localServerTargetIP = detectInit.GetString(HelperGeneral.BASE_CONFIG_SECTION_LOCAL_SERVER_IP_ADDRESS, "");
+            this.localServerTargetIP = prefs.GetString(HelperGeneral.BASE_CONFIG_SECTION_LOCAL_SERVER_IP_ADDRESS, "");
             // An empty saved IP leaves the default server addresses in place.
             setLocalServerTargetIP(this.localServerTargetIP);
 
             
-            ISharedPreferencesEditor container = detectInit.Edit();
+            ISharedPreferencesEditor editor = prefs.Edit();
             // First launch has no stored language, so the default is written and used.
             if (this.initLang == "")
             {
-                container.PutString(HelperLangpack.LANGUAGE_CODE_ID, HelperLangpack.LANGUAGE_DEFAULT);
+                editor.PutString(HelperLangpack.LANGUAGE_CODE_ID, HelperLangpack.LANGUAGE_DEFAULT);
                 this.initLang = HelperLangpack.LANGUAGE_DEFAULT;
             }
             // The alive marker and the language are committed together in one write.
-            container.PutString(HelperAndroid.MAIN_ACTIVITY_LIVE_STATUS, HelperAndroid.MAIN_ACTIVITY_ALIVE);
+            editor.PutString(HelperAndroid.MAIN_ACTIVITY_LIVE_STATUS, HelperAndroid.MAIN_ACTIVITY_ALIVE);
 
-            container.Commit();
+            editor.Commit();
 
             
             // Language codes are checked in upper case. An unknown stored code falls back to the
@@ -811,11 +809,11 @@ namespace and_eduplayer
             //======== setup engine locator ====
             if (HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
             {
-                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE + "lang=" + this.initLang + "&curut=" + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
+                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE + "lang=" + this.initLang + HelperWebPattern.WEBSERVER_PLAYER_PARAM + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
             }
             else
             {
-                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE_LOCAL + "lang=" + this.initLang + "&curut=" + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
+                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE_LOCAL + "lang=" + this.initLang + HelperWebPattern.WEBSERVER_PLAYER_PARAM + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
             }
             
             HelperWebPattern.PATTERN_COMBINED_ENGINE_SECURITY = ENGINE_WEBSERVER_RANDOM_ROOT;
@@ -1337,8 +1335,8 @@ namespace and_eduplayer
                     // The langpack file is picked by config_base.langUsed, not by initLang.
                     using (Stream fileread = Android.App.Application.Context.Assets.Open("langpack/"+ HelperLangpack.getLangFilename(config_base.langUsed)))
                     {
-                        byte[] oldData = HelperStreamByte.convertStreamToByte(fileread);
-                        data_lang_pack = Encoding.UTF8.GetString(oldData);
+                        byte[] langBytes = HelperStreamByte.convertStreamToByte(fileread);
+                        data_lang_pack = Encoding.UTF8.GetString(langBytes);
                     }
 
                     langPack = HelperLangpack.getLangPack(HelperLangpack.GetLanguageDataStructure(data_lang_pack), true, true, false, false, true, true);
@@ -1526,14 +1524,14 @@ namespace and_eduplayer
                                                 string oldStatus = HelperHTTP.decodeHTTPRequest(baseData["status"].Value<string>());//=== using deobfuscation for backward compatilbity to new version server
                                                 // A status matching neither known value saves the
                                                 // transaction with an empty state code.
-                                                string PURCHASE_STATE_CODE = "";
+                                                string purchaseStateCode = "";
                                                 if (oldStatus == EduMarketAndroidBillingHandlerV2.DRATALIN_GOOGLE_PURCHASE_VOUCHER_BUY_ONLY.ToString())
                                                 {
-                                                    PURCHASE_STATE_CODE = VoucherPurchaseConnector.STATUS_UNCONFIRMED_NEED_CONSUME_BEFORE_SYNC;
+                                                    purchaseStateCode = VoucherPurchaseConnector.STATUS_UNCONFIRMED_NEED_CONSUME_BEFORE_SYNC;
                                                 }
                                                 else if (oldStatus == EduMarketAndroidBillingHandlerV2.DRATALIN_GOOGLE_PURCHASE_VOUCHER_BUY_AND_CONSUMED.ToString())
                                                 {
-                                                    PURCHASE_STATE_CODE = VoucherPurchaseConnector.STATUS_UNCONFIRMED_NEED_SYNC;
+                                                    purchaseStateCode = VoucherPurchaseConnector.STATUS_UNCONFIRMED_NEED_SYNC;
                                                 }
 
                                                 if (!bossDB.voucherSavePendingTransaction(this.voucherManager.getAccountBoundVoucherPendingData(),
@@ -1544,7 +1542,7 @@ namespace and_eduplayer
                                                     baseData["realPrice"].Value<string>(),
                                                     VoucherPurchaseConnector.PAYMENT_GOOGLE_PLAY, 
                                                     HelperHTTP.decodeHTTPRequest(baseData["purchaseDataJSON"].Value<string>()),
-                                                    PURCHASE_STATE_CODE, 
+                                                    purchaseStateCode, 
                                                     HelperHTTP.decodeHTTPRequest(baseData["purchaseToken"].Value<string>()),
                                                     HelperHTTP.decodeHTTPRequest(baseData["purchaseSignature"].Value<string>())))
                                                 {
@@ -1610,9 +1608,7 @@ namespace and_eduplayer
                 try
                 {
 
-                    string targetURL = "";
-                    
-                    targetURL = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS;
+                    string targetURL = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS;
                     HelperGeneral.log("debug webkit prepared");
                     HelperAndroid.logAndroid("debug webkit prepared");
 
@@ -1629,15 +1625,15 @@ namespace and_eduplayer
                         //=== READ CACHE REGISTRATION DATA ============
 
                         HelperGeneral.log("Non dratalin check mid : " + this.config_base.midEdu);
-                        string uns = "";
-                        string actval = "";
-                        string ativ = "";
-                        HelperAndroid.getRegistrationDataNonDratalinForAccount(this, this.config_base.edumarketConfig.accountAttrId, out uns, out actval, out ativ); ;
-                        HelperGeneral.log("Non dratalin check reg data  : un=" + uns + " ,voucher=" + (string.IsNullOrEmpty(actval) ? "" : "***") + ",activation=" + (string.IsNullOrEmpty(ativ) ? "" : "***"));
+                        string regUser = "";
+                        string regVoucher = "";
+                        string regActivation = "";
+                        HelperAndroid.getRegistrationDataNonDratalinForAccount(this, this.config_base.edumarketConfig.accountAttrId, out regUser, out regVoucher, out regActivation);
+                        HelperGeneral.log("Non dratalin check reg data  : un=" + regUser + " ,voucher=" + (string.IsNullOrEmpty(regVoucher) ? "" : "***") + ",activation=" + (string.IsNullOrEmpty(regActivation) ? "" : "***"));
 
                         //===== end of cache reg data reading
 
-                        if (uns != "" && actval != "" && ativ != "" && HelperAndroid.validateRegistrationData(HelperAndroid.HelperCrypto.getMIDForRegistrationSystem(false, HelperAndroid.HelperCrypto.hashSHA1(this.config_base.midEdu), HelperGeneral.SYSTEM_DEVICE_ANDROID_PLAYER_REGISTRATION), uns, actval, ativ))
+                        if (regUser != "" && regVoucher != "" && regActivation != "" && HelperAndroid.validateRegistrationData(HelperAndroid.HelperCrypto.getMIDForRegistrationSystem(false, HelperAndroid.HelperCrypto.hashSHA1(this.config_base.midEdu), HelperGeneral.SYSTEM_DEVICE_ANDROID_PLAYER_REGISTRATION), regUser, regVoucher, regActivation))
                         {
                             isSystemRegistered = true;
                         }
@@ -1877,28 +1873,28 @@ namespace and_eduplayer
         /// </summary>
         private void adjustEduMarketContent(string currentJobProcessed)
         {
-            Java.IO.File[] tombol = new Java.IO.File(Android.App.Application.Context.GetExternalFilesDir(null), HelperAndroid.DEPLOY_ADDITIONAL_CONTENT_PATH).ListFiles();
-            List<Java.IO.File> tombolImportant = new List<Java.IO.File>();
-            if (tombol != null)
+            Java.IO.File[] contentDirs = new Java.IO.File(Android.App.Application.Context.GetExternalFilesDir(null), HelperAndroid.DEPLOY_ADDITIONAL_CONTENT_PATH).ListFiles();
+            List<Java.IO.File> finishedDownloadDirs = new List<Java.IO.File>();
+            if (contentDirs != null)
             {
-                foreach (Java.IO.File tombolitem in tombol)
+                foreach (Java.IO.File contentDir in contentDirs)
                 {
-                    if (tombolitem.IsDirectory && tombolitem.AbsolutePath.EndsWith(HelperEduStore.EM_DOWNLOAD_POSTFIX_NEW_CONTENT))
+                    if (contentDir.IsDirectory && contentDir.AbsolutePath.EndsWith(HelperEduStore.EM_DOWNLOAD_POSTFIX_NEW_CONTENT))
                     {
                         //=== prevent current job process to be completed
-                        if (!(currentJobProcessed.Trim() != "" && tombolitem.AbsolutePath.IndexOf(currentJobProcessed) >= 0))
+                        if (!(currentJobProcessed.Trim() != "" && contentDir.AbsolutePath.IndexOf(currentJobProcessed) >= 0))
                         {
-                            HelperAndroid.logAndroid("Adjust edu content : " + currentJobProcessed+ " ==> " +tombolitem.AbsolutePath);
-                            tombolImportant.Add(tombolitem);
+                            HelperAndroid.logAndroid("Adjust edu content : " + currentJobProcessed+ " ==> " +contentDir.AbsolutePath);
+                            finishedDownloadDirs.Add(contentDir);
                         }
                     }
                 }
 
-                foreach (Java.IO.File tombolitem in tombolImportant)
+                foreach (Java.IO.File contentDir in finishedDownloadDirs)
                 {
-                    if (tombolitem.IsDirectory && tombolitem.AbsolutePath.EndsWith(HelperEduStore.EM_DOWNLOAD_POSTFIX_NEW_CONTENT))
+                    if (contentDir.IsDirectory && contentDir.AbsolutePath.EndsWith(HelperEduStore.EM_DOWNLOAD_POSTFIX_NEW_CONTENT))
                     {
-                        string fullvisited = tombolitem.Name;
+                        string fullvisited = contentDir.Name;
                         string subvisited = fullvisited.Substring(0, fullvisited.Length - HelperEduStore.EM_DOWNLOAD_POSTFIX_NEW_CONTENT.Length);
                         Java.IO.File itemtarget = new Java.IO.File(Android.App.Application.Context.GetExternalFilesDir(null), HelperAndroid.DEPLOY_ADDITIONAL_CONTENT_PATH + "/" + subvisited);
                         try
@@ -1909,7 +1905,7 @@ namespace and_eduplayer
                                // Otherwise both folders stay.
                                if( HelperAndroid.deleteFolderRecursive(itemtarget, false))
                                 {
-                                    tombolitem.RenameTo(itemtarget);
+                                    contentDir.RenameTo(itemtarget);
                                 }              
                             }
                         }
@@ -1966,9 +1962,9 @@ namespace and_eduplayer
                 HelperGeneral.log("Opening config file : " + config_base.configFile);
                 try
                 {
-                    MemoryStream memoryEngine = HelperAndroid.HelperCrypto.cryptSystemData(false, fread, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-                    XElement xdoc = XElement.Load(memoryEngine);
-                    memoryEngine.Close();
+                    MemoryStream decryptedConfig = HelperAndroid.HelperCrypto.cryptSystemData(false, fread, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+                    XElement xdoc = XElement.Load(decryptedConfig);
+                    decryptedConfig.Close();
                     // A file that fails validation throws to preStartSystem. fread is still closed
                     // by the finally.
                     if (!config_base.validateConfigFile(xdoc))
@@ -2334,45 +2330,41 @@ namespace and_eduplayer
         {
             HelperGeneral.log("goto player started");
             this.currentOpenedPageIndex = 0;//==== when start from beginning
-            Intent screensaver = new Intent(this, typeof(PlayerActivity));
+            Intent playerIntent = new Intent(this, typeof(PlayerActivity));
             // resetPlayer is set by changeLanguage, so the first open after a language change
             // starts the player fresh. It is then cleared.
             if (this.resetPlayer)
             {
-                screensaver.SetFlags(ActivityFlags.ClearTop);
-                screensaver.SetFlags(ActivityFlags.NewTask);
+                playerIntent.SetFlags(ActivityFlags.ClearTop);
+                playerIntent.SetFlags(ActivityFlags.NewTask);
                 this.resetPlayer = false;
             } else
             {
-                screensaver.SetFlags(ActivityFlags.ReorderToFront);
+                playerIntent.SetFlags(ActivityFlags.ReorderToFront);
             }
 
             //*****preparing config****
-            string transferIDConfigBase = config_base.getXMLDevInterop();
-            string transferIDConfigEduMarket = config_base.edumarketConfig.getXMLDevInterop();
-            string transferDB = bossDB.getXMLDevInterop();
-
-            screensaver.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_BASE, transferIDConfigBase);
-            screensaver.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_EDUMARKET, transferIDConfigEduMarket);
-            screensaver.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_DB, transferDB);
-            screensaver.PutExtra(HelperAndroid.ACTIVITY_PARAM_ORIGIN, HelperAndroid.ACTIVITY_ORIGIN_MAIN);
+            playerIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_BASE, config_base.getXMLDevInterop());
+            playerIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_EDUMARKET, config_base.edumarketConfig.getXMLDevInterop());
+            playerIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_CONFIG_DB, bossDB.getXMLDevInterop());
+            playerIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_ORIGIN, HelperAndroid.ACTIVITY_ORIGIN_MAIN);
 
             //***** preparing action request ****
             if (specialCmd != "")
             {
-                screensaver.PutExtra(HelperAndroid.ACTIVITY_PARAM_SPECIAL, specialCmd);
+                playerIntent.PutExtra(HelperAndroid.ACTIVITY_PARAM_SPECIAL, specialCmd);
             }
 
             if (dataExtra != null)
             {
                 foreach (var kvp in dataExtra)
                 {
-                    screensaver.PutExtra(kvp.Key, kvp.Value);
+                    playerIntent.PutExtra(kvp.Key, kvp.Value);
                 }
             }
 
 
-            StartActivity(screensaver);
+            StartActivity(playerIntent);
 
             if (resFetcherIsBound)
             {
@@ -2582,11 +2574,11 @@ namespace and_eduplayer
             {
                 //=== save to SharedPreferences
                 
-                ISharedPreferences detectInit = GetSharedPreferences(HelperContent.DRATALIN_AUTHOR_CODE, FileCreationMode.Private);
-                ISharedPreferencesEditor container = detectInit.Edit();
+                ISharedPreferences prefs = GetSharedPreferences(HelperContent.DRATALIN_AUTHOR_CODE, FileCreationMode.Private);
+                ISharedPreferencesEditor editor = prefs.Edit();
 
-                container.PutString(HelperLangpack.LANGUAGE_CODE_ID, targetLanguage);
-                container.Commit();
+                editor.PutString(HelperLangpack.LANGUAGE_CODE_ID, targetLanguage);
+                editor.Commit();
 
                 //=== update all required lang 
 
@@ -2610,11 +2602,11 @@ namespace and_eduplayer
             //======== setup engine locator ====
             if (HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
             {
-                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE + "lang=" + this.initLang + "&curut=" + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
+                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE + "lang=" + this.initLang + HelperWebPattern.WEBSERVER_PLAYER_PARAM + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
             }
             else
             {
-                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE_LOCAL + "lang=" + this.initLang + "&curut=" + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
+                HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS = HelperWebPattern.PATTERN_COMBINED_ENGINE_ACCESS_BASE_LOCAL + "lang=" + this.initLang + HelperWebPattern.WEBSERVER_PLAYER_PARAM + ENGINE_WEBSERVER_RANDOM_ROOT + "&device=android#/";
             }
 
             HelperWebPattern.PATTERN_COMBINED_ENGINE_SECURITY = ENGINE_WEBSERVER_RANDOM_ROOT;
@@ -2624,8 +2616,8 @@ namespace and_eduplayer
             string data_system_lang_pack = "";
             using (Stream fileread = Android.App.Application.Context.Assets.Open("langpack/" + HelperLangpack.getLangFilename(config_base.langUsed)))
             {
-                byte[] oldData = HelperStreamByte.convertStreamToByte(fileread);
-                data_system_lang_pack = Encoding.UTF8.GetString(oldData);
+                byte[] langBytes = HelperStreamByte.convertStreamToByte(fileread);
+                data_system_lang_pack = Encoding.UTF8.GetString(langBytes);
             }
 
             langPack = HelperLangpack.getLangPack(HelperLangpack.GetLanguageDataStructure(data_system_lang_pack), true, true,false,false,true,true);
@@ -2962,10 +2954,10 @@ namespace and_eduplayer
 
                     try
                     {
-                        ISharedPreferences detectInit = GetSharedPreferences(HelperContent.DRATALIN_AUTHOR_CODE, FileCreationMode.Private);
-                        ISharedPreferencesEditor container = detectInit.Edit();
-                        container.PutString(HelperGeneral.BASE_CONFIG_SECTION_LOCAL_SERVER_IP_ADDRESS, localTargetIP);
-                        container.Commit();
+                        ISharedPreferences prefs = GetSharedPreferences(HelperContent.DRATALIN_AUTHOR_CODE, FileCreationMode.Private);
+                        ISharedPreferencesEditor editor = prefs.Edit();
+                        editor.PutString(HelperGeneral.BASE_CONFIG_SECTION_LOCAL_SERVER_IP_ADDRESS, localTargetIP);
+                        editor.Commit();
                         this.localServerTargetIP = localTargetIP;
                     } catch (System.Exception)
                     {
@@ -3030,11 +3022,11 @@ namespace and_eduplayer
                     activity.downloaderBinder.GetDownloaderService().setNotificationLanguage(HelperLangpack.getLangPhrase(activity.langPack, "system.notification.dl_success_title"), HelperLangpack.getLangPhrase(activity.langPack, "system.notification.dl_success_info"), HelperLangpack.getLangPhrase(activity.langPack, "system.notification.dl_success_desc"), HelperLangpack.getLangPhrase(activity.langPack, "system.notification.dl_error_title"), HelperLangpack.getLangPhrase(activity.langPack, "system.notification.dl_error_info"), HelperLangpack.getLangPhrase(activity.langPack, "system.notification.dl_error_tdesc"), HelperLangpack.getLangPhrase(activity.langPack, "system.notification.dl_error_tdesc_need_update"));
                     activity.downloaderBinder.GetDownloaderService().setConfigDataInterop(activity.config_base.getXMLDevInterop(), activity.config_base.edumarketConfig.getXMLDevInterop());
                     activity.downloaderBinder.GetDownloaderService().setBossDBInterop(activity.bossDB.getXMLDevInterop());
-                    string jobInp = activity.downloaderBinder.GetDownloaderService().getCurrentJobContentID();
+                    string currentJobContentID = activity.downloaderBinder.GetDownloaderService().getCurrentJobContentID();
                     // Leftover downloaded folders are promoted now, except the one the service is
                     // still working on.
-                    activity.adjustEduMarketContent(jobInp);
-                    HelperAndroid.logAndroid("downloader service connected D : "+jobInp);
+                    activity.adjustEduMarketContent(currentJobContentID);
+                    HelperAndroid.logAndroid("downloader service connected D : "+currentJobContentID);
                     binder.GetDownloaderService().notifyMainActivityIsActive(true);
                 }
             }

@@ -44,7 +44,7 @@ namespace and_eduplayer
 		public void receiveMessageBus(object sender, MessageBusEvent evnt)
 		{
 			String strBus,tgt_pack,err_msg,jsScript,jsScriptActivate;
-			int dProgress;
+			int jobStatus;
 			object[] dataBus = (object[])evnt.Data;
 			strBus = dataBus[0] as String;
 			HelperGeneral.log ("Data bus received on market : "+strBus);
@@ -53,7 +53,7 @@ namespace and_eduplayer
 				if (strBus==HelperCommProtocol.MESSAGE_BUS_DATA_POST_DOWNLOAD_PROGRESS)
 				{
 					tgt_pack = dataBus[1] as String;
-					dProgress = int.Parse(dataBus[3] as String);
+					jobStatus = int.Parse(dataBus[3] as String);
 					err_msg = dataBus[4] as String;
 					if (activityON)
 					{
@@ -61,23 +61,23 @@ namespace and_eduplayer
 						{
 							jsScript = "";
 							jsScriptActivate = "javascript:"+HelperCommProtocol.JS_SCRIPT_CDETAIL_ACTIVATE+"()";
-							if (dProgress == EduMarketDownloader.DOWNLOAD_JOB_PROCESS)
+							if (jobStatus == EduMarketDownloader.DOWNLOAD_JOB_PROCESS)
 							{
 								jsScript = "javascript:"+HelperCommProtocol.JS_SCRIPT_CDETAIL_PROGRESS+"("+dataBus[4]+")";
 							}
-							else if (dProgress == EduMarketDownloader.DOWNLOAD_JOB_IN_QUEUE)
+							else if (jobStatus == EduMarketDownloader.DOWNLOAD_JOB_IN_QUEUE)
 							{
 								jsScript = "javascript:"+HelperCommProtocol.JS_SCRIPT_CDETAIL_PROGRESS+"(0)";
 							}
-							else if (dProgress == EduMarketDownloader.DOWNLOAD_JOB_CANCELED)
+							else if (jobStatus == EduMarketDownloader.DOWNLOAD_JOB_CANCELED)
 							{
 								jsScript = "";
 							}
-							else if (dProgress == EduMarketDownloader.DOWNLOAD_JOB_FAILED)
+							else if (jobStatus == EduMarketDownloader.DOWNLOAD_JOB_FAILED)
 							{
 								jsScript = "javascript:"+HelperCommProtocol.JS_SCRIPT_CDETAIL_ERROR+"("+dataBus[4]+")";
 							}
-							else if (dProgress == EduMarketDownloader.DOWNLOAD_JOB_COMPLETED)
+							else if (jobStatus == EduMarketDownloader.DOWNLOAD_JOB_COMPLETED)
 							{
 								jsScript = "javascript:"+HelperCommProtocol.JS_SCRIPT_CDETAIL_PROGRESS+"(100)";
 							}
@@ -89,7 +89,7 @@ namespace and_eduplayer
 								RunOnUiThread(() =>
 									refWebview.LoadUrl(jsScript)
 								);
-								if (dProgress == EduMarketDownloader.DOWNLOAD_JOB_COMPLETED)
+								if (jobStatus == EduMarketDownloader.DOWNLOAD_JOB_COMPLETED)
 								{
 									String jsScriptComplete = "javascript:"+HelperCommProtocol.JS_SCRIPT_CCOMPLETE+"()";
 									RunOnUiThread(() =>
@@ -324,12 +324,9 @@ namespace and_eduplayer
 			Intent newIntent;
 			newIntent = new Intent(this,typeof(MainActivity));
 			newIntent.SetFlags (ActivityFlags.ReorderToFront);
-			String tmpLock_BaseCFG = config_base.getXMLDevInterop();
-			String tmpLock_EduMarketCFG = config_base.edumarketConfig.getXMLDevInterop();
-			String tmpLock_DB = bossDB.getXMLDevInterop();
-			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_BASE, tmpLock_BaseCFG);
-			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_EDUMARKET, tmpLock_EduMarketCFG);
-			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_DB, tmpLock_DB);
+			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_BASE, config_base.getXMLDevInterop());
+			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_EDUMARKET, config_base.edumarketConfig.getXMLDevInterop());
+			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_DB, bossDB.getXMLDevInterop());
 			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_ORIGIN, HelperAndroid.ACTIVITY_ORIGIN_MARKET);
 			if (specialCmd!="")
 			{
@@ -343,12 +340,9 @@ namespace and_eduplayer
 			Intent newIntent;
 			newIntent = new Intent(this,typeof(PlayerActivity));
 			newIntent.SetFlags (ActivityFlags.ReorderToFront);
-			String tmpLock_BaseCFG = config_base.getXMLDevInterop();
-			String tmpLock_EduMarketCFG = config_base.edumarketConfig.getXMLDevInterop();
-			String tmpLock_DB = bossDB.getXMLDevInterop();
-			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_BASE, tmpLock_BaseCFG);
-			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_EDUMARKET, tmpLock_EduMarketCFG);
-			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_DB, tmpLock_DB);
+			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_BASE, config_base.getXMLDevInterop());
+			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_EDUMARKET, config_base.edumarketConfig.getXMLDevInterop());
+			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_CONFIG_DB, bossDB.getXMLDevInterop());
 			newIntent.PutExtra (HelperAndroid.ACTIVITY_PARAM_ORIGIN, HelperAndroid.ACTIVITY_ORIGIN_MARKET);
 			if (specialCmd!="")
 			{

@@ -281,13 +281,13 @@ namespace and_eduplayer
 		}
 
 		/* the notes view closes; after a note was saved on a page (index >= 0) the player shows that page */
-		public void helperCloseCancelNotesDialog(int noteAction)
+		public void helperCloseCancelNotesDialog(int notePageIndex)
 		{
 			RunOnUiThread (() => {
 				notesWebview.Visibility = ViewStates.Gone;
-				if (noteAction>=0 && noteAction!=currentPageIndex)
+				if (notePageIndex>=0 && notePageIndex!=currentPageIndex)
 				{
-					gotoPage (noteAction);
+					gotoPage (notePageIndex);
 				}
 			});
 		}

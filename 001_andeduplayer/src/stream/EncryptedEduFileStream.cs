@@ -102,9 +102,9 @@ namespace and_eduplayer.stream
 
         public override void Write(byte[] array, int offset, int count)
         {
-            bool dopassenc = false;
+            bool writeAsIs = false;
             //need to enc
-            byte[] dataread = null;
+            byte[] blockToEncrypt = null;
             if (offset <= 0)
             {
                 _position += count;
@@ -112,29 +112,29 @@ namespace and_eduplayer.stream
                 {
                     //last write lesser than buffer
                     //just copy the block because last block does not has ever been encrypted
-                    dopassenc = true;
+                    writeAsIs = true;
                 }
                 else
                 {
-                    dataread = new byte[count];
-                    Array.Copy(array, 0, dataread, 0, count);
+                    blockToEncrypt = new byte[count];
+                    Array.Copy(array, 0, blockToEncrypt, 0, count);
                 }
             }
             else
             {
                 _position += count;
-                dataread = new byte[count];
-                Array.Copy(array, offset, dataread, 0, count);
+                blockToEncrypt = new byte[count];
+                Array.Copy(array, offset, blockToEncrypt, 0, count);
             }
 
-            if (dopassenc)
+            if (writeAsIs)
             {
                 base.Write(array, offset, count);
             }
             else
             {
-                byte[] blockres = new byte[dataread.Length];
-                ScrambleByteRightEnc(dataread, getCryptPasswordByte(), ref blockres);
+                byte[] blockres = new byte[blockToEncrypt.Length];
+                ScrambleByteRightEnc(blockToEncrypt, getCryptPasswordByte(), ref blockres);
                 //write to file
                 base.Write(blockres, 0, blockres.Length);
             }
