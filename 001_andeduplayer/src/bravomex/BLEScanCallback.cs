@@ -24,8 +24,7 @@ namespace and_eduplayer.bravomex
                 String data_parcel = "NULL length parcel";
                 if (pars != null)
                 {
-                    int i = pars.Length;
-                    data_parcel = i.ToString();
+                    data_parcel = pars.Length.ToString();
                 }
                 HelperGeneral.log("scan result data:" + result.Device.Name + " / " + result.Device.Address + " --- " + helper.getTargetBluetoothName() + " ==> " + data_parcel);
                 if ((pars != null) && (pars.Length != 0))

@@ -26,7 +26,7 @@ namespace and_eduplayer.bravomex
         private static readonly String OPERATION_BLE_STARTING_LAB_ACTIVITY = "ble_starting_lab_activity";
         private static readonly String OPERATION_BLE_STOPPING_LAB_ACTIVITY = "ble_stopping_lab_activity";
 
-        private static readonly int MAX_WAITING_TIME = (int) 15000;
+        private static readonly int MAX_WAITING_TIME = 15000;
 
         public static readonly int MODE_DATA_NORMAL = 1;
         public static readonly int MODE_DATA_LARGE_OSCILOSCOPE = 2;
@@ -42,8 +42,8 @@ namespace and_eduplayer.bravomex
 
         private BridgeBlue eventBlue;
 
-        private BluetoothAdapter blueWorker;
-        private BluetoothManager blueman;
+        private BluetoothAdapter bluetoothAdapter;
+        private BluetoothManager bluetoothManager;
         private BluetoothLeScanner blueScanner;
         private BLEScanCallback scanCall;
         private BLEConnectCallback connectCall;
@@ -74,11 +74,11 @@ namespace and_eduplayer.bravomex
             this._coreReaderThread.Join();
         }
 
-        public ControllerBlue(Activity refMain, String wantedName, BridgeBlue refInt)
+        public ControllerBlue(Activity refMain, String wantedName, BridgeBlue bridge)
         {
             this.refMainAct = refMain;
             this.targetBluetoothName = wantedName;
-            this.eventBlue = refInt;
+            this.eventBlue = bridge;
             this.lockControl = new Object();
             this.bleWriteControl = new Object();
             this.bleFullyConnected = false;
@@ -341,11 +341,11 @@ namespace and_eduplayer.bravomex
                                         // separators on both sides, twice, followed by the data
                                         // mode, which matches the three-entry form used in normal
                                         // mode.
-                                        String[] mock = new String[] { segt + HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR,
+                                        String[] sendData = new String[] { segt + HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR,
                                             segt + HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR};
                                         if (HelperBlue.BLUE_LARGE_OSCILOSCOPE_PROTOCOL_VERSION == 2)
                                         {
-                                            mock = new String[] { HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR + segt + HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR,
+                                            sendData = new String[] { HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR + segt + HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR,
                                             HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR + segt + HelperBlue.BLUE_LARGE_OSCILOSCOPE_CHANNEL_SEPARATOR,
                                             this.currentModeData.ToString()};
                                         }
@@ -353,7 +353,7 @@ namespace and_eduplayer.bravomex
                                         if (this.eventBlue != null)
                                         {
                                             HelperZone.HelperGeneral.log("data parsed before new updated value : " + segt);
-                                            this.eventBlue.newUpdatedValue(mock);
+                                            this.eventBlue.newUpdatedValue(sendData);
                                         }
                                     }
                                 }
@@ -422,15 +422,15 @@ namespace and_eduplayer.bravomex
             {
                 this.currentModeData = MODE_DATA_NORMAL;
 
-                blueman = (BluetoothManager) this.refMainAct.GetSystemService(Context.BluetoothService);
-                blueWorker = blueman.Adapter;
+                bluetoothManager = (BluetoothManager) this.refMainAct.GetSystemService(Context.BluetoothService);
+                bluetoothAdapter = bluetoothManager.Adapter;
 
-                if (blueWorker != null && blueWorker.IsEnabled)
+                if (bluetoothAdapter != null && bluetoothAdapter.IsEnabled)
                 { 
                     //check if already connected or not and stop scan
                     IList<BluetoothDevice> existingConnectedDevices =
-                        blueman.GetConnectedDevices(ProfileType.Gatt);
-                    BluetoothDevice possCurrent = null;
+                        bluetoothManager.GetConnectedDevices(ProfileType.Gatt);
+                    BluetoothDevice connectedTarget = null;
                     foreach (BluetoothDevice currentDevice in existingConnectedDevices)
                     {
                         HelperZone.HelperGeneral.log("existing connected : " + currentDevice.Name);
@@ -438,17 +438,17 @@ namespace and_eduplayer.bravomex
                         // name can match. A device with a null Name would throw here.
                         if (currentDevice.Name.ToLower() == this.targetBluetoothName)
                         {
-                            possCurrent = currentDevice;
+                            connectedTarget = currentDevice;
                             break;
                         }
                     }
 
                     //if already connected just continue to pairing process
-                    if (possCurrent != null)
+                    if (connectedTarget != null)
                     {
                         HelperZone.HelperGeneral.log("BLE already connected, now PAIRING started");
 
-                        this.blueScanner = blueWorker.BluetoothLeScanner;
+                        this.blueScanner = bluetoothAdapter.BluetoothLeScanner;
                         this.scanCall = new BLEScanCallback(this);
                         this.connectCall = new BLEConnectCallback(this);
 
@@ -459,7 +459,7 @@ namespace and_eduplayer.bravomex
                         // so the wait loop does not see the old status.
                         lock (this.lockControl)
                         {
-                            this.execBLEDev = possCurrent;
+                            this.execBLEDev = connectedTarget;
                             this.ble_status = OPERATION_BLE_FINDING_SERVICE_CHARACTERISTICS;
                             this.execBLEService = null;
                             this.execBleCharacteristic = null;
@@ -488,7 +488,7 @@ namespace and_eduplayer.bravomex
                     }
                     else
                     {
-                        this.blueScanner = blueWorker.BluetoothLeScanner;
+                        this.blueScanner = bluetoothAdapter.BluetoothLeScanner;
                         this.scanCall = new BLEScanCallback(this);
                         this.connectCall = new BLEConnectCallback(this);
 
@@ -573,8 +573,8 @@ namespace and_eduplayer.bravomex
             this.targetWidgetID = "";
             this.targetLabActivityID = "";
 
-            this.blueWorker = null;
-            this.blueman = null;
+            this.bluetoothAdapter = null;
+            this.bluetoothManager = null;
             this.blueScanner = null;
             this.scanCall = null;
             this.connectCall = null;
@@ -683,8 +683,7 @@ namespace and_eduplayer.bravomex
 
                             if (this.execBleCharacteristic.SetValue(dataPackage))
                             {
-                                bool callRes = this.execBLEGatt.WriteCharacteristic(this.execBleCharacteristic);
-                                if (callRes)
+                                if (this.execBLEGatt.WriteCharacteristic(this.execBleCharacteristic))
                                 {
                                     HelperZone.HelperGeneral.log("writing checkAndSendQueue characteristic OK : \"" + dataPackage + "\"");
                                 }
@@ -742,8 +741,7 @@ namespace and_eduplayer.bravomex
 
                                 if (this.execBleCharacteristic.SetValue(Encoding.UTF8.GetBytes(data)))
                                 {
-                                    bool callRes = this.execBLEGatt.WriteCharacteristic(this.execBleCharacteristic);
-                                    if (callRes)
+                                    if (this.execBLEGatt.WriteCharacteristic(this.execBleCharacteristic))
                                     {
                                         res = true;
                                     }
@@ -765,7 +763,7 @@ namespace and_eduplayer.bravomex
                     else
                     {
                         String preBreak = data;
-                        int counterr = 0;
+                        int pieceIndex = 0;
                         HelperZone.HelperGeneral.log("queueing sendData characteristic ALL : \"" + preBreak + "\"");
 
                         //add to queue
@@ -792,10 +790,10 @@ namespace and_eduplayer.bravomex
                                 preBreak = "";
                             }
 
-                            HelperZone.HelperGeneral.log("queueing sendData characteristic piece " + counterr.ToString() + " : \"" + dataPackage + "\"");
+                            HelperZone.HelperGeneral.log("queueing sendData characteristic piece " + pieceIndex.ToString() + " : \"" + dataPackage + "\"");
                             this.bleWriteQueue.Enqueue(dataPackage);
 
-                            counterr++;
+                            pieceIndex++;
                         }
 
                         //execute queue
@@ -807,8 +805,7 @@ namespace and_eduplayer.bravomex
                                 HelperZone.HelperGeneral.log("writing senddata characteristic execBleCharacteristic=" + this.execBleCharacteristic.Uuid.ToString());
                                 if (this.execBleCharacteristic.SetValue(dataPackage))
                                 {
-                                    bool callRes = this.execBLEGatt.WriteCharacteristic(this.execBleCharacteristic);
-                                    if (callRes)
+                                    if (this.execBLEGatt.WriteCharacteristic(this.execBleCharacteristic))
                                     {
                                         HelperZone.HelperGeneral.log("writing pieces characteristic OK : \"" + dataPackage + "\"");
                                         res = true;
@@ -986,7 +983,7 @@ namespace and_eduplayer.bravomex
                 });
                 blePairingTrd.Start();
 
-                this.execBLEDev = blueWorker.GetRemoteDevice(this.execBLEDev.Address);
+                this.execBLEDev = bluetoothAdapter.GetRemoteDevice(this.execBLEDev.Address);
                 this.execBLEGatt = this.execBLEDev.ConnectGatt(refMainAct, false, connectCall);
                 this.execBLEGatt.RequestConnectionPriority(GattConnectionPriority.High);
                 HelperZone.HelperGeneral.log("thread start pairing device B");
@@ -1040,7 +1037,7 @@ namespace and_eduplayer.bravomex
                     this.execBLEService = serv;
                     this.execBleCharacteristic = chr;
 
-                    bool notifySet = this.execBLEGatt.SetCharacteristicNotification(execBleCharacteristic, true);
+                    this.execBLEGatt.SetCharacteristicNotification(execBleCharacteristic, true);
                     String pairData = HelperBlue.BLUE_DELIMITER_FRONT + HelperBlue.BLUE_DELIMITER_PARTS + 
                         HelperBlue.BLUE_CONTROL_CODE_PAIRING + HelperBlue.BLUE_MSG_SEPARATOR 
                             + this.targetDeviceID + HelperBlue.BLUE_DELIMITER_PARTS + HelperBlue.BLUE_DELIMITER_BACK;
@@ -1062,13 +1059,13 @@ namespace and_eduplayer.bravomex
             if (data.StartsWith(HelperBlue.BLUE_DELIMITER_FRONT + HelperBlue.BLUE_DELIMITER_PARTS) && 
                 data.EndsWith(HelperBlue.BLUE_DELIMITER_PARTS + HelperBlue.BLUE_DELIMITER_BACK))
             {
-                String[] daParts = data.Replace(HelperBlue.BLUE_DELIMITER_FRONT + HelperBlue.BLUE_DELIMITER_PARTS, "")
+                String[] parts = data.Replace(HelperBlue.BLUE_DELIMITER_FRONT + HelperBlue.BLUE_DELIMITER_PARTS, "")
                     .Replace(HelperBlue.BLUE_DELIMITER_PARTS + HelperBlue.BLUE_DELIMITER_BACK, "").
                     Split(HelperBlue.BLUE_INTERNAL_MSG_DELIMITER_PARTS_IN_CHAR);
-                if (daParts.Length == 2)
+                if (parts.Length == 2)
                 {
                     res = true;
-                    parsedData = daParts;
+                    parsedData = parts;
                 }
             }
             return res;
@@ -1083,13 +1080,13 @@ namespace and_eduplayer.bravomex
                 // leaves the status as it is, so the wait ends up timing out.
                 if (this.ble_status == OPERATION_BLE_FINDING_SERVICE_CHARACTERISTICS)
                 {
-                    String[] dataBasedOnCurrentMode;
-                    if (this.isDataFormatValid(data, out dataBasedOnCurrentMode) && dataBasedOnCurrentMode != null
-                        && dataBasedOnCurrentMode.Length == 2)
+                    String[] pairingReply;
+                    if (this.isDataFormatValid(data, out pairingReply) && pairingReply != null
+                        && pairingReply.Length == 2)
                     {
-                        if (dataBasedOnCurrentMode[0] == HelperBlue.BLUE_CONTROL_CODE_PAIRING)
+                        if (pairingReply[0] == HelperBlue.BLUE_CONTROL_CODE_PAIRING)
                         {
-                            if (dataBasedOnCurrentMode[1] == HelperBlue.BLUE_MSG_OPS_SUCCESS)
+                            if (pairingReply[1] == HelperBlue.BLUE_MSG_OPS_SUCCESS)
                             {
                                 HelperZone.HelperGeneral.log("ble received data entry start up SUCCESS");
                                 this.ble_status = OPERATION_BLE_IDLE;

@@ -9,7 +9,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Checksum;
 using System.Xml.Linq;
 using Newtonsoft.Json;
-using XMLDecMap = System.Collections.Generic.Dictionary<string, string>;
 
 
 namespace and_eduplayer.managerdb {
@@ -339,7 +338,7 @@ namespace and_eduplayer.managerdb {
 			return jsonData;
 		}
 
-		public string processLogicAdaptContentManifest(Activity mainActivity, string oriJSONText, string idContent, out bool hasContentNavigation, out XMLDecMap chapterData) {
+		public string processLogicAdaptContentManifest(Activity mainActivity, string oriJSONText, string idContent, out bool hasContentNavigation, out Dictionary<string, string> chapterData) {
 			// get last state from database
 			string retVal = "";
 			hasContentNavigation = false;
@@ -651,15 +650,13 @@ namespace and_eduplayer.managerdb {
 						if (dat.is_favorite != "T") {
 							doExec = true;
 							sql = "update AppContent set is_favorite=? where id=?";
-							object[] sqlParams = { "T", id };
-							qParam = sqlParams;
+							qParam = new object[] { "T", id };
 						}
 					} else {
 						if (dat.is_favorite == "T") {
 							doExec = true;
 							sql = "update AppContent set is_favorite=? where id=?";
-							object[] sqlParams = { "F", id };
-							qParam = sqlParams;
+							qParam = new object[] { "F", id };
 						}
 					}
 
@@ -926,11 +923,11 @@ namespace and_eduplayer.managerdb {
 				long date_end = 0;
 				if (HelperGeneral.DRATALIN_USE_DAY_OWNED_MECHANISM) {
 					rental_field = ",rental_start,rental_acc_now,rental_end ";
-					DateTime ticks_now = DateTime.Now;
-					DateTime ticks_end = ticks_now.AddDays(contentRentalDay);
-					date_start = ticks_now.Ticks;
+					DateTime now = DateTime.Now;
+					DateTime rentalEnd = now.AddDays(contentRentalDay);
+					date_start = now.Ticks;
 					date_last_used = date_start;
-					date_end = ticks_end.Ticks;
+					date_end = rentalEnd.Ticks;
 
 				}
 
@@ -1140,7 +1137,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -1227,7 +1224,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -1366,7 +1363,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -1487,7 +1484,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -1609,7 +1606,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -1731,7 +1728,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -1853,7 +1850,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -1975,7 +1972,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -2097,7 +2094,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -2219,7 +2216,7 @@ namespace and_eduplayer.managerdb {
 								if (removeContent(fn, out data_runtime_file, out source_content)) {
 									// remove also the runtime file
 									foreach (string data_fn in data_runtime_file) {
-										Java.IO.File runtime_file = new Java.IO.File((mainActivity as Activity).GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
+										Java.IO.File runtime_file = new Java.IO.File(mainActivity.GetExternalFilesDir(null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + @"/" + data_fn);
 										if (runtime_file.Exists()) {
 											runtime_file.Delete();
 										}
@@ -2641,15 +2638,15 @@ namespace and_eduplayer.managerdb {
 				if (doRemovalFromArchive) {
 					string limitter = "";
 					if (HelperGeneral.PLAYER_USE_MID_VIRTUAL && (receivedContent.Count > 0)) {
-						string keymaster = "";
+						string quotedIDList = "";
 						foreach (string idx in receivedContent.Keys) {
-							if (keymaster == "") {
-								keymaster += "'" + idx + "'";
+							if (quotedIDList == "") {
+								quotedIDList += "'" + idx + "'";
 							}else {
-								keymaster += ",'" + idx+"'";
+								quotedIDList += ",'" + idx+"'";
 							}
 						}
-						limitter = " and (id in (" + keymaster + "))";
+						limitter = " and (id in (" + quotedIDList + "))";
 					}
 					HelperGeneral.log("data for removal restore from archive ==> " + limitter);
 					HelperAndroid.logAndroid("data for removal restore from archive ==> " + limitter);
@@ -2670,22 +2667,22 @@ namespace and_eduplayer.managerdb {
 
 
 			if (!voucherCheckPendingOrderIDExist(orderID, accountBound)) {
-				VoucherUnconfirmed db = new VoucherUnconfirmed();
-				db.account_bound = accountBound;
-				db.id = orderID;
-				db.label = itemName;
-				db.nominal_poin = point;
-				db.origin = origin;
-				db.price_final = finalPrice;
-				db.response_data_pure = pureResponseData;
-				db.special_signature = specialSignature;
-				db.special_token = specialToken;
-				db.status_payment = paymentStatus;
-				db.time_order = datetimeOrder;
-				HelperGeneral.log("controller db save data started : " + db.account_bound + " , " + db.id + " , " + db.label + " , " + db.origin + " , " + db.price_final + " , " + db.response_data_pure + " , " + db.special_signature + " , " + db.status_payment + " , " + db.time_order);
+				VoucherUnconfirmed voucher = new VoucherUnconfirmed();
+				voucher.account_bound = accountBound;
+				voucher.id = orderID;
+				voucher.label = itemName;
+				voucher.nominal_poin = point;
+				voucher.origin = origin;
+				voucher.price_final = finalPrice;
+				voucher.response_data_pure = pureResponseData;
+				voucher.special_signature = specialSignature;
+				voucher.special_token = specialToken;
+				voucher.status_payment = paymentStatus;
+				voucher.time_order = datetimeOrder;
+				HelperGeneral.log("controller db save data started : " + voucher.account_bound + " , " + voucher.id + " , " + voucher.label + " , " + voucher.origin + " , " + voucher.price_final + " , " + voucher.response_data_pure + " , " + voucher.special_signature + " , " + voucher.status_payment + " , " + voucher.time_order);
 				lock (accessLock) {
 					try {
-						maincon.Insert(db);
+						maincon.Insert(voucher);
 						ret_val = true;
 					} catch (Exception ex) {
 						HelperGeneral.log("controller db save data failed : " + ex.Message + " ==> " + ex.StackTrace);
@@ -2781,16 +2778,16 @@ namespace and_eduplayer.managerdb {
 						maxPage = qr[0].pages;
 						List<UserNotes> qrTmp = maincon.Query<UserNotes>("select id,page_index,coord_x,coord_y,title,notes_type,notes_data from UserNotes where (content_id=?)  and (account_bound='" + config.eduMarketID + "')  order by page_index ", contentId);
 						if (qrTmp.Count >= 1) {
-							XMLDecMap tmpDec = new XMLDecMap();
+							Dictionary<string, string> notesByPage = new Dictionary<string, string>();
 							string notesData = "";
 							int currentPageIndex = 0;
 							foreach (UserNotes usr in qrTmp) {
-								int idxX = usr.page_index;
-								if (idxX != currentPageIndex) {
+								int pageIndex = usr.page_index;
+								if (pageIndex != currentPageIndex) {
 									if (notesData.Trim() != "") {
-										tmpDec[currentPageIndex.ToString()] = notesData;
+										notesByPage[currentPageIndex.ToString()] = notesData;
 									}
-									currentPageIndex = idxX;
+									currentPageIndex = pageIndex;
 									notesData = "";
 								}
 								string itm = "{";
@@ -2811,20 +2808,20 @@ namespace and_eduplayer.managerdb {
 
 							}
 							if (notesData.Trim() != "") {
-								tmpDec[currentPageIndex.ToString()] = notesData;
+								notesByPage[currentPageIndex.ToString()] = notesData;
 							}
 							notesJSON = "{\"status\":\"ok\",\"items\":[";
-							bool isFirstNotesData = false;
+							bool hasPreviousPage = false;
 							for (int i = 0; i < maxPage; i += 1) {
-								if (tmpDec.ContainsKey(i.ToString())) {
-									if (isFirstNotesData) {
+								if (notesByPage.ContainsKey(i.ToString())) {
+									if (hasPreviousPage) {
 										notesJSON += ",";
 									}
 									notesJSON += "{\"page\":" + (i + 1).ToString();
 									notesJSON += ",\"notes\":[";
-									notesJSON += tmpDec[i.ToString()];
+									notesJSON += notesByPage[i.ToString()];
 									notesJSON += "]}";
-									isFirstNotesData = true;
+									hasPreviousPage = true;
 								}
 							}
 							notesJSON += "]}";

@@ -74,14 +74,14 @@ namespace and_eduplayer.msgcomm
 					if (command.Length == 2 && command [0].ToLower () == HelperCommProtocol.BROWSER_CONSOLE_DEL_CONTENT.ToLower ()) {
 						String jsScript = "";
 
-						List<String> facilData;
-						String error;
+						List<String> runtimeFiles;
+						String sourceContent;
 
-						if(bossDB.removeContent(command[1],out facilData,out error)){
+						if(bossDB.removeContent(command[1],out runtimeFiles,out sourceContent)){
 							jsScript = "javascript:" + HelperCommProtocol.JS_SCRIPT_SET_DATA + "('" + HelperCommProtocol.CB_BROWSER_CONSOLE_DEL_CONTENT + "','" + HelperHTTP.encodeStringForJS (command [1]) + "')";
 
-							foreach (String xq in facilData) {
-								File refContentFile = new File ((mainActivity as MarketActivity).GetExternalFilesDir (null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + "/" + xq);
+							foreach (String fileName in runtimeFiles) {
+								File refContentFile = new File (mainActivity.GetExternalFilesDir (null).AbsoluteFile, HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + "/" + fileName);
 								if (refContentFile.Exists ()) {
 									refContentFile.Delete ();
 								}
@@ -208,11 +208,11 @@ namespace and_eduplayer.msgcomm
 				(mainActivity as MarketActivity).getConfigData ().edumarketConfig.inMarketView = false;
 
 				//======>> now get the id
-				int xcb = data.IndexOf ("|");
-				if (xcb >= 0) {
-					String xccb = data.Substring (xcb + 1);
-					if (xccb != "" && xccb != config.accountEdu) {
-						config.accountEdu = xccb;
+				int separatorIndex = data.IndexOf ("|");
+				if (separatorIndex >= 0) {
+					String accountID = data.Substring (separatorIndex + 1);
+					if (accountID != "" && accountID != config.accountEdu) {
+						config.accountEdu = accountID;
 						HelperAndroid.savePrivateConfigFile (mainActivity, config.getXMLConfigByte (), config.configFile);
 					}
 				}
@@ -480,40 +480,40 @@ namespace and_eduplayer.msgcomm
 				}
 			} else if(data.ToLower().IndexOf(HelperCommProtocol.BROWSER_CONSOLE_MIDTRANS_NOTIFICATION_SUCCESS.ToLower())>=0){
 				if (mainActivity is MainActivity) {
-					String xjs = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "('success')";
+					String js = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "('success')";
 					ThreadPool.QueueUserWorkItem ((o) => {
 						(mainActivity as MainActivity).reloadEngineSystem();
 					});
-					(mainActivity as MainActivity).setJSMidtransExternal (xjs, HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "=>success");
+					(mainActivity as MainActivity).setJSMidtransExternal (js, HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "=>success");
 				}
 			} else if(data.ToLower().IndexOf(HelperCommProtocol.BROWSER_CONSOLE_MIDTRANS_NOTIFICATION_PENDING.ToLower())>=0){
 				if (mainActivity is MainActivity) {
-					String xjs = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "('pending')";
+					String js = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "('pending')";
 					ThreadPool.QueueUserWorkItem ((o) => {
 						(mainActivity as MainActivity).reloadEngineSystem();
 					});
-					(mainActivity as MainActivity).setJSMidtransExternal (xjs, HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "=>pending");
+					(mainActivity as MainActivity).setJSMidtransExternal (js, HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "=>pending");
 				}
 			} else if(data.ToLower().IndexOf(HelperCommProtocol.BROWSER_CONSOLE_MIDTRANS_NOTIFICATION_ERROR.ToLower())>=0){
 				if (mainActivity is MainActivity) {
-					String xjs = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "('error')";
+					String js = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "('error')";
 					ThreadPool.QueueUserWorkItem ((o) => {
 						(mainActivity as MainActivity).reloadEngineSystem();
 					});
-					(mainActivity as MainActivity).setJSMidtransExternal (xjs, HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "=>error");
+					(mainActivity as MainActivity).setJSMidtransExternal (js, HelperCommProtocol.JS_SCRIPT_SHOW_MIDTRANS_NOTIFICATION + "=>error");
 				}
 			} else if(data.ToLower().IndexOf(HelperCommProtocol.BROWSER_CONSOLE_NOTES_ADD.ToLower())>=0){
 				if (mainActivity is PlayerActivity) {
 					String[] command = data.Split(HelperCommProtocol.SPECIAL_CONSOLE_MESSAGE_SEPARATOR,System.StringSplitOptions.RemoveEmptyEntries);
 					if (command.Length == 2) {
 						char[] delim = new char[]{','};
-						String[] apt = command [1].Split (delim, StringSplitOptions.RemoveEmptyEntries);
-						if (apt.Length == 2) {
-							int ax = System.Convert.ToInt32 (apt [0]);
-							int ay = System.Convert.ToInt32 (apt [1]);
+						String[] coords = command [1].Split (delim, StringSplitOptions.RemoveEmptyEntries);
+						if (coords.Length == 2) {
+							int x = System.Convert.ToInt32 (coords [0]);
+							int y = System.Convert.ToInt32 (coords [1]);
 
-							HelperGeneral.log ("notes add in coordinate : " + apt [0] + "/" + apt [1]);
-							(mainActivity as PlayerActivity).helperAddNewNote (ax, ay);
+							HelperGeneral.log ("notes add in coordinate : " + coords [0] + "/" + coords [1]);
+							(mainActivity as PlayerActivity).helperAddNewNote (x, y);
 						}
 					}
 				}
@@ -555,10 +555,10 @@ namespace and_eduplayer.msgcomm
 					if (command.Length == 3) {
 						HelperGeneral.log ("request move notes data : " + command [1]);
 						char[] delim = new char[]{','};
-						String[] apt = command[2].Split (delim, StringSplitOptions.RemoveEmptyEntries);
-						if (apt.Length == 2) {
+						String[] coords = command[2].Split (delim, StringSplitOptions.RemoveEmptyEntries);
+						if (coords.Length == 2) {
 							
-							(mainActivity as PlayerActivity).helperUpdateNotePosition (command[1], System.Convert.ToInt32 (apt [0]), System.Convert.ToInt32 (apt [1]));
+							(mainActivity as PlayerActivity).helperUpdateNotePosition (command[1], System.Convert.ToInt32 (coords [0]), System.Convert.ToInt32 (coords [1]));
 						}
 					}
 				}
