@@ -71,7 +71,7 @@ namespace and_eduplayer.httpops
         public Stream streamResult;
         public ZipFile refZip; public long streamSize;
 
-        public bool resultIsStream { get { if (streamResult == null) { return false; }else{ return true; } } }
+        public bool resultIsStream { get { return streamResult != null; } }
 
         public StorageAPIResult()
         {
@@ -224,30 +224,30 @@ namespace and_eduplayer.httpops
                     {
                         // JSON is built by string concatenation; type, description and date are
                         // escaped before they go into the output.
-                        var strX = "[";
+                        var jsonText = "[";
                         foreach (var item in datas)
                         {
-                            var ordinalX = "false";
-                            if (item.is_binary == "T") { ordinalX = "true"; }
+                            var binaryValue = "false";
+                            if (item.is_binary == "T") { binaryValue = "true"; }
 
-                            strX = strX + "{";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + item.id + "\",";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + ordinalX + ",";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(item.data_type) + "\",";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(item.description) + "\",";
-                            strX = strX + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + escapeJsonText(item.date_marker) + "\"";
-                            strX = strX + "},";
+                            jsonText = jsonText + "{";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + item.id + "\",";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + binaryValue + ",";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(item.data_type) + "\",";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(item.description) + "\",";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + escapeJsonText(item.date_marker) + "\"";
+                            jsonText = jsonText + "},";
                         }
                         // Drops the trailing comma left after the last object.
-                        if (strX.EndsWith(","))
+                        if (jsonText.EndsWith(","))
                         {
-                            strX = strX.Substring(0, strX.Length - 1);
+                            jsonText = jsonText.Substring(0, jsonText.Length - 1);
                         }
-                        strX = strX + "]";
+                        jsonText = jsonText + "]";
 
                         finalResult = new StorageAPIResult();
                         finalResult.mimeType = HelperZone.HelperHTTP.MIME_JSON;
-                        finalResult.textResult = strX;
+                        finalResult.textResult = jsonText;
                     }
                     else
                     {
@@ -309,7 +309,7 @@ namespace and_eduplayer.httpops
             }
             else if(originalURI.IndexOf(HelperZone.HelperWebPattern.STORAGE_API_COMPONENT_SAVE_ITEM_UTF) >= 0)
             {
-                Java.IO.File tmpFile = null;
+                Java.IO.File dataFile = null;
                 try
                 {
                     var component_id = postParam["component_id"];
@@ -319,8 +319,7 @@ namespace and_eduplayer.httpops
                     // update_uid must be present; an empty value creates a new item, anything else
                     // overwrites an existing one.
                     var update = postParam["update_uid"].Trim();
-                    var coreData = "";
-                    coreData = postParam["core_data"];
+                    var coreData = postParam["core_data"];
 
                     HelperZone.HelperGeneral.log("storage api exec saveutf8 with detail : cid=" + 
                         component_id + " , isbin=" + isBinary + ", type=" + type + " , info:" + info + " , update=" + update + ", core data=" + coreData);
@@ -338,15 +337,15 @@ namespace and_eduplayer.httpops
                     var idInternalZip = HelperAndroid.HelperCrypto.hashSHA512(uid + HelperAndroid.HelperCrypto.hashSHA1(HelperZone.HelperGeneral.Reverse(RUNTIME_COMPONENT_BASE_PASSWORD)));
 
 
-                    tmpFile = new Java.IO.File(
+                    dataFile = new Java.IO.File(
                         (mainActivity as MainActivity).GetExternalFilesDir(null).AbsoluteFile,
                         HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + "/" + uid);
 
-                    HelperZone.HelperGeneral.log("storage api saveutf8 to file : " + tmpFile.AbsolutePath);
+                    HelperZone.HelperGeneral.log("storage api saveutf8 to file : " + dataFile.AbsolutePath);
 
                     // File.Create truncates any existing file, so an update overwrites it before
                     // the database step runs.
-                    using (var zipStream = new ZipOutputStream(System.IO.File.Create(tmpFile.AbsolutePath)))
+                    using (var zipStream = new ZipOutputStream(System.IO.File.Create(dataFile.AbsolutePath)))
                     {
                         // The password is set before the first entry so that entry is encrypted.
                         zipStream.Password = getPasswordForComponentRuntimeResource(uid);
@@ -368,7 +367,7 @@ namespace and_eduplayer.httpops
                         uid,
                         (mainActivity as MainActivity).getConfigData().openedPlayerID,
                         (mainActivity as MainActivity).getConfigData().edumarketConfig.accountAttrId + "@" + component_id,
-                        isBinary == "true" ? true : false,
+                        isBinary == "true",
                         type,
                         info,
                         update
@@ -380,21 +379,21 @@ namespace and_eduplayer.httpops
                     // date.
                     if (doSaveDB.Count == 2)
                     {
-                        var strX = "[";
-                        var ordinalX = "false";
+                        var jsonText = "[";
+                        var binaryValue = "false";
 
-                        strX = strX + "{";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + ordinalX + ",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
-                        strX = strX + "}";
-                        strX = strX + "]";
+                        jsonText = jsonText + "{";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + binaryValue + ",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
+                        jsonText = jsonText + "}";
+                        jsonText = jsonText + "]";
 
                         finalResult = new StorageAPIResult();
                         finalResult.mimeType = HelperZone.HelperHTTP.MIME_JSON;
-                        finalResult.textResult = strX;
+                        finalResult.textResult = jsonText;
                     };
                     
                 }
@@ -408,7 +407,7 @@ namespace and_eduplayer.httpops
             else if (originalURI.IndexOf(HelperZone.HelperWebPattern.STORAGE_API_COMPONENT_SAVE_ITEM) >= 0)
             {
                 // Handles both binary multipart uploads and text sent in core_data.
-                Java.IO.File tmpFile = null;
+                Java.IO.File dataFile = null;
                 Stream coreDataRaw = null;
                 try
                 {
@@ -450,13 +449,13 @@ namespace and_eduplayer.httpops
                     var idInternalZip = HelperAndroid.HelperCrypto.hashSHA512(uid + HelperAndroid.HelperCrypto.hashSHA1(HelperZone.HelperGeneral.Reverse(RUNTIME_COMPONENT_BASE_PASSWORD)));
 
 
-                    tmpFile = new Java.IO.File(
+                    dataFile = new Java.IO.File(
                         (mainActivity as MainActivity).GetExternalFilesDir(null).AbsoluteFile,
                         HelperAndroid.FENDAZA_RUNTIME_COMPONENT_DATA_FILES + "/" + uid);
 
-                    HelperZone.HelperGeneral.log("storage api save to file : " + tmpFile.AbsolutePath);
+                    HelperZone.HelperGeneral.log("storage api save to file : " + dataFile.AbsolutePath);
 
-                    using (var zipStream = new ZipOutputStream( System.IO.File.Create(tmpFile.AbsolutePath) ) )
+                    using (var zipStream = new ZipOutputStream( System.IO.File.Create(dataFile.AbsolutePath) ) )
                     {
                         zipStream.Password = getPasswordForComponentRuntimeResource(uid);
                         var newEntry = new ZipEntry(idInternalZip);
@@ -494,7 +493,7 @@ namespace and_eduplayer.httpops
                         uid,
                         (mainActivity as MainActivity).getConfigData().openedPlayerID,
                         (mainActivity as MainActivity).getConfigData().edumarketConfig.accountAttrId + "@" + component_id,
-                        isBinary == "true" ? true : false,
+                        isBinary == "true",
                         type,
                         info,
                         update
@@ -504,22 +503,22 @@ namespace and_eduplayer.httpops
 
                     if (doSaveDB.Count == 2)
                     {
-                        var strX = "[";
-                        var ordinalX = "false";
-                        if (isBinary == "true") { ordinalX = "true"; }
+                        var jsonText = "[";
+                        var binaryValue = "false";
+                        if (isBinary == "true") { binaryValue = "true"; }
 
-                        strX = strX + "{";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + ordinalX + ",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
-                        strX = strX + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
-                        strX = strX + "}";
-                        strX = strX + "]";
+                        jsonText = jsonText + "{";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + binaryValue + ",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
+                        jsonText = jsonText + "}";
+                        jsonText = jsonText + "]";
 
                         finalResult = new StorageAPIResult();
                         finalResult.mimeType = HelperZone.HelperHTTP.MIME_JSON;
-                        finalResult.textResult = strX;
+                        finalResult.textResult = jsonText;
                     };
 
                 }
@@ -567,19 +566,19 @@ namespace and_eduplayer.httpops
                 {
                     // Both id and filename are required; if either is blank nothing is read and
                     // the result is null.
-                    var selectedCompanentID = postParam["id"].Trim();
+                    var componentID = postParam["id"].Trim();
                     var fileTarget = postParam["filename"].Trim();
 
-                    HelperZone.HelperGeneral.log("performing widget storage getter : id=" + selectedCompanentID + " -- fn=" + fileTarget);
+                    HelperZone.HelperGeneral.log("performing widget storage getter : id=" + componentID + " -- fn=" + fileTarget);
 
-                    if (selectedCompanentID != "" && fileTarget != "")
+                    if (componentID != "" && fileTarget != "")
                     {
                         var refPKG = HelperAndroid.getPackageFromStore((mainActivity as MainActivity).getConfigData().openedPlayerID);
                         // The bag id ties component and file name together and is used for both
                         // the inner entry name and the inner password.
-                        var bagID = HelperAndroid.HelperCrypto.hashSHA1(selectedCompanentID + fileTarget);
-                        var ziD = HelperAndroid.HelperCrypto.hashSHA512(bagID + HelperAndroid.HelperCrypto.hashSHA1(HelperZone.HelperGeneral.Reverse(RUNTIME_COMPONENT_BASE_PASSWORD)));
-                        var idFileBag = HelperAndroid.HelperCrypto.hashMD5(fileTarget + selectedCompanentID + HelperZone.HelperGeneral.Reverse(RUNTIME_COMPONENT_BASE_PASSWORD));
+                        var bagID = HelperAndroid.HelperCrypto.hashSHA1(componentID + fileTarget);
+                        var idInternalZip = HelperAndroid.HelperCrypto.hashSHA512(bagID + HelperAndroid.HelperCrypto.hashSHA1(HelperZone.HelperGeneral.Reverse(RUNTIME_COMPONENT_BASE_PASSWORD)));
+                        var idFileBag = HelperAndroid.HelperCrypto.hashMD5(fileTarget + componentID + HelperZone.HelperGeneral.Reverse(RUNTIME_COMPONENT_BASE_PASSWORD));
 
                         // A GUID name keeps concurrent requests from sharing a temp file.
                         tmpFile = new Java.IO.File(HelperAndroid.getActionDirInTemp(mainActivity), STORAGE_WIDGET_TEMP_PATTERN_PREFIX + Guid.NewGuid().ToString());
@@ -622,7 +621,7 @@ namespace and_eduplayer.httpops
 
                         z = new ZipFile(tmpFile.AbsolutePath);
                         z.Password = getPasswordForComponentRuntimeResource(bagID);
-                        zE = z.GetEntry(ziD);
+                        zE = z.GetEntry(idInternalZip);
                         zStr = z.GetInputStream(zE);
                         finalByte = HelperZone.HelperStreamByte.convertStreamToByte(zStr);
 

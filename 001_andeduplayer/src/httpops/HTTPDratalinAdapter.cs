@@ -132,7 +132,7 @@ namespace and_eduplayer.httpops
                 // With no stored account, the method returns a fixed marker string without
                 // touching the network or taking the lock. The page must treat that marker as "log
                 // in first".
-                if(((mainActivity as MainActivity)).getConfigData().accountEdu == "")
+                if((mainActivity as MainActivity).getConfigData().accountEdu == "")
                 {
                     resSTR = HelperZone.HelperEduStore.MARKET_NO_ACCOUNT_IN_APP;
                     return resSTR;
@@ -144,8 +144,8 @@ namespace and_eduplayer.httpops
             {
                
                 // The account id goes to both logs. Anyone reading device logs will see it.
-                HelperGeneral.log("Jalratra adapater NEED ACCOUNT :: " + ((mainActivity as MainActivity)).getConfigData().accountEdu);
-                HelperAndroid.logAndroid("Jalratra adapater NEED ACCOUNT :: " + ((mainActivity as MainActivity)).getConfigData().accountEdu);
+                HelperGeneral.log("Jalratra adapater NEED ACCOUNT :: " + (mainActivity as MainActivity).getConfigData().accountEdu);
+                HelperAndroid.logAndroid("Jalratra adapater NEED ACCOUNT :: " + (mainActivity as MainActivity).getConfigData().accountEdu);
                 //market is not entered
                 
                 HelperGeneral.log("jalratra adapter BEFORE LOCK ");
@@ -481,8 +481,8 @@ namespace and_eduplayer.httpops
                     {
                         // The map of locally installed package versions lets the home JSON be
                         // annotated with the state of each book on this device.
-                        Dictionary<string, int> samplePackageRev = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
-                        resSTR = HelperZone.HelperEduStore.modifyMarketHomeJSON(resSTR.Trim(), samplePackageRev);
+                        Dictionary<string, int> installedPackageVersions = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
+                        resSTR = HelperZone.HelperEduStore.modifyMarketHomeJSON(resSTR.Trim(), installedPackageVersions);
                     }
                     else
                     {
@@ -709,10 +709,10 @@ namespace and_eduplayer.httpops
 
                     if (resSTR.Trim() != "" && resSTR.IndexOf("{\"status\":\"ok\"") == 0)
                     {
-                        Dictionary<string, int> samplePackageRev = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
+                        Dictionary<string, int> installedPackageVersions = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
                         // Browse results use the browse annotator, which also serves search and
                         // category listings below.
-                        resSTR = HelperZone.HelperEduStore.modifyMarketBrowseGetByJSON(resSTR.Trim(), samplePackageRev);
+                        resSTR = HelperZone.HelperEduStore.modifyMarketBrowseGetByJSON(resSTR.Trim(), installedPackageVersions);
                     }
                     else
                     {
@@ -792,8 +792,8 @@ namespace and_eduplayer.httpops
 
                     if (resSTR.Trim() != "" && resSTR.IndexOf("{\"status\":\"ok\"") == 0)
                     {
-                        Dictionary<string, int> samplePackageRev = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
-                        resSTR = HelperZone.HelperEduStore.modifyMarketBrowseGetByJSON(resSTR.Trim(), samplePackageRev);
+                        Dictionary<string, int> installedPackageVersions = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
+                        resSTR = HelperZone.HelperEduStore.modifyMarketBrowseGetByJSON(resSTR.Trim(), installedPackageVersions);
                     }
                     else
                     {
@@ -889,8 +889,8 @@ namespace and_eduplayer.httpops
 
                     if (resSTR.Trim() != "" && resSTR.IndexOf("{\"status\":\"ok\"") == 0)
                     {
-                        Dictionary<string, int> samplePackageRev = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
-                        resSTR = HelperZone.HelperEduStore.modifyMarketBrowseGetByJSON(resSTR.Trim(), samplePackageRev);
+                        Dictionary<string, int> installedPackageVersions = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
+                        resSTR = HelperZone.HelperEduStore.modifyMarketBrowseGetByJSON(resSTR.Trim(), installedPackageVersions);
                     }
                     else
                     {
@@ -1315,13 +1315,13 @@ namespace and_eduplayer.httpops
                                     
                                     // Builds the javascript: URL form for the page call. It is
                                     // used only when the web socket bridge is inactive.
-                                    string jsScriptBackupModalCMD = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_RESTORE_MODEL + "()";
+                                    string jsShowRestoreModal = "javascript:" + HelperCommProtocol.JS_SCRIPT_SHOW_RESTORE_MODEL + "()";
                                     if (HelperWebSocket.ACTIVATE_WEB_SOCKET_SERVER)
                                      {
                                         (mainActivity as MainActivity).sendWebSocketMessage(HelperCommProtocol.JS_SCRIPT_SHOW_RESTORE_MODEL);
                                      }else
                                      {
-                                        (mainActivity as MainActivity).propagateJSCall(jsScriptBackupModalCMD, 1700);
+                                        (mainActivity as MainActivity).propagateJSCall(jsShowRestoreModal, 1700);
                                      }
                                 }
                                 
@@ -1467,9 +1467,9 @@ namespace and_eduplayer.httpops
                     HelperGeneral.log("forgot pwd start C");
                     FormUrlEncodedContent postData = new FormUrlEncodedContent(pairPost);
                     HelperGeneral.log("forgot pwd start D : " + HelperWebEduPattern.ONLINE_JALRATRA_SERVER_FORGOT_PWD_PATTERN_ADAPTER);
-                    System.Net.HttpStatusCode cSTT = await jalratraClient.postAsync(postData);
+                    HttpStatusCode cSTT = await jalratraClient.postAsync(postData);
                     HelperGeneral.log("forgot pwd A");
-                    if (cSTT != System.Net.HttpStatusCode.OK)
+                    if (cSTT != HttpStatusCode.OK)
                     {
                         jalratraClient.Dispose();
 
@@ -1989,10 +1989,10 @@ namespace and_eduplayer.httpops
 
                     if (resSTR.Trim() != "" && resSTR.IndexOf("{\"status\":\"ok\"") == 0)
                     {
-                        Dictionary<string, int> samplePackageRev = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
+                        Dictionary<string, int> installedPackageVersions = (mainActivity as MainActivity).getBossDB().getAllContentMapVersion();
                         // Channel book lists get their own annotator, with local package versions
                         // like the other listings.
-                        resSTR = HelperZone.HelperEduStore.modifyMarketChannelBookJSON(resSTR.Trim(), samplePackageRev);
+                        resSTR = HelperZone.HelperEduStore.modifyMarketChannelBookJSON(resSTR.Trim(), installedPackageVersions);
                     }
                     else
                     {
@@ -2676,13 +2676,13 @@ namespace and_eduplayer.httpops
                             //1. get the content all in JSON format from retoration result
                             Dictionary<string, string> restoreContentData = HelperZone.HelperEduStore.getRestorationContentData(resSTR);
                             //2. apply changes in db (leave out unchanged content), and get the list of content should be removed
-                            List<RestorationContentRemoval> adaptChanged = (mainActivity as MainActivity).getBossDB().adjustLocalContentFromRestorationData(restoreContentData);
+                            List<RestorationContentRemoval> contentToRemove = (mainActivity as MainActivity).getBossDB().adjustLocalContentFromRestorationData(restoreContentData);
                             //3. remove the free space for adaption changes
-                            if (adaptChanged.Count > 0)
+                            if (contentToRemove.Count > 0)
                             {
-                                foreach(RestorationContentRemoval rrm in adaptChanged)
+                                foreach(RestorationContentRemoval removal in contentToRemove)
                                 {
-                                    foreach(string resFile in rrm.runtimeResFile)
+                                    foreach(string resFile in removal.runtimeResFile)
                                     {
                                         // Runtime replacement files are deleted by name under the
                                         // app's external files folder. Missing files are skipped.
@@ -2693,10 +2693,10 @@ namespace and_eduplayer.httpops
                                         }
                                     }
                                     //the real content file (packagemodel first, sample last)
-                                    HelperAndroid.removeMarketContentFileAndFolder(rrm.packageID);
+                                    HelperAndroid.removeMarketContentFileAndFolder(removal.packageID);
                                     //also remove from download queue
-                                    (mainActivity as MainActivity).getDownloaderThread().removeDownloadFromList(rrm.packageID);
-                                    (mainActivity as MainActivity).getResourceFetcherThread().clearAllQueue(rrm.packageID);
+                                    (mainActivity as MainActivity).getDownloaderThread().removeDownloadFromList(removal.packageID);
+                                    (mainActivity as MainActivity).getResourceFetcherThread().clearAllQueue(removal.packageID);
                                 }
                             }
                             
@@ -2767,8 +2767,7 @@ namespace and_eduplayer.httpops
                     if (cSTT != HttpStatusCode.OK)
                     {
                         // The error body is read for logging only. It is not decrypted.
-                        string tDbg = await jalratraClient.ReadAsStringAsync();
-                        HelperGeneral.log("data change device name mechanism ERROR server: " + tDbg);
+                        HelperGeneral.log("data change device name mechanism ERROR server: " + (await jalratraClient.ReadAsStringAsync()));
                         jalratraClient.Dispose();
 
                         throw new Exception("Protocol error - " + cSTT.ToString());

@@ -67,7 +67,7 @@ namespace and_eduplayer.httpops
         /// <param name="dataSize">data size</param>
         /// <param name="listenerRequest">listener request</param>
         /// <param name="postParam">POST param if any (optional)</param>
-        public void performOperation(out int statusCode,out string mimeType,out Stream data, out long dataSize,out ZipFile refZip, out Stream disposalStream1,out string filename_ops_1, HttpListenerRequest listenerRequest = null,Dictionary<string,string> postParam = null)
+        public void performOperation(out int statusCode,out string mimeType,out Stream data, out long dataSize,out ZipFile refZip, out Stream disposalStream1,out string cacheFileName, HttpListenerRequest listenerRequest = null,Dictionary<string,string> postParam = null)
         {
 
             // Every output starts as a 400 plain-text reply, so a branch that matches but finds
@@ -85,10 +85,10 @@ namespace and_eduplayer.httpops
 
             disposalStream1 = null;
 
-            filename_ops_1 = "";
+            cacheFileName = "";
 
             // Collects the first value of each request header for the header check further down.
-            Dictionary<string, string> mapData = new Dictionary<string, string>();
+            Dictionary<string, string> headerMap = new Dictionary<string, string>();
 
             
 
@@ -97,7 +97,7 @@ namespace and_eduplayer.httpops
             // Stays true while content comes from a zip or OBB entry; set to false only when a
             // copy already sits in the temp cache folder, which switches the reply to a file
             // stream read from that folder.
-            bool needAVfetchFromExternalDisk = true;
+            bool serveFromZip = true;
 
             HelperGeneral.log("Operate server local for : " + opsURI);
 
@@ -171,7 +171,7 @@ namespace and_eduplayer.httpops
                     // Only the first value of a repeated header is kept.
                     foreach (string key in headers.AllKeys)
                     {
-                        mapData[key] = headers.GetValues(key)[0];
+                        headerMap[key] = headers.GetValues(key)[0];
                     }
 
                     if (HelperAndroid.HTTPSecuritySystem.JALRATRA_SECURITY_ADD_CUSTOM_HEADER)
@@ -195,7 +195,7 @@ namespace and_eduplayer.httpops
 
                             HelperGeneral.log("VALIDATE security on : " + opsURI + " ==> " + flag);
 
-                            if (!HelperAndroid.HTTPSecuritySystem.is_passed_jalratra_security_head(mapData,flag))
+                            if (!HelperAndroid.HTTPSecuritySystem.is_passed_jalratra_security_head(headerMap,flag))
                             {
 
                                 HelperGeneral.log("request HTTP path NOT APPROVED 1 : " + opsURI);
@@ -225,17 +225,17 @@ namespace and_eduplayer.httpops
             bool hasEngineSecure = false;
 
             // Both roots are read on every request, and an empty root counts as not configured.
-            string mainRandSpec = ((MainActivity)mainActivity).getREF_WEBSERVER_RANDOM_ROOT();
-            string mainEngineSpec = ((MainActivity)mainActivity).getENGINE_WEBSERVER_RANDOM_ROOT();            
+            string refererRoot = ((MainActivity)mainActivity).getREF_WEBSERVER_RANDOM_ROOT();
+            string engineRoot = ((MainActivity)mainActivity).getENGINE_WEBSERVER_RANDOM_ROOT();            
 
-            if (mainRandSpec != "") {
+            if (refererRoot != "") {
 
                 hasReferer = true;
 
             }
 
 
-            if (mainEngineSpec != "")
+            if (engineRoot != "")
             {
 
                 hasEngine = true;
@@ -245,12 +245,12 @@ namespace and_eduplayer.httpops
 
             // A root is accepted only as the very first segment of the path. With a root of "abc",
             // "/abc/x" qualifies, while "/y/abc/x" does not.
-            if (hasReferer && opsURI.IndexOf("/" + mainRandSpec) != 0)
+            if (hasReferer && opsURI.IndexOf("/" + refererRoot) != 0)
             {
                 hasReferer = false;
             }
 
-            if (hasEngine && opsURI.IndexOf("/" + mainEngineSpec) != 0)
+            if (hasEngine && opsURI.IndexOf("/" + engineRoot) != 0)
             {
                 hasEngine = false;
             }
@@ -260,10 +260,10 @@ namespace and_eduplayer.httpops
             if (hasReferer || hasEngine) {
                 if (hasReferer)
                 {
-                    opsURI = opsURI.Substring(("/" + mainRandSpec).Length);
+                    opsURI = opsURI.Substring(("/" + refererRoot).Length);
                 }
                 else {
-                    opsURI = opsURI.Substring(("/" + mainEngineSpec).Length);
+                    opsURI = opsURI.Substring(("/" + engineRoot).Length);
                 }
 
 
@@ -1747,38 +1747,38 @@ namespace and_eduplayer.httpops
 
                     // The first segment is the package and the rest is the resource inside it,
                     // laid out as player/content/package/rest.
-                    string fakeRest = HelperWebPattern.PATTERN_BASE_BSE_PLAYER + "/" + HelperWebPattern.PATTERN_BASE_BSE_CONTENT + "/" + temp_pack + "/" + temp_rest;
+                    string entryPath = HelperWebPattern.PATTERN_BASE_BSE_PLAYER + "/" + HelperWebPattern.PATTERN_BASE_BSE_CONTENT + "/" + temp_pack + "/" + temp_rest;
 
                     // CACHE TEMP !
-                    subpos = fakeRest.IndexOf("?");
+                    subpos = entryPath.IndexOf("?");
 
 				    if (subpos >= 0)
 				    {
-                        fakeRest = fakeRest.Substring(0, subpos);
+                        entryPath = entryPath.Substring(0, subpos);
 				    }
 
                     Java.IO.File temp_folder = HelperAndroid.getActionDirInTemp(mainActivity);
 
                     // The cache file name is the MD5 of the path without its query string, so the
                     // same resource with different queries maps to one cache file.
-                    string temp_targetFilename = HelperAndroid.HelperCrypto.hashMD5(fakeRest);
+                    string temp_targetFilename = HelperAndroid.HelperCrypto.hashMD5(entryPath);
 
                     string widget_func = HelperWebPattern.PATTERN_BASE_CONTENT_COMPONENT + "/" + HelperWebPattern.PATTERN_BASE_CONTENT_COMPONENT_WIDGETS + "/";
 
                     // This marker turns the request into an availability check instead of a
-                    // content fetch. post_data starts at "src=" and holds the "&"-separated check
+                    // content fetch. checkQuery starts at "src=" and holds the "&"-separated check
                     // parameters.
-                    int posSTEA = temp_rest.IndexOf("?src=cek&type=");
+                    int checkQueryPos = temp_rest.IndexOf("?src=cek&type=");
 
-                    if (posSTEA >= 0)
+                    if (checkQueryPos >= 0)
                     {
                         // source check
 
                         HelperGeneral.log("HTTP request in source check:" + widget_func);
 
-                        string post_data = temp_rest.Substring(posSTEA + 1);
+                        string checkQuery = temp_rest.Substring(checkQueryPos + 1);
 
-                        string temp_processed = temp_rest.Substring(0, posSTEA);
+                        string temp_processed = temp_rest.Substring(0, checkQueryPos);
 
 						if (temp_rest.IndexOf(widget_func) == 0)
 						{
@@ -1787,27 +1787,27 @@ namespace and_eduplayer.httpops
 							HelperGeneral.log("HTTP request in source check WIDGET");
 
 							// trim
-							string trimmedTemp_1 = temp_processed.Substring((widget_func).Length);
+							string widgetPath = temp_processed.Substring(widget_func.Length);
 
 
-							int trimmedPos1 = trimmedTemp_1.IndexOf("/");
+							int slashPos = widgetPath.IndexOf("/");
 
 							// The widget id is the segment after the widgets prefix; without a
 							// following "/" this throws.
-							string widgetID = trimmedTemp_1.Substring(0, trimmedPos1);
+							string widgetID = widgetPath.Substring(0, slashPos);
 
 							//    parse
 
-							string[] xx1 = post_data.Split(new string[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
+							string[] checkParams = checkQuery.Split(new string[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
 
 							// A widget check needs exactly four parameters. The third parameter's
 							// value is the download source, and the fourth is the wanted version.
-							if (xx1.Length != 4)
+							if (checkParams.Length != 4)
 							{
 								throw new Exception("Component check request invalid");
 							}
 
-							int ver = int.Parse(xx1[3].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1]);
+							int ver = int.Parse(checkParams[3].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1]);
 
 							HelperGeneral.log("HTTP request in source check WIDGET wanted version : " + ver.ToString());
 
@@ -1867,12 +1867,12 @@ namespace and_eduplayer.httpops
                                 // version check is done.
                                 zipFile.Password = HelperAndroid.DEPLOY_OBB_PASSWORD;
 
-                                fakeRest = HelperWebPattern.PATTERN_BASE_CONTENT_COMPONENT_WIDGETS + "/" + widgetID + "/" + HelperContent.WIDGET_MANIFEST_NAME;
+                                entryPath = HelperWebPattern.PATTERN_BASE_CONTENT_COMPONENT_WIDGETS + "/" + widgetID + "/" + HelperContent.WIDGET_MANIFEST_NAME;
 
 								// A missing manifest entry in the OBB counts as not installed.
-								int testup = zipFile.FindEntry(fakeRest,true);
+								int entryIndex = zipFile.FindEntry(entryPath,true);
 
-								if (testup < 0)
+								if (entryIndex < 0)
 								{
 
 									needDownload = true;
@@ -1884,16 +1884,16 @@ namespace and_eduplayer.httpops
 									// check is not upgrade needed
 
                                     // we use manifest version file - fast
-                                    using (MemoryStream wms1 = new MemoryStream())
+                                    using (MemoryStream manifestBuffer = new MemoryStream())
                                     {
 
-                                        ZipEntry eSTEA1 = zipFile.GetEntry(fakeRest);
+                                        ZipEntry manifestEntry = zipFile.GetEntry(entryPath);
 
-                                        zipFile.GetInputStream(eSTEA1).CopyTo(wms1);
+                                        zipFile.GetInputStream(manifestEntry).CopyTo(manifestBuffer);
 
-                                        string widgetManifestContent = System.Text.Encoding.UTF8.GetString(wms1.ToArray());
+                                        string widgetManifestContent = System.Text.Encoding.UTF8.GetString(manifestBuffer.ToArray());
 
-                                        wms1.Close();
+                                        manifestBuffer.Close();
 
                                         int current_code = HelperAndroid.getMarketWidgetComponentVersion(widgetManifestContent);
 
@@ -1940,7 +1940,7 @@ namespace and_eduplayer.httpops
 							{
 								// no available package -> call download
                                 
-								((MainActivity)mainActivity).getResourceFetcherThread().postNewJob(xx1[2].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1], EduMarketResourceFetcher.EDUMARKET_RESOURCE_COMPONENT,widgetID,widgetID,ver,false);
+								((MainActivity)mainActivity).getResourceFetcherThread().postNewJob(checkParams[2].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1], EduMarketResourceFetcher.EDUMARKET_RESOURCE_COMPONENT,widgetID,widgetID,ver,false);
 
 								throw new Exception("Component availability requires download");
 
@@ -1954,11 +1954,11 @@ namespace and_eduplayer.httpops
                                 (temp_rest.IndexOf(HelperWebPattern.PATTERN_BASE_CONTENT_AUDIO + "/") == 0)
                                 ) {
 
-                            string[] xx1 = post_data.Split(new string[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] checkParams = checkQuery.Split(new string[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
 
                             // An audio or video check needs exactly three parameters, and the
                             // third parameter's value is the download source.
-                            if (xx1.Length != 3)
+                            if (checkParams.Length != 3)
                             {
                                 throw new Exception("Component check request invalid");
                             }
@@ -1967,11 +1967,11 @@ namespace and_eduplayer.httpops
                             HelperGeneral.log("HTTP request in source check AV");
 
 
-                            int pos_sstripss = temp_processed.IndexOf("/");
+                            int slashPos = temp_processed.IndexOf("/");
 
                             // The file name is everything after the first "/" of the resource
                             // path, the media folder being the part before it.
-                            string avfilename = temp_processed.Substring(pos_sstripss + 1);
+                            string avfilename = temp_processed.Substring(slashPos + 1);
 
 
                             // avfilename : content_id/file_bsec
@@ -1982,7 +1982,7 @@ namespace and_eduplayer.httpops
 
 
                             bool needAVfetch = false;
-                            bool needAVfetchMARKET = false;
+                            bool extractOnly = false;
 
 
                             // package to cache
@@ -2020,7 +2020,7 @@ namespace and_eduplayer.httpops
 
                                     needAVfetch = true;
 
-                                    needAVfetchMARKET = true;
+                                    extractOnly = true;
 
                                 }
 
@@ -2036,14 +2036,14 @@ namespace and_eduplayer.httpops
 
                                 zipFile.Password = HelperAndroid.DEPLOY_OBB_PASSWORD;
 
-                                HelperGeneral.log("HTTP request in source check AV with piece name : " + fakeRest);
+                                HelperGeneral.log("HTTP request in source check AV with piece name : " + entryPath);
 
-                                int testup = zipFile.FindEntry(fakeRest, true);
+                                int entryIndex = zipFile.FindEntry(entryPath, true);
 
                                 // With no market file and no OBB entry, the fetch is queued with
                                 // the market flag false; with an OBB entry but no cache copy, the
                                 // flag is true.
-                                if (testup < 0)
+                                if (entryIndex < 0)
                                 {
 
                                     needAVfetch = true;
@@ -2066,14 +2066,14 @@ namespace and_eduplayer.httpops
 
                                         dataSize = data.Length;
 
-                                        HelperGeneral.log("HTTP request in source check AV PREINSTALLED send OK : " + fakeRest);
+                                        HelperGeneral.log("HTTP request in source check AV PREINSTALLED send OK : " + entryPath);
                                     }
                                     else
                                     {
 
                                         needAVfetch = true;
 
-                                        needAVfetchMARKET = true;
+                                        extractOnly = true;
 
                                     }
 
@@ -2094,11 +2094,11 @@ namespace and_eduplayer.httpops
 
                                 if (temp_rest.IndexOf(HelperWebPattern.PATTERN_BASE_CONTENT_VIDEO + "/") == 0)
                                 {
-                                    ((MainActivity)mainActivity).getResourceFetcherThread().postNewJob(xx1[2].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1], EduMarketResourceFetcher.EDUMARKET_RESOURCE_VIDEO,temp_pack,avfilename,0,needAVfetchMARKET);
+                                    ((MainActivity)mainActivity).getResourceFetcherThread().postNewJob(checkParams[2].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1], EduMarketResourceFetcher.EDUMARKET_RESOURCE_VIDEO,temp_pack,avfilename,0,extractOnly);
                                 }
                                 else {
 
-                                    ((MainActivity)mainActivity).getResourceFetcherThread().postNewJob(xx1[2].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1], EduMarketResourceFetcher.EDUMARKET_RESOURCE_AUDIO,temp_pack,avfilename,0,needAVfetchMARKET);
+                                    ((MainActivity)mainActivity).getResourceFetcherThread().postNewJob(checkParams[2].Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries)[1], EduMarketResourceFetcher.EDUMARKET_RESOURCE_AUDIO,temp_pack,avfilename,0,extractOnly);
                                 }
                                 
 
@@ -2120,12 +2120,12 @@ namespace and_eduplayer.httpops
                         // WIDGET HTTP ACCESS
 
                         // trim
-                        string trimmedTemp_1 = temp_rest.Substring((widget_func).Length);
+                        string widgetPath = temp_rest.Substring(widget_func.Length);
 
 
-                        int trimmedPos1 = trimmedTemp_1.IndexOf("/");
+                        int slashPos = widgetPath.IndexOf("/");
 
-                        string widgetID = trimmedTemp_1.Substring(0,trimmedPos1);
+                        string widgetID = widgetPath.Substring(0,slashPos);
 
                         try
                         {
@@ -2134,22 +2134,22 @@ namespace and_eduplayer.httpops
 
                             // The widget cache name is the MD5 of the path after the widgets
                             // prefix, which differs from the name used for other content.
-                            temp_targetFilename = HelperAndroid.HelperCrypto.hashMD5(trimmedTemp_1);
+                            temp_targetFilename = HelperAndroid.HelperCrypto.hashMD5(widgetPath);
 
                             Java.IO.File widgetTarget = new Java.IO.File(temp_folder, temp_targetFilename);
 
                             if (widgetTarget.Exists())
                             {
 
-                                needAVfetchFromExternalDisk = false;
+                                serveFromZip = false;
 
-                                HelperGeneral.log("fetch widget data NON OBB :" + fakeRest);
+                                HelperGeneral.log("fetch widget data NON OBB :" + entryPath);
 
                             }
                             else
                             {
 
-                                HelperGeneral.log("perform widget extract to cache mechanism:" + fakeRest);
+                                HelperGeneral.log("perform widget extract to cache mechanism:" + entryPath);
 
                                 Java.IO.File widgetPossible = HelperAndroid.getWidgetComponentFromStore(widgetID);
 
@@ -2162,7 +2162,7 @@ namespace and_eduplayer.httpops
 
                                     zipFile.Password = HelperAndroid.getPasswordForComponentLib(widgetID);
 
-                                    fakeRest = trimmedTemp_1;
+                                    entryPath = widgetPath;
 
                                 }
                                 else
@@ -2175,22 +2175,22 @@ namespace and_eduplayer.httpops
                                     HelperGeneral.log("perform widget extract with OBB password");
 
 
-                                    fakeRest = HelperWebPattern.PATTERN_BASE_CONTENT_COMPONENT_WIDGETS + "/" + trimmedTemp_1;
+                                    entryPath = HelperWebPattern.PATTERN_BASE_CONTENT_COMPONENT_WIDGETS + "/" + widgetPath;
 
                                 }
 
 
-                                if (zipFile.FindEntry(fakeRest, true) < 0)
+                                if (zipFile.FindEntry(entryPath, true) < 0)
                                 {
                                     throw new Exception("Data widgets not exist in OBB");
                                 }
 
-                                ZipEntry entry = zipFile.GetEntry(fakeRest);
+                                ZipEntry entry = zipFile.GetEntry(entryPath);
 
                                 // A directory entry is served as the index.html inside it.
                                 if (entry.IsDirectory)
                                 {
-                                    entry = zipFile.GetEntry(fakeRest + "index.html");
+                                    entry = zipFile.GetEntry(entryPath + "index.html");
                                 }
 
                                 data = zipFile.GetInputStream(entry);
@@ -2203,7 +2203,7 @@ namespace and_eduplayer.httpops
 
                             }
 
-                            if (needAVfetchFromExternalDisk == false)
+                            if (serveFromZip == false)
                             {
 
                                 data = new EduFileStream(widgetTarget.AbsolutePath, FileMode.Open, FileAccess.Read);
@@ -2212,13 +2212,13 @@ namespace and_eduplayer.httpops
 
                             }
 
-                            HelperGeneral.log("Data in widget size for " + fakeRest + " = " + dataSize.ToString());
+                            HelperGeneral.log("Data in widget size for " + entryPath + " = " + dataSize.ToString());
 
                             statusCode = HelperHTTP.HTTP_CODE_OK;
 
 
                             string mimeMatch = "";
-                            string ext = HelperGeneral.getRealFileExtension(fakeRest);
+                            string ext = HelperGeneral.getRealFileExtension(entryPath);
 
                             HelperHTTP.mimeMap.TryGetValue(ext, out mimeMatch);
 
@@ -2231,7 +2231,7 @@ namespace and_eduplayer.httpops
 
                             // The zip is closed only on the zip path; no zip was opened when the
                             // reply was meant to come from the cache file.
-                            if (needAVfetchFromExternalDisk && zipFile != null)
+                            if (serveFromZip && zipFile != null)
                             {
                                 zipFile.Close();
                             }
@@ -2252,32 +2252,32 @@ namespace and_eduplayer.httpops
                         try
                         {
 
-                            Java.IO.File widgetTargetCache = new Java.IO.File(temp_folder, temp_targetFilename);
+                            Java.IO.File targetFile = new Java.IO.File(temp_folder, temp_targetFilename);
 
-                            Java.IO.File widgetTargetCacheS = new Java.IO.File(temp_folder,HelperZone.HelperGeneral.CACHE_PREFIX_VERSION_CURRENT + temp_targetFilename);
+                            Java.IO.File versionedCacheFile = new Java.IO.File(temp_folder,HelperZone.HelperGeneral.CACHE_PREFIX_VERSION_CURRENT + temp_targetFilename);
 
                             bool isStreamEncrypted = false;
 
                             // A cache copy under either name, plain or with the version prefix, is
                             // served from disk instead of the zip.
-                            if ((widgetTargetCache.Exists()) || (widgetTargetCacheS.Exists()))
+                            if ((targetFile.Exists()) || (versionedCacheFile.Exists()))
                             {
 
-                                needAVfetchFromExternalDisk = false;
+                                serveFromZip = false;
 
                                 // Audio and video are always read from the version-prefixed cache
                                 // copy, which is encrypted. The hashed name is returned in
-                                // filename_ops_1 because the key below is derived from it.
+                                // cacheFileName because the key below is derived from it.
                                 if ((temp_rest.IndexOf(HelperWebPattern.PATTERN_BASE_CONTENT_VIDEO + "/") == 0)
                                 ||
                                 (temp_rest.IndexOf(HelperWebPattern.PATTERN_BASE_CONTENT_AUDIO + "/") == 0)
                                 ) {
 
-                                    widgetTargetCache = new Java.IO.File(temp_folder,HelperZone.HelperGeneral.CACHE_PREFIX_VERSION_CURRENT + temp_targetFilename);
+                                    targetFile = new Java.IO.File(temp_folder,HelperZone.HelperGeneral.CACHE_PREFIX_VERSION_CURRENT + temp_targetFilename);
 
                                     isStreamEncrypted = true;
 
-                                    filename_ops_1 = temp_targetFilename;
+                                    cacheFileName = temp_targetFilename;
 
                                 }
                                 else
@@ -2286,27 +2286,27 @@ namespace and_eduplayer.httpops
                                 }
 
 
-                                HelperGeneral.log("fetch data NON OBB INTERNAL :" + fakeRest);
+                                HelperGeneral.log("fetch data NON OBB INTERNAL :" + entryPath);
 
 
                             }
                             else
                             {
 
-                                HelperGeneral.log("perform OBB extract to cache mechanism:" + fakeRest);
+                                HelperGeneral.log("perform OBB extract to cache mechanism:" + entryPath);
 
                                 // BSE Storepak SCAN
 
-                                Java.IO.File testStorepakPak = HelperAndroid.getPackageFromStore(temp_pack);
+                                Java.IO.File storePackageFile = HelperAndroid.getPackageFromStore(temp_pack);
 
-                                HelperGeneral.log("perform test storepak file:" + testStorepakPak.AbsolutePath);
+                                HelperGeneral.log("perform test storepak file:" + storePackageFile.AbsolutePath);
 
 
                                 // A package installed from the store takes priority over the OBB.
                                 // Inside the store, media come from their own per-resource
                                 // package, with the leading media folder removed from the entry
                                 // name.
-                                if (testStorepakPak.Exists())
+                                if (storePackageFile.Exists())
                                 {
 
                                     // AV exception
@@ -2319,29 +2319,29 @@ namespace and_eduplayer.httpops
                                         int posS1 = temp_restPath.IndexOf("/");
                                         string rest2 = temp_restPath.Substring(posS1+1);
 
-                                        widgetTargetCache = HelperAndroid.getContentPackageStoreResource(temp_pack, rest2);
+                                        targetFile = HelperAndroid.getContentPackageStoreResource(temp_pack, rest2);
 
-                                        if (!(widgetTargetCache.Exists())) {
+                                        if (!(targetFile.Exists())) {
                                            
                                             throw new Exception("Market resource data not exist in market folder");
 
                                         }
 
-                                        zipFile = new ZipFile(widgetTargetCache.AbsolutePath);
+                                        zipFile = new ZipFile(targetFile.AbsolutePath);
 
                                         zipFile.Password = HelperAndroid.getPasswordForStoreContentResource(temp_pack, rest2);
 
-                                        fakeRest = rest2;
+                                        entryPath = rest2;
 
 								    }
                                     else {
 
                                         // reformat target
-                                        fakeRest = temp_pack + "/" + temp_restPath;
+                                        entryPath = temp_pack + "/" + temp_restPath;
 
-                                        HelperGeneral.log("perform use storepak file:" + fakeRest);
+                                        HelperGeneral.log("perform use storepak file:" + entryPath);
 
-                                        zipFile = new ZipFile(testStorepakPak.AbsolutePath);
+                                        zipFile = new ZipFile(storePackageFile.AbsolutePath);
 
                                         zipFile.Password = HelperAndroid.getPasswordForStoreContent(temp_pack);
 
@@ -2353,7 +2353,7 @@ namespace and_eduplayer.httpops
 								{
 
 
-									HelperGeneral.log("perform use android OBB file:" + fakeRest);
+									HelperGeneral.log("perform use android OBB file:" + entryPath);
 
 									// use OBB thereafter	
 
@@ -2367,7 +2367,7 @@ namespace and_eduplayer.httpops
                                 // The package manifest is not streamed as it is. It is rewritten
                                 // by the database logic, its availability result is posted to the
                                 // player, and then the zip is closed before returning the JSON.
-                                if (fakeRest.EndsWith(temp_pack + "/" + temp_pack + HelperZone.HelperContent.CONTENT_MANIFEST_POSTFIX_PATTERN))
+                                if (entryPath.EndsWith(temp_pack + "/" + temp_pack + HelperZone.HelperContent.CONTENT_MANIFEST_POSTFIX_PATTERN))
                                 {
                                     /*
                                      * BSE MANIFEST PROCESS !
@@ -2375,21 +2375,21 @@ namespace and_eduplayer.httpops
 
                                     // original stream is the manifest
 
-                                    using (MemoryStream wms = new MemoryStream())
+                                    using (MemoryStream manifestBuffer = new MemoryStream())
                                     {
 
-                                        ZipEntry eSTEA = zipFile.GetEntry(fakeRest);
+                                        ZipEntry manifestEntry = zipFile.GetEntry(entryPath);
 
-                                        zipFile.GetInputStream(eSTEA).CopyTo(wms);
+                                        zipFile.GetInputStream(manifestEntry).CopyTo(manifestBuffer);
 
-                                        string contentManifestOps1 = System.Text.Encoding.UTF8.GetString(wms.ToArray());
+                                        string manifestText = System.Text.Encoding.UTF8.GetString(manifestBuffer.ToArray());
 
-                                        Boolean contentManifestTestResult = false;
-                                        Dictionary<string,string> contentManifestOutStr = null;
+                                        Boolean hasContentNavigation = false;
+                                        Dictionary<string,string> chapterData = null;
 
-                                        string manifestAdapted = ((MainActivity)mainActivity).getBossDB().processLogicAdaptContentManifest(mainActivity,contentManifestOps1,temp_pack,out contentManifestTestResult,out contentManifestOutStr);
+                                        string manifestAdapted = ((MainActivity)mainActivity).getBossDB().processLogicAdaptContentManifest(mainActivity,manifestText,temp_pack,out hasContentNavigation,out chapterData);
 
-                                        HelperAndroid.sendMessageBus(mainActivity, HelperCommProtocol.MESSAGE_BUS_ID_TO_PLAYER, new object[] { HelperCommProtocol.MESSAGE_BUS_DATA_SEND_CONTENT_NAV_PLAYER_AVAILABILITY, contentManifestTestResult ? "1" : "0", contentManifestOutStr });
+                                        HelperAndroid.sendMessageBus(mainActivity, HelperCommProtocol.MESSAGE_BUS_ID_TO_PLAYER, new object[] { HelperCommProtocol.MESSAGE_BUS_DATA_SEND_CONTENT_NAV_PLAYER_AVAILABILITY, hasContentNavigation ? "1" : "0", chapterData });
 
 
                                         statusCode = HelperHTTP.HTTP_CODE_OK;
@@ -2402,7 +2402,7 @@ namespace and_eduplayer.httpops
 
 									    dataSize = data.Length;
 
-                                        wms.Close();
+                                        manifestBuffer.Close();
                                     }
 
                                     zipFile.Close();
@@ -2414,22 +2414,22 @@ namespace and_eduplayer.httpops
 
                                 // Only reached when there is no cache copy. The entry stream and
                                 // its zip go to the caller, which must close the zip.
-                                if (needAVfetchFromExternalDisk)
+                                if (serveFromZip)
                                 {
 
-                                    if (zipFile.FindEntry(fakeRest, true) < 0)
+                                    if (zipFile.FindEntry(entryPath, true) < 0)
                                     {
 
                                         throw new Exception("Data not exist in OBB");
 
 									}
 
-									ZipEntry entry = zipFile.GetEntry(fakeRest);
+									ZipEntry entry = zipFile.GetEntry(entryPath);
 
 
 									if (entry.IsDirectory)
 									{
-										entry = zipFile.GetEntry(fakeRest + "index.html");
+										entry = zipFile.GetEntry(entryPath + "index.html");
 									}
 
 									data = zipFile.GetInputStream(entry);
@@ -2444,7 +2444,7 @@ namespace and_eduplayer.httpops
                             }
 
 
-                            if (needAVfetchFromExternalDisk == false)
+                            if (serveFromZip == false)
                             {
 
                                 if (isStreamEncrypted)
@@ -2453,11 +2453,11 @@ namespace and_eduplayer.httpops
                                     // The XTS key is the SHA-1 of the salt concatenated with the
                                     // hashed cache name, so renaming the cache file changes the
                                     // key needed to read it.
-                                    data = new Rebex.Security.XtsStream(File.OpenRead(widgetTargetCache.AbsolutePath), HelperAndroid.HelperCrypto.hashSHA1(HelperStreamByte.AV_DATA_ENCRYPTED_SALT + filename_ops_1));
+                                    data = new Rebex.Security.XtsStream(File.OpenRead(targetFile.AbsolutePath), HelperAndroid.HelperCrypto.hashSHA1(HelperStreamByte.AV_DATA_ENCRYPTED_SALT + cacheFileName));
                                 }
                                 else
                                 {
-                                    data = new EduFileStream(widgetTargetCache.AbsolutePath, FileMode.Open, FileAccess.Read);
+                                    data = new EduFileStream(targetFile.AbsolutePath, FileMode.Open, FileAccess.Read);
                                 }
 
                                 // Length comes from the wrapping stream, which may differ from the
@@ -2467,12 +2467,12 @@ namespace and_eduplayer.httpops
 
                             }
 
-                            if (needAVfetchFromExternalDisk) {
-                                HelperGeneral.log("REQUEST Data in OBB size for " + fakeRest + " = " + dataSize.ToString());
+                            if (serveFromZip) {
+                                HelperGeneral.log("REQUEST Data in OBB size for " + entryPath + " = " + dataSize.ToString());
                             }
                             else
                             {
-                                HelperGeneral.log("REQUEST Data in ZIP size for " + widgetTargetCache.AbsolutePath + " = " + dataSize.ToString());
+                                HelperGeneral.log("REQUEST Data in ZIP size for " + targetFile.AbsolutePath + " = " + dataSize.ToString());
                             }
 
 							statusCode = HelperHTTP.HTTP_CODE_OK;
@@ -2481,7 +2481,7 @@ namespace and_eduplayer.httpops
 							string mimeMatch = "";
 							// The mime type comes from the extension of the resource path, not of
 							// the cache file, whose name is a hash.
-							string ext = HelperGeneral.getRealFileExtension(fakeRest);
+							string ext = HelperGeneral.getRealFileExtension(entryPath);
 
 							HelperHTTP.mimeMap.TryGetValue(ext, out mimeMatch);
 
@@ -2493,7 +2493,7 @@ namespace and_eduplayer.httpops
 
 							// The zip is closed only when it was meant to back the reply; after an
 							// error the status stays at the initial 400.
-							if (needAVfetchFromExternalDisk && zipFile != null)
+							if (serveFromZip && zipFile != null)
 							{
 								zipFile.Close();
 							}

@@ -13,10 +13,10 @@ namespace and_eduplayer.httpops
 	/// </summary>
 	public class NSDDiscoverySystem : Java.Lang.Object, NsdManager.IDiscoveryListener
 	{
-		private HTTPLocalDratalinServerProcessor refMain;
-		public NSDDiscoverySystem(HTTPLocalDratalinServerProcessor refData)
+		private HTTPLocalDratalinServerProcessor processor;
+		public NSDDiscoverySystem(HTTPLocalDratalinServerProcessor processor)
 		{
-			this.refMain=refData;
+			this.processor=processor;
 		}
 
 		public void Dispose()
@@ -41,7 +41,7 @@ namespace and_eduplayer.httpops
 			HelperGeneral.log("discovery found :"+serviceInfo.ServiceName+"/"+serviceInfo.ServiceType+" -> "+serviceInfo.Host?.ToString()+" : "+serviceInfo.Port.ToString());
 			// The LAN server announces itself under its address with dashes for dots, so dashes
 			// become dots again before the address reaches the found-devices list. A null ServiceName would throw here.
-			refMain.addDiscoveryItem(serviceInfo.ServiceName.Replace('-','.'));
+			processor.addDiscoveryItem(serviceInfo.ServiceName.Replace('-','.'));
 
 
 		}
