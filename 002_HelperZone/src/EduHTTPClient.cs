@@ -212,52 +212,52 @@ namespace HelperZone
         /// </summary>
         public HttpResponseMessage send(HttpRequestMessage request)
         {
-            HttpResponseMessage hrp = null;
+            HttpResponseMessage result = null;
             Task<HttpResponseMessage> taskSend = this.sendAsync(request);
             try
             {
                 taskSend.Wait();
-                hrp = taskSend.Result;
+                result = taskSend.Result;
             }
             catch (Exception)
             {
-                hrp = null;
+                result = null;
             }
-            return hrp;
+            return result;
         }
 
         public HttpStatusCode get(HttpCompletionOption completionOption = new HttpCompletionOption())
         {
             // NotFound is also the result of a timeout or network error, so a caller cannot tell
             // it apart from a real 404.
-            HttpStatusCode hsc = HttpStatusCode.NotFound;
+            HttpStatusCode status = HttpStatusCode.NotFound;
             Task<HttpStatusCode> taskGet = this.getAsync(completionOption);
             try
             {
                 taskGet.Wait();
-                hsc = taskGet.Result;
+                status = taskGet.Result;
             }
             catch (Exception)
             {
-                hsc = HttpStatusCode.NotFound;
+                status = HttpStatusCode.NotFound;
             }
-            return hsc;
+            return status;
         }
 
         public HttpStatusCode post(HttpContent postData)
         {
-            HttpStatusCode hsc = HttpStatusCode.NotFound;
+            HttpStatusCode status = HttpStatusCode.NotFound;
             Task<HttpStatusCode> taskPost = this.postAsync(postData);
             try
             {
                 taskPost.Wait();
-                hsc = taskPost.Result;
+                status = taskPost.Result;
             }
             catch (Exception)
             {
-                hsc = HttpStatusCode.NotFound;
+                status = HttpStatusCode.NotFound;
             }
-            return hsc;
+            return status;
         }
 
         public string ReadAsString()

@@ -180,9 +180,9 @@ namespace HelperZone
                 {
                     _unused_download_user = nodeDownloadUser.Value;
                 }
-                foreach (XElement nodeDownloadCancelled in xml.Elements().Where(el => el.Name == XML_DEV_CON_CANCELED))
+                foreach (XElement nodeConnCanceled in xml.Elements().Where(el => el.Name == XML_DEV_CON_CANCELED))
                 {
-                    if (nodeDownloadCancelled.Value == "1")
+                    if (nodeConnCanceled.Value == "1")
                         _connect_canceled = true;
                     else
                         _connect_canceled = false;
@@ -562,7 +562,7 @@ namespace HelperZone
         /// </summary>
         public void getDratalinConnectionLock(bool performLock)
         {
-            bool canAcquire = false;
+            bool mustWait = false;
             if (performLock)
             {
                 lock (dratalinConnectionLock)
@@ -570,9 +570,9 @@ namespace HelperZone
                     // MAX_COUNTER_LOCK is 1, so only one holder passes without waiting. The
                     // counter holds the holder and its waiters.
                     counterConnectionLock++;
-                    canAcquire = counterConnectionLock > MAX_COUNTER_LOCK;
+                    mustWait = counterConnectionLock > MAX_COUNTER_LOCK;
                 }
-                if (canAcquire)
+                if (mustWait)
                 {
                     // The wait happens outside the lock so that a release call can still take
                     // dratalinConnectionLock and wake this thread.

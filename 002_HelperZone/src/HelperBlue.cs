@@ -108,7 +108,7 @@ namespace HelperZone
             int hash = 0;
             foreach (byte bt in charByte)
             {
-                hash = (hash * BLE_NAME_MULTIPLIER) + ((int)bt) - BLE_NAME_LOWER_SUBTRACTION;
+                hash = (hash * BLE_NAME_MULTIPLIER) + bt - BLE_NAME_LOWER_SUBTRACTION;
             }
             HelperGeneral.log("hash zble total=" + hash.ToString());
             return hash;

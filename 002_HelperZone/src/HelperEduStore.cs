@@ -217,8 +217,8 @@ namespace HelperZone
             {
                 while (enumItems.MoveNext())
                 {
-                    var JLvItem = enumItems.Current;
-                    using (var enumSubItems = JLvItem[JALRATRA_MARKET_JSON_DATA_ITEMS].Children().GetEnumerator())
+                    var section = enumItems.Current;
+                    using (var enumSubItems = section[JALRATRA_MARKET_JSON_DATA_ITEMS].Children().GetEnumerator())
                     {
                         while (enumSubItems.MoveNext())
                         {

@@ -240,7 +240,7 @@ namespace and_eduplayer.marketops
 
                 coreConfig.edumarketConfig.login_connect_error_message = HelperEduStore.EM_CONNECT_STEP_1;
 
-                var definStr = HelperWebEduPattern.FENDAZA_MARKET_PROTOCOL_V1_STEP1() + dataPlugin2;
+                var requestUrl = HelperWebEduPattern.FENDAZA_MARKET_PROTOCOL_V1_STEP1() + dataPlugin2;
                 if (!HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
                 {
                     nsec = new NonSecureProtocolSystem(HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_GET, false);
@@ -248,11 +248,11 @@ namespace and_eduplayer.marketops
                     {
                         throw new Exception("Non secure protocol error : init system");
                     }
-                    definStr += nsec.paramSectionGetFresh;
-                    HelperGeneral.log("Connect edu market modif : " + definStr);
+                    requestUrl += nsec.paramSectionGetFresh;
+                    HelperGeneral.log("Connect edu market modif : " + requestUrl);
                 }
 
-                mySocket = new EduHTTPClient(definStr
+                mySocket = new EduHTTPClient(requestUrl
                     , HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET);
 
                 HelperGeneral.log("Connect edu market 2");
@@ -538,7 +538,7 @@ namespace and_eduplayer.marketops
                 coreConfig.edumarketConfig.marketPhase = "Connect market phase 2-2";
 
 
-                var definStr = HelperWebEduPattern.FENDAZA_MARKET_PROTOCOL_V1_STEP2() + dataPlugin;
+                var requestUrl = HelperWebEduPattern.FENDAZA_MARKET_PROTOCOL_V1_STEP2() + dataPlugin;
                 if (!HelperGeneral.DRATALIN_SERVER_USES_SECURE_PROTOCOL)
                 {
                     nsec = new NonSecureProtocolSystem(HelperGeneral.DRATALIN_NON_HTTPS_PROTOCOL_GET, false);
@@ -546,10 +546,10 @@ namespace and_eduplayer.marketops
                     {
                         throw new Exception("Non secure protocol error : init system");
                     }
-                    definStr += nsec.paramSectionGetFresh;
+                    requestUrl += nsec.paramSectionGetFresh;
                 }
 
-                mySocket = new EduHTTPClient(definStr
+                mySocket = new EduHTTPClient(requestUrl
                     , HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET);
 
                 if (coreConfig.edumarketConfig.connectionCanceled)

@@ -200,7 +200,6 @@ namespace and_eduplayer.marketops
             mstreamConfigBase.Flush();
             mstreamConfigBase.Close();
             mStreamConfigBaseEncode.Close();
-            mStreamConfigBaseEncode.Close();
             mStreamConfigBase.Close();
             // market data
             mStreamConfigBase = new MemoryStream(Encoding.UTF8.GetBytes(market_data));
@@ -212,7 +211,6 @@ namespace and_eduplayer.marketops
             mstreamConfigBase.Write(buffConfigBase, 0, readConfBase);
             mstreamConfigBase.Flush();
             mstreamConfigBase.Close();
-            mStreamConfigBaseEncode.Close();
             mStreamConfigBaseEncode.Close();
             mStreamConfigBase.Close();
             HelperGeneral.log("downloader config data coming");
@@ -226,19 +224,17 @@ namespace and_eduplayer.marketops
         // DBManager is built with the current config, so the config must be set before this.
         public void setBossDBInterop(string db_data)
         {
-            MemoryStream mStreamConfigBase = new MemoryStream(Encoding.UTF8.GetBytes(db_data));
-            MemoryStream mStreamConfigBaseEncode = HelperAndroid.HelperCrypto.cryptSystemData(true, mStreamConfigBase, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-            byte[] buffConfigBase = new byte[mStreamConfigBaseEncode.Length];
-            int readConfBase = mStreamConfigBaseEncode.Read(buffConfigBase, 0, buffConfigBase.Length);
-            var hashFilenameCacheConfigBase = HelperAndroid.HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_SERVICE_FILENAME_DB);
-            Stream mstreamConfigBase = this.OpenFileOutput(hashFilenameCacheConfigBase, FileCreationMode.Private);
-            mstreamConfigBase.Write(buffConfigBase, 0, readConfBase);
-            mstreamConfigBase.Flush();
-            mstreamConfigBase.Close();
-            mStreamConfigBaseEncode.Close();
-            mStreamConfigBaseEncode.Close();
-            mStreamConfigBaseEncode.Close();
-            mStreamConfigBase.Close();
+            MemoryStream mStreamDb = new MemoryStream(Encoding.UTF8.GetBytes(db_data));
+            MemoryStream mStreamDbEncode = HelperAndroid.HelperCrypto.cryptSystemData(true, mStreamDb, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+            byte[] buffDb = new byte[mStreamDbEncode.Length];
+            int readDb = mStreamDbEncode.Read(buffDb, 0, buffDb.Length);
+            var hashFilenameCacheDb = HelperAndroid.HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_SERVICE_FILENAME_DB);
+            Stream mstreamDb = this.OpenFileOutput(hashFilenameCacheDb, FileCreationMode.Private);
+            mstreamDb.Write(buffDb, 0, readDb);
+            mstreamDb.Flush();
+            mstreamDb.Close();
+            mStreamDbEncode.Close();
+            mStreamDb.Close();
             HelperGeneral.log("downloader db data coming");
             if (bossDB != null)
             {
@@ -261,17 +257,17 @@ namespace and_eduplayer.marketops
                 try
                 {
                     Stream inStreamEduBase = this.OpenFileInput(hashFilenameCacheConfigBase);
-                    MemoryStream streamConfDataEncode = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamEduBase, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-                    byte[] buffConfigBase = new byte[streamConfDataEncode.Length];
-                    streamConfDataEncode.Read(buffConfigBase, 0, buffConfigBase.Length);
-                    streamConfDataEncode.Close();
+                    MemoryStream streamConfDataDecoded = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamEduBase, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+                    byte[] buffConfigBase = new byte[streamConfDataDecoded.Length];
+                    streamConfDataDecoded.Read(buffConfigBase, 0, buffConfigBase.Length);
+                    streamConfDataDecoded.Close();
                     string buffDataCacheConfigBase = Encoding.UTF8.GetString(buffConfigBase);
                     // market data
                     inStreamEduBase = this.OpenFileInput(hashFilenameCacheConfigBaseMarket);
-                    streamConfDataEncode = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamEduBase, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-                    buffConfigBase = new byte[streamConfDataEncode.Length];
-                    streamConfDataEncode.Read(buffConfigBase, 0, buffConfigBase.Length);
-                    streamConfDataEncode.Close();
+                    streamConfDataDecoded = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamEduBase, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+                    buffConfigBase = new byte[streamConfDataDecoded.Length];
+                    streamConfDataDecoded.Read(buffConfigBase, 0, buffConfigBase.Length);
+                    streamConfDataDecoded.Close();
                     string buffDataCacheConfigBaseMarket = Encoding.UTF8.GetString(buffConfigBase);
                     HelperGeneral.log("downloader config data coming");
                     // init
@@ -298,15 +294,15 @@ namespace and_eduplayer.marketops
             {
                 try
                 {
-                    Stream inStreamEdureqData = this.OpenFileInput(hashFilenameCacheDB);
-                    MemoryStream streamDataEncode = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamEdureqData, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+                    Stream inStreamDb = this.OpenFileInput(hashFilenameCacheDB);
+                    MemoryStream streamDataEncode = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamDb, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
                     byte[] buff = new byte[streamDataEncode.Length];
                     streamDataEncode.Read(buff, 0, buff.Length);
                     streamDataEncode.Close();
-                    string buffDataCacheEduReq = Encoding.UTF8.GetString(buff);
+                    string buffDataCacheDb = Encoding.UTF8.GetString(buff);
                     HelperGeneral.log("downloader db data coming");
                     // init
-                    DBManager tmpdbmanager = new DBManager(this, config, buffDataCacheEduReq);
+                    DBManager tmpdbmanager = new DBManager(this, config, buffDataCacheDb);
                     // now update
                     if (bossDB != null)
                     {
@@ -330,10 +326,10 @@ namespace and_eduplayer.marketops
                 try
                 {
                     Stream inStreamEduBase = this.OpenFileInput(hashFilenameCacheConfigBase);
-                    MemoryStream streamConfDataEncode = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamEduBase, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-                    byte[] buffConfigBase = new byte[streamConfDataEncode.Length];
-                    streamConfDataEncode.Read(buffConfigBase, 0, buffConfigBase.Length);
-                    streamConfDataEncode.Close();
+                    MemoryStream streamConfDataDecoded = HelperAndroid.HelperCrypto.cryptSystemData(false, inStreamEduBase, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+                    byte[] buffConfigBase = new byte[streamConfDataDecoded.Length];
+                    streamConfDataDecoded.Read(buffConfigBase, 0, buffConfigBase.Length);
+                    streamConfDataDecoded.Close();
                     string buffDataCacheConfigBase = Encoding.UTF8.GetString(buffConfigBase);
                     HelperAndroid.logAndroid("cache lang system load : " + buffDataCacheConfigBase);
                     // RemoveEmptyEntries drops empty fields, so if any text was empty the count is
@@ -364,7 +360,7 @@ namespace and_eduplayer.marketops
             lock (jobLock)
             {
                 // save current job
-                List<string> currentDownloadJobNotShowStatusList = new List<string>();
+                List<string> keptJobIds = new List<string>();
                 JObject savedJobMap = new JObject();
                 foreach (string jobid in jobMap.Keys)
                 {
@@ -390,7 +386,7 @@ namespace and_eduplayer.marketops
                     if (doSaveStatus)
                     {
                         savedJobMap[jobid] = jobStatus;
-                        currentDownloadJobNotShowStatusList.Add(jobid);
+                        keptJobIds.Add(jobid);
                     }
                 }
                 
@@ -402,25 +398,23 @@ namespace and_eduplayer.marketops
                     EduDownloadJob j = jobDataDuplicate[k];
                     // Job data, titles and DB IDs are saved only for IDs kept in the status map,
                     // so the four saved sections stay consistent by key.
-                    if (currentDownloadJobNotShowStatusList.IndexOf(j.contentID) >= 0) {
-                        JToken job = JToken.Parse(j.getSerializedData());
-                        savedJobData.Add(job);
+                    if (keptJobIds.IndexOf(j.contentID) >= 0) {
+                        savedJobData.Add(JToken.Parse(j.getSerializedData()));
                     }
                 }
                 // The running job was already removed from jobDataDuplicate when it was dequeued,
                 // so it is added here separately or it would be lost on restart.
                 if (currentDownloadJob != "" && currentJob != null && 
-                    currentDownloadJobNotShowStatusList.IndexOf(currentJob.contentID) >= 0)
+                    keptJobIds.IndexOf(currentJob.contentID) >= 0)
                 {
-                    JToken currentjob = JToken.Parse(currentJob.getSerializedData());
-                    savedJobData.Add(currentjob);
+                    savedJobData.Add(JToken.Parse(currentJob.getSerializedData()));
                 }
                 HelperAndroid.logAndroid("downloader service thread save last session data B");
                 // map
                 JObject savedJobTitleMap = new JObject();
                 foreach (string k in jobTitleMap.Keys)
                 {
-                    if (currentDownloadJobNotShowStatusList.IndexOf(k) >= 0)
+                    if (keptJobIds.IndexOf(k) >= 0)
                     {
                         savedJobTitleMap[k] = jobTitleMap[k];
                     }
@@ -429,7 +423,7 @@ namespace and_eduplayer.marketops
                 JObject savedJobDBIDMap = new JObject();
                 foreach (string k in jobDBIDMap.Keys)
                 {
-                    if (currentDownloadJobNotShowStatusList.IndexOf(k) >= 0)
+                    if (keptJobIds.IndexOf(k) >= 0)
                     {
                         savedJobDBIDMap[k] = jobDBIDMap[k];
                     }
@@ -481,10 +475,10 @@ namespace and_eduplayer.marketops
                     lock (jobLock)
                     {
                         HelperAndroid.logAndroid("load job map counter " + dataJobMap.Children().Count().ToString());
-                        foreach (KeyValuePair<string, JToken> dataJobmap in dataJobMap)
+                        foreach (KeyValuePair<string, JToken> entry in dataJobMap)
                         {
-                            HelperAndroid.logAndroid("load job map :" + dataJobmap.Key + "=>" + dataJobmap.Value.Value<int>().ToString());
-                            jobMap[dataJobmap.Key] = dataJobmap.Value.Value<int>();
+                            HelperAndroid.logAndroid("load job map :" + entry.Key + "=>" + entry.Value.Value<int>().ToString());
+                            jobMap[entry.Key] = entry.Value.Value<int>();
                         }
                         HelperAndroid.logAndroid("load jobtitlemapData counter " + dataJobTitleMap.Count.ToString());
                         foreach (KeyValuePair<string, JToken> jobtitlemapData in dataJobTitleMap)
@@ -677,7 +671,7 @@ namespace and_eduplayer.marketops
             HelperGeneral.log("manifest content downlaoded : " + HelperAndroid.getContentManifestFilename(this.currentJob.contentID));
             this.currentJob.progress = 2;
             this.sendProgressInfo(currentJob.contentID, DOWNLOAD_JOB_PROCESS, currentJob.progress.ToString());
-            this.currentJob.progress = 3;
+            this.currentJob.progress = DOWNLOAD_FILES_PROGRESS_INIT;
             sendProgressInfo(currentJob.contentID, DOWNLOAD_JOB_PROCESS, currentJob.progress.ToString());
             HelperGeneral.log("before processing manifest content ");
             // The manifest fills downloadList and sizeAll, which the progress formula divides by.
@@ -867,33 +861,33 @@ namespace and_eduplayer.marketops
             while (true)
             {
                 this.coreThreadStarted = true;
-                EduDownloadJob currentJobHint = await this.jobData.DequeueAsync();
+                EduDownloadJob dequeuedJob = await this.jobData.DequeueAsync();
                 // premature end operation
                 bool workNow = false;
 
-                HelperGeneral.log("downloader run AWAKE: " + currentJobHint.contentID);
-                HelperAndroid.logAndroid("downloader run AWAKE: " + currentJobHint.contentID);
+                HelperGeneral.log("downloader run AWAKE: " + dequeuedJob.contentID);
+                HelperAndroid.logAndroid("downloader run AWAKE: " + dequeuedJob.contentID);
                 lock (this.jobLock)
                 {
                     // remove job duplicate map from queue
                     HelperAndroid.logAndroid("downloader run AWAKE jobmap counter : " +this.jobMap.Count.ToString());
                     // The duplicate entry is removed as soon as the job is taken, so
                     // getAllDownloadList reports the job through currentJob instead of twice.
-                    if (this.jobDataDuplicate.ContainsKey(currentJobHint.contentID))
+                    if (this.jobDataDuplicate.ContainsKey(dequeuedJob.contentID))
                     {
-                        this.jobDataDuplicate.Remove(currentJobHint.contentID);
+                        this.jobDataDuplicate.Remove(dequeuedJob.contentID);
                     }
                     // normal operation
-                    if (this.jobMap.ContainsKey(currentJobHint.contentID))
+                    if (this.jobMap.ContainsKey(dequeuedJob.contentID))
                     {
                         int status;
-                        this.jobMap.TryGetValue(currentJobHint.contentID, out status);
+                        this.jobMap.TryGetValue(dequeuedJob.contentID, out status);
                         HelperAndroid.logAndroid("downloader run AWAKE jobmap get status : " + status.ToString());
 
                         if (status == DOWNLOAD_JOB_IN_QUEUE)
                         {
                             workNow = true;
-                            this.jobMap[currentJobHint.contentID] = DOWNLOAD_JOB_PROCESS;
+                            this.jobMap[dequeuedJob.contentID] = DOWNLOAD_JOB_PROCESS;
                             HelperAndroid.logAndroid("downloader run AWAKE jobmap will work");
                         }
                     }
@@ -904,7 +898,7 @@ namespace and_eduplayer.marketops
                 }
                 // The per-job header values are reset so that values from the previous job never
                 // reach processDBOperation.
-                this.currentJob = currentJobHint;
+                this.currentJob = dequeuedJob;
                 this.current_job_author_name = "";
                 this.current_job_version = "";
                 current_job_rental_day = 0;
@@ -1464,13 +1458,13 @@ namespace and_eduplayer.marketops
                 // local file already has exactly the announced size, the body is not read and the
                 // file is kept.
                 bool isAlreadyExist = false;
-                long? existMainReqSize = socket.getResponseSize();
-                if (existMainReqSize > 0)
+                long? responseSize = socket.getResponseSize();
+                if (responseSize > 0)
                 {
                     if (localFileSave.Exists())
                     {
-                        HelperGeneral.log("data NO PROGRESS file download request size : " + existMainReqSize.ToString());
-                        if (localFileSave.Length() == existMainReqSize)
+                        HelperGeneral.log("data NO PROGRESS file download request size : " + responseSize.ToString());
+                        if (localFileSave.Length() == responseSize)
                         {
                             isAlreadyExist = true;
                         }
@@ -1682,7 +1676,7 @@ namespace and_eduplayer.marketops
                 contentTitle = contentTitle == "" ? this.jobTitleMap[contentID] : contentTitle;
                 dbID = dbID == "" ? this.jobDBIDMap[contentID] : dbID;
                 EduDownloadJob job = new EduDownloadJob(contentID, contentTitle, dbID);
-                EduDownloadJob jobx = new EduDownloadJob(contentID, contentTitle, dbID);
+                EduDownloadJob jobDuplicate = new EduDownloadJob(contentID, contentTitle, dbID);
                 this.jobTitleMap[contentID] = contentTitle;
                 if (dbID != "")
                 {
@@ -1693,7 +1687,7 @@ namespace and_eduplayer.marketops
                 {
                     this.jobDataDuplicate[contentID] = null;
                 }
-                this.jobDataDuplicate[contentID] = jobx;
+                this.jobDataDuplicate[contentID] = jobDuplicate;
                 await this.jobData.EnqueueAsync(job);
             }
         }
@@ -1711,9 +1705,9 @@ namespace and_eduplayer.marketops
                     {
                         this.jobMap[contentID] = EduMarketDownloader.DOWNLOAD_JOB_IN_QUEUE;
                         EduDownloadJob job = new EduDownloadJob(contentID, this.jobTitleMap[contentID], this.jobDBIDMap[contentID]);
-                        EduDownloadJob jobx = new EduDownloadJob(contentID, this.jobTitleMap[contentID], this.jobDBIDMap[contentID]);
+                        EduDownloadJob jobDuplicate = new EduDownloadJob(contentID, this.jobTitleMap[contentID], this.jobDBIDMap[contentID]);
                         sendProgressInfo(job, EduMarketDownloader.DOWNLOAD_JOB_IN_QUEUE, job.progress.ToString());
-                        this.jobDataDuplicate[contentID] = jobx;
+                        this.jobDataDuplicate[contentID] = jobDuplicate;
                         this.jobData.EnqueueAsync(job);
                     }
                 }
@@ -1739,10 +1733,10 @@ namespace and_eduplayer.marketops
         // notices do nothing.
         public void notifyMainActivityIsActive( bool isActive)
         {
-            bool activestate = this.mainActivityIsActive;
+            bool wasActive = this.mainActivityIsActive;
             this.mainActivityIsActive = isActive;
             HelperGeneral.log("Notify main is active : " + (isActive ? "AKTIF" : "NON AKTIF"));
-            if (!activestate && isActive)
+            if (!wasActive && isActive)
             {
                 // signaling inside  only can be trigger if the main is ready
                 pushSingleJobFromServiceMode();
@@ -1757,7 +1751,7 @@ namespace and_eduplayer.marketops
             {
                 lock (this.jobLock)
                 {
-                    bool complexStatusIsOk = false;
+                    bool hasPendingJob = false;
                     string firstFailed = "";
                     foreach (string key in this.jobMap.Keys)
                     {
@@ -1775,10 +1769,10 @@ namespace and_eduplayer.marketops
                         }
                         else if (jstatus == DOWNLOAD_JOB_IN_QUEUE || jstatus == DOWNLOAD_JOB_PROCESS)
                         {
-                            complexStatusIsOk = true;
+                            hasPendingJob = true;
                         }
                     }
-                    if (complexStatusIsOk == false && firstFailed != "" && flagHasDratalinInet == true)
+                    if (hasPendingJob == false && firstFailed != "" && flagHasDratalinInet == true)
                     {
                         // failed status ,
                         if (jobDataDuplicate.ContainsKey(firstFailed))

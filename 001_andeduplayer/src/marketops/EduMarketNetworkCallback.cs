@@ -57,8 +57,7 @@ namespace and_eduplayer.marketops
         /// </summary>
         private async void checkHaveInetDratalinConnection()
         {            
-            string urlCheckNetwork = HelperWebEduPattern.FENDAZA_MARKET_GENERAL_NAME;            
-            EduHTTPClient socket = new EduHTTPClient(urlCheckNetwork, HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET_LONG);
+            EduHTTPClient socket = new EduHTTPClient(HelperWebEduPattern.FENDAZA_MARKET_GENERAL_NAME, HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET_LONG);
 
             // The flag is reset first so a failed or thrown request leaves it false.
             haveInetDratalinConn = false;
@@ -67,7 +66,7 @@ namespace and_eduplayer.marketops
                 // Only the response headers are awaited, so the body is never downloaded just to
                 // test reachability.
                 var responseCode = await socket.getAsync(HttpCompletionOption.ResponseHeadersRead);
-                if ((int)responseCode == 200)
+                if ((int)responseCode == HelperHTTP.HTTP_CODE_OK)
                     haveInetDratalinConn = true;                
             }
             catch (Exception)

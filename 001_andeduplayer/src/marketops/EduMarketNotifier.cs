@@ -39,15 +39,14 @@ namespace and_eduplayer.marketops
         /// </summary>
         async private void checkHaveInetDratalinConnection()
         {
-            string baseconuri = HelperWebEduPattern.FENDAZA_MARKET_GENERAL_NAME;
-            EduHTTPClient socket = new EduHTTPClient(baseconuri, HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET_LONG);
+            EduHTTPClient socket = new EduHTTPClient(HelperWebEduPattern.FENDAZA_MARKET_GENERAL_NAME, HelperHTTP.FENDAZA_SERVER_TIMEOUT_SOCKET_LONG);
             haveInetDratalinConn = false;
             try
             {
                 // ResponseHeadersRead completes once headers arrive, so only the status code is
                 // read and the body is never downloaded.
                 int stat_code = (int)await socket.getAsync(System.Net.Http.HttpCompletionOption.ResponseHeadersRead);
-                if (stat_code == 200)
+                if (stat_code == HelperHTTP.HTTP_CODE_OK)
                 {
                     haveInetDratalinConn = true;
                 }

@@ -137,11 +137,11 @@ namespace and_eduplayer.marketops
         {
             MemoryStream msTemp = new MemoryStream(Encoding.UTF8.GetBytes(config_data));
             MemoryStream msEncrypted= HelperCrypto.cryptSystemData(true, msTemp, HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-            byte[] rawUBeing = new byte[msEncrypted.Length];
-            int iSize= msEncrypted.Read(rawUBeing,0,rawUBeing.Length);
+            byte[] buffer = new byte[msEncrypted.Length];
+            int iSize= msEncrypted.Read(buffer,0,buffer.Length);
             string szFilenameTarget= HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_RSERVICE_FILENAME_CONFIG);
             System.IO.Stream rawOut= OpenFileOutput(szFilenameTarget,FileCreationMode.Private);
-            rawOut.Write(rawUBeing,0,iSize);
+            rawOut.Write(buffer,0,iSize);
             rawOut.Flush();
             rawOut.Close();
             msEncrypted.Close();
@@ -149,11 +149,11 @@ namespace and_eduplayer.marketops
 
             msTemp = new MemoryStream(Encoding.UTF8.GetBytes(market_data));
             msEncrypted		= HelperCrypto.cryptSystemData(true, msTemp, HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-		    rawUBeing 		= new byte[msEncrypted.Length];
-		    iSize=msEncrypted.Read(rawUBeing,0,rawUBeing.Length);
+		    buffer 		= new byte[msEncrypted.Length];
+		    iSize=msEncrypted.Read(buffer,0,buffer.Length);
 		    szFilenameTarget	= HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_RSERVICE_FILENAME_CONFIG_MARKET);
 		    rawOut=OpenFileOutput(szFilenameTarget,FileCreationMode.Private);
-		    rawOut.Write(rawUBeing,0,iSize);
+		    rawOut.Write(buffer,0,iSize);
 		    rawOut.Flush();
             rawOut.Close();
             msEncrypted.Close();
@@ -184,18 +184,18 @@ namespace and_eduplayer.marketops
                 HelperGeneral.log("resource fetcher config data READY FOR LOADING");
                 try
                 {
-                    System.IO.Stream rawOut= OpenFileInput(szFilenameTargetConfig);
-                    MemoryStream msDecrypted= HelperCrypto.cryptSystemData(false,rawOut,HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-                    byte[] rawUBeing = new byte[msDecrypted.Length];
-                    msDecrypted.Read(rawUBeing,0,rawUBeing.Length);
+                    System.IO.Stream rawIn= OpenFileInput(szFilenameTargetConfig);
+                    MemoryStream msDecrypted= HelperCrypto.cryptSystemData(false,rawIn,HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+                    byte[] buffer = new byte[msDecrypted.Length];
+                    msDecrypted.Read(buffer,0,buffer.Length);
                     msDecrypted.Close();
-                    string szDataConfig= Encoding.UTF8.GetString(rawUBeing);
-                    rawOut= OpenFileInput(szFilenameTargetMarketConfig);
-                    msDecrypted= HelperCrypto.cryptSystemData(false,rawOut,HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
-                    rawUBeing = new byte[msDecrypted.Length];
-                    msDecrypted.Read(rawUBeing,0,rawUBeing.Length);
+                    string szDataConfig= Encoding.UTF8.GetString(buffer);
+                    rawIn= OpenFileInput(szFilenameTargetMarketConfig);
+                    msDecrypted= HelperCrypto.cryptSystemData(false,rawIn,HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
+                    buffer = new byte[msDecrypted.Length];
+                    msDecrypted.Read(buffer,0,buffer.Length);
                     msDecrypted.Close();
-                    string szDataMarketConfig= Encoding.UTF8.GetString(rawUBeing);
+                    string szDataMarketConfig= Encoding.UTF8.GetString(buffer);
 
                     HelperGeneral.log("resource fetcher config data coming");
                     ConfigBase configTemp= new ConfigBase(szDataConfig,szDataMarketConfig);
@@ -300,20 +300,20 @@ namespace and_eduplayer.marketops
 
                 HelperAndroid.logAndroid("downoader thread save last session data C");
 
-                JObject joMe = new JObject();
-                joMe["jobData"] = jaJob;
-                joMe["jobMap"] = joJobMap;
+                JObject savedState = new JObject();
+                savedState["jobData"] = jaJob;
+                savedState["jobMap"] = joJobMap;
 
-                HelperAndroid.logAndroid("data resource fetcher android for saving : " + joMe.ToString());
+                HelperAndroid.logAndroid("data resource fetcher android for saving : " + savedState.ToString());
 
-                MemoryStream msTemp = new MemoryStream(Encoding.UTF8.GetBytes(joMe.ToString()));
+                MemoryStream msTemp = new MemoryStream(Encoding.UTF8.GetBytes(savedState.ToString()));
                 MemoryStream msEncrypted = HelperCrypto.cryptSystemData(true,msTemp,HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE));
                 
-                byte[] rawUbeing = new byte[msEncrypted.Length];
-                int iSize= msEncrypted.Read(rawUbeing,0,rawUbeing.Length);
+                byte[] buffer = new byte[msEncrypted.Length];
+                int iSize= msEncrypted.Read(buffer,0,buffer.Length);
                 string szFilenameTarget= HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_RSERVICE_FILENAME_BASE);
                 System.IO.Stream rawOut = OpenFileOutput(szFilenameTarget, FileCreationMode.Private);
-                rawOut.Write(rawUbeing, 0, iSize);
+                rawOut.Write(buffer, 0, iSize);
                 rawOut.Flush();
                 rawOut.Close();
                 msEncrypted.Close();
@@ -325,9 +325,9 @@ namespace and_eduplayer.marketops
         {
             string szFolderCache= System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             string szFilenameTarget= HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_RSERVICE_FILENAME_BASE);
-            Java.IO.File file1= new Java.IO.File(szFolderCache,szFilenameTarget);
+            Java.IO.File cacheFile= new Java.IO.File(szFolderCache,szFilenameTarget);
 
-            if(file1.Exists())
+            if(cacheFile.Exists())
             {
                 try
                 {
@@ -339,18 +339,18 @@ namespace and_eduplayer.marketops
 
                     HelperAndroid.logAndroid("data res fetcher for loading : " + Encoding.UTF8.GetString(rawData));
 
-                    JObject joMe = JObject.Parse(Encoding.UTF8.GetString(rawData));
-                    JArray jaDataJob = joMe["jobData"].Value<JArray>();
-                    JObject joMapJob = joMe["jobMap"].Value<JObject>();
+                    JObject savedState = JObject.Parse(Encoding.UTF8.GetString(rawData));
+                    JArray jaDataJob = savedState["jobData"].Value<JArray>();
+                    JObject joMapJob = savedState["jobMap"].Value<JObject>();
 
                     lock(jobLock)
                     {
                         HelperAndroid.logAndroid("resource load job map counter " + joMapJob.Children().Count().ToString());
                         foreach(JProperty jProp in joMapJob.Properties())
                         {
-                            EduResourceJob myOne = new EduResourceJob(jProp.Value.ToString());
-                            HelperAndroid.logAndroid("resource load job map data : content id=" + myOne.currentContentID + ",page index=" + myOne.currentPageIndex.ToString() + ",unique id=" + myOne.uniqueID + ",target id=" + myOne.targetID + ",res name=" + myOne.resourceName + ",min widget version=" + myOne.minWidgetVersion.ToString() + ",extract flag=" + (myOne.extractOnlyAVData ? "YES" : "NO") + ",tipe=" + myOne.tipe);	
-                            jobMapService[jProp.Name]=myOne;
+                            EduResourceJob savedJob = new EduResourceJob(jProp.Value.ToString());
+                            HelperAndroid.logAndroid("resource load job map data : content id=" + savedJob.currentContentID + ",page index=" + savedJob.currentPageIndex.ToString() + ",unique id=" + savedJob.uniqueID + ",target id=" + savedJob.targetID + ",res name=" + savedJob.resourceName + ",min widget version=" + savedJob.minWidgetVersion.ToString() + ",extract flag=" + (savedJob.extractOnlyAVData ? "YES" : "NO") + ",tipe=" + savedJob.tipe);	
+                            jobMapService[jProp.Name]=savedJob;
                         }
 
                         for(int i=0;i<jaDataJob.Count;i++)
@@ -399,7 +399,7 @@ namespace and_eduplayer.marketops
             while (true) 
             {
                 string jobUID = await jobData.DequeueAsync();
-                bool workInService = false;
+                bool hasJobToRun = false;
 
                 HelperAndroid.logAndroid("res fetcher thread work : " + jobUID + " --- " + (currentWorkInServiceArea ? "IN SERVICE" : "IN APP"));
 
@@ -412,7 +412,7 @@ namespace and_eduplayer.marketops
                              jobMapService.TryGetValue(jobUID, out currentJob);
                             currentJob.mustDropJob = false;
                             currentJob.completedSuccess = false;
-                            workInService = true;
+                            hasJobToRun = true;
                         }
                     }
                     else 
@@ -422,17 +422,17 @@ namespace and_eduplayer.marketops
                             jobMap.TryGetValue(jobUID, out currentJob);
                             currentJob.mustDropJob = false;
                             currentJob.completedSuccess = false;
-                            workInService = true;
+                            hasJobToRun = true;
                             if (currentContentID != currentJob.currentContentID || currentPageIDProcessor != currentJob.currentPageIndex) 
                             {
                                 currentJob = null;     
-                                workInService = false;
+                                hasJobToRun = false;
                             }
                         }
                     }
                 }
 
-                if (workInService == true) 
+                if (hasJobToRun == true) 
                 {
                     bool flagQueueAgain = false;
                     try 
@@ -884,7 +884,7 @@ namespace and_eduplayer.marketops
 
                         if ((currentJob.jobByteCompleted + count) <= currentJob.jobSize) 
                         {
-                            currentJob.jobByteCompleted +=  (int)((decimal)count);
+                            currentJob.jobByteCompleted += count;
                         }
 
 			            //// send current progress
@@ -1001,29 +1001,28 @@ namespace and_eduplayer.marketops
                 if (!fileCacheTempFileExtractedSafeguard.Exists()) 
                 {
                     HelperGeneral.log("perform resoruce extract on : " + nameOnContentpackage);
-                    ZipFile zippsInHere = null;
+                    ZipFile sourceZip = null;
                     try 
                     {
                         if (localFileReal.Exists()) 
                         {
-                            zippsInHere = new ZipFile(localFileReal.AbsolutePath);
-                            zippsInHere.Password = HelperAndroid.getPasswordForStoreContentResource(currentJob.currentContentID, currentJob.resourceName);
+                            sourceZip = new ZipFile(localFileReal.AbsolutePath);
+                            sourceZip.Password = HelperAndroid.getPasswordForStoreContentResource(currentJob.currentContentID, currentJob.resourceName);
 
-                            if (zippsInHere.FindEntry(currentJob.resourceName, true) < 0) 
+                            if (sourceZip.FindEntry(currentJob.resourceName, true) < 0) 
                             {
                                 throw new Exception("Data market not exist : " + currentJob.resourceName);
                             }
 
-                            ZipEntry entryToExtract = zippsInHere.GetEntry(currentJob.resourceName);
+                            ZipEntry entryToExtract = sourceZip.GetEntry(currentJob.resourceName);
 
                             using (FileStream dest = System.IO.File.Create(fileCacheTempFileExtractedSafeguard.AbsolutePath)) 
                             {
-                                System.IO.Stream inputSourceStream = zippsInHere.GetInputStream(entryToExtract);
+                                System.IO.Stream inputSourceStream = sourceZip.GetInputStream(entryToExtract);
                                 using(XtsStream encryptedFile = new XtsStream(dest,HelperCrypto.hashSHA1(HelperStreamByte.AV_DATA_ENCRYPTED_SALT + hashFilenameJob)))
                                 {
                                     int i = 0;
-                                    byte[] buf = new byte[HelperStreamByte.AV_DATA_ENCRYPTED_OPERATION_SIZE];
-                                    buf = new byte[HelperStreamByte.BUFFER_SIZE_OPERATION];
+                                    byte[] buf = new byte[HelperStreamByte.BUFFER_SIZE_OPERATION];
                                     do
                                     {
                                         i = inputSourceStream.Read(buf,0,buf.Length);
@@ -1037,24 +1036,23 @@ namespace and_eduplayer.marketops
                         }
                         else 
                         {
-                            zippsInHere = new ZipFile(HelperAndroid.getObbFileObject(this).AbsolutePath);
-                            zippsInHere.Password = HelperAndroid.DEPLOY_OBB_PASSWORD;
+                            sourceZip = new ZipFile(HelperAndroid.getObbFileObject(this).AbsolutePath);
+                            sourceZip.Password = HelperAndroid.DEPLOY_OBB_PASSWORD;
 
-                            if (zippsInHere.FindEntry(nameOnContentpackage, true) < 0) 
+                            if (sourceZip.FindEntry(nameOnContentpackage, true) < 0) 
                             {
                                 throw new Exception("Data obb not exist:" + nameOnContentpackage);
                             }
 
-                            ZipEntry entryToExtract = zippsInHere.GetEntry(nameOnContentpackage);
+                            ZipEntry entryToExtract = sourceZip.GetEntry(nameOnContentpackage);
 
                             using (FileStream dest = System.IO.File.Create(fileCacheTempFileExtractedSafeguard.AbsolutePath)) 
                             {
-                                System.IO.Stream inputSourceStream = zippsInHere.GetInputStream(entryToExtract);
+                                System.IO.Stream inputSourceStream = sourceZip.GetInputStream(entryToExtract);
                                 using(XtsStream encryptedFile = new XtsStream(dest,HelperCrypto.hashSHA1(HelperStreamByte.AV_DATA_ENCRYPTED_SALT + hashFilenameJob)))
                                 {
                                     int i = 0;
-                                    byte[] buf = new byte[HelperStreamByte.AV_DATA_ENCRYPTED_OPERATION_SIZE];
-                                    buf = new byte[HelperStreamByte.BUFFER_SIZE_OPERATION];
+                                    byte[] buf = new byte[HelperStreamByte.BUFFER_SIZE_OPERATION];
                                     do
                                     {
                                         i = inputSourceStream.Read(buf,0,buf.Length);
@@ -1083,9 +1081,9 @@ namespace and_eduplayer.marketops
                     }
                     finally 
                     {
-                        if (zippsInHere != null) 
+                        if (sourceZip != null) 
                         {
-                            zippsInHere.Close();
+                            sourceZip.Close();
                         }
                     }
                 }
@@ -1113,12 +1111,12 @@ namespace and_eduplayer.marketops
                     List<string> removeList = new List<string>();
                     foreach(string szKey in jobMapService.Keys)
                     {
-                        EduResourceJob doJob= jobMapService[szKey];
-                        if(doJob!=null)
+                        EduResourceJob job= jobMapService[szKey];
+                        if(job!=null)
                         {
-                            if(doJob.tipe!=EDUMARKET_RESOURCE_COMPONENT && doJob.currentContentID==specificID)
+                            if(job.tipe!=EDUMARKET_RESOURCE_COMPONENT && job.currentContentID==specificID)
                             {
-                                doJob=null;
+                                job=null;
                                 removeList.Add(szKey);
                             }
                         }
@@ -1126,12 +1124,12 @@ namespace and_eduplayer.marketops
 
                     foreach(string szKey in jobMap.Keys)
                     {
-                        EduResourceJob doJob= jobMap[szKey];
-                        if(doJob!=null)
+                        EduResourceJob job= jobMap[szKey];
+                        if(job!=null)
                         {
-                            if(doJob.tipe!=EDUMARKET_RESOURCE_COMPONENT && doJob.currentContentID==specificID)
+                            if(job.tipe!=EDUMARKET_RESOURCE_COMPONENT && job.currentContentID==specificID)
                             {
-                                doJob=null;
+                                job=null;
                                 if(removeList.IndexOf(szKey)<0)
                                 {
                                     removeList.Add(szKey);
