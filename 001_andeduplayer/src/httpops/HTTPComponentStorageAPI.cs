@@ -9,6 +9,7 @@ using Android.App;
 using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Java.IO;
+using Newtonsoft.Json;
 
 namespace and_eduplayer.httpops
 {
@@ -172,15 +173,6 @@ namespace and_eduplayer.httpops
         }
 
         /// <summary>
-        /// Escape a value for use inside a JSON string literal
-        /// </summary>
-        private static string escapeJsonText(object value)
-        {
-            string quoted = Newtonsoft.Json.JsonConvert.ToString(value == null ? "" : value.ToString());
-            return quoted.Substring(1, quoted.Length - 2);
-        }
-
-        /// <summary>
         /// Performing action and return
         /// </summary>
         public StorageAPIResult performURIProcessing()
@@ -233,9 +225,9 @@ namespace and_eduplayer.httpops
                             jsonText = jsonText + "{";
                             jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + item.id + "\",";
                             jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + binaryValue + ",";
-                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(item.data_type) + "\",";
-                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(item.description) + "\",";
-                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + escapeJsonText(item.date_marker) + "\"";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":" + JsonConvert.ToString(item.data_type ?? "") + ",";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":" + JsonConvert.ToString(item.description ?? "") + ",";
+                            jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATE + "\":" + JsonConvert.ToString(item.date_marker ?? "");
                             jsonText = jsonText + "},";
                         }
                         // Drops the trailing comma left after the last object.
@@ -385,8 +377,8 @@ namespace and_eduplayer.httpops
                         jsonText = jsonText + "{";
                         jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
                         jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + binaryValue + ",";
-                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
-                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":" + JsonConvert.ToString(type ?? "") + ",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":" + JsonConvert.ToString(info ?? "") + ",";
                         jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
                         jsonText = jsonText + "}";
                         jsonText = jsonText + "]";
@@ -510,8 +502,8 @@ namespace and_eduplayer.httpops
                         jsonText = jsonText + "{";
                         jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_UID + "\":\"" + doSaveDB[0] + "\",";
                         jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_BIN + "\":" + binaryValue + ",";
-                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":\"" + escapeJsonText(type) + "\",";
-                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":\"" + escapeJsonText(info) + "\",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATA_TYPE + "\":" + JsonConvert.ToString(type ?? "") + ",";
+                        jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_INFO + "\":" + JsonConvert.ToString(info ?? "") + ",";
                         jsonText = jsonText + "\"" + STORAGE_API_JSON_KEY_DATE + "\":\"" + doSaveDB[1] + "\"";
                         jsonText = jsonText + "}";
                         jsonText = jsonText + "]";
