@@ -2497,7 +2497,7 @@ namespace and_eduplayer
             }
         }
 
-        private static string toJSStringLiteral(string value)
+        internal static string toJSStringLiteral(string value)
         {
             //=== quoted JS string; '%' written as escape because javascript: URLs are percent-decoded
             return JsonConvert.ToString(value ?? "", '\'').Replace("%", "\\u0025");

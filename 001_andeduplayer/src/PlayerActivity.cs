@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Webkit;
 using DSoft.MessageBus;
 using HelperZone;
-using Newtonsoft.Json;
 
 namespace and_eduplayer
 {
@@ -59,11 +58,11 @@ namespace and_eduplayer
 			{
 				if (strBus==HelperCommProtocol.MESSAGE_BUS_DATA_RESOURCE_READY)
 				{
-					callJSOnThisWebView ("javascript:"+HelperCommProtocol.JS_SCRIPT_RESOURCE_READY+"("+toJS(dataBus[1] as String)+","+toJS(dataBus[2] as String)+")");
+					callJSOnThisWebView ("javascript:"+HelperCommProtocol.JS_SCRIPT_RESOURCE_READY+"("+MainActivity.toJSStringLiteral(dataBus[1] as String)+","+MainActivity.toJSStringLiteral(dataBus[2] as String)+")");
 				}
 				else if (strBus==HelperCommProtocol.MESSAGE_BUS_DATA_RESOURCE_PROGRESS)
 				{
-					callJSOnThisWebView ("javascript:"+HelperCommProtocol.JS_SCRIPT_SET_DOWNLOAD_INFO+"("+toJS(dataBus[1] as String)+","+int.Parse(dataBus[2] as String)+")");
+					callJSOnThisWebView ("javascript:"+HelperCommProtocol.JS_SCRIPT_SET_DOWNLOAD_INFO+"("+MainActivity.toJSStringLiteral(dataBus[1] as String)+","+int.Parse(dataBus[2] as String)+")");
 				}
 				else if (strBus==HelperCommProtocol.MESSAGE_BUS_DATA_SEND_CONTENT_NAV_PLAYER_AVAILABILITY)
 				{
@@ -189,12 +188,6 @@ namespace and_eduplayer
 			HelperAndroid.sendMessageBus (this, HelperCommProtocol.MESSAGE_BUS_ID_TO_MAIN, new Object[] { HelperCommProtocol.MESSAGE_BUS_DATA_ADAPT_RESOURCE_THREAD, config_base.openedPlayerID, pageIndex.ToString() });
 			HelperAndroid.sendMessageBus (this, HelperCommProtocol.MESSAGE_BUS_ID_TO_MAIN, new Object[] { HelperCommProtocol.MESSAGE_BUS_DATA_SEND_PAGE_INDEX_OPENED_CONTENT, pageIndex.ToString() });
 			refWebview.LoadUrl (getPlayerURL (pageIndex));
-		}
-
-		private static String toJS(String value)
-		{
-			//=== quoted JS string; '%' written as escape because javascript: URLs are percent-decoded
-			return JsonConvert.ToString(value ?? "", '\'').Replace("%", "\\u0025");
 		}
 
 		public ConfigBase getConfigData()
