@@ -323,7 +323,7 @@ namespace HelperZone
             {
                 bool ret = false;
                 HelperGeneral.log("data has enter market acc edu : " + refBaseConfig.accountEdu);
-                HelperGeneral.log("data has enter market token acc : " + refBaseConfig.tokenAccount);
+                HelperGeneral.log("data has enter market token acc : " + (string.IsNullOrEmpty(refBaseConfig.tokenAccount) ? "" : "***"));
                 HelperGeneral.log("data has enter market token start live: " + refBaseConfig.tokenStartLive);
                 HelperGeneral.log("data has enter market edu acc attr id: " + refBaseConfig.edumarketConfig.accountAttrId);
                 HelperGeneral.log("data has enter market edu acc name: " + refBaseConfig.edumarketConfig.accountAttrName);

@@ -133,7 +133,15 @@ namespace Dratalin.Tests
 			Assert.Equal("Wrong email or password", (string)refused["message"]);
 			Assert.Equal("", config.accountEdu);
 
-			Assert.Equal("Connection OK", (string)login(email, "secret1")["message"]);
+			/* the log of the connect: standard error and the device log */
+			StringWriter log = new StringWriter();
+			TextWriter err = Console.Error;
+			Console.SetError(TextWriter.Synchronized(log));
+			try {
+				Assert.Equal("Connection OK", (string)login(email, "secret1")["message"]);
+			} finally {
+				Console.SetError(err);
+			}
 			Assert.Equal((string)account(email)["id"], config.accountEdu);
 			Assert.Equal(email, config.edumarketConfig.accountAttrId);
 			Assert.Equal("Android device 1", config.edumarketConfig.deviceAttrname);
@@ -141,6 +149,7 @@ namespace Dratalin.Tests
 			JObject session = (JObject)state("sessions.json").Last(s => (string)s["account"] == email);
 			Assert.Equal((string)session["token"], config.tokenAccount);
 			Assert.Equal(config.midEdu, (string)session["mid"]);
+			Assert.DoesNotContain(config.tokenAccount, log + File.ReadAllText(Path.Combine(app.DEVICE, "logcat.txt")));
 
 			Dictionary<string, string> owned = EduMarketConnector.fetchExistingContentFromMarket(config.tokenAccount, main.getCurrentLanguage()).Result;
 			/* bought and free books */

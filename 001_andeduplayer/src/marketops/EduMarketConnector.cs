@@ -318,8 +318,8 @@ namespace and_eduplayer.marketops
 
                 coreConfig.edumarketConfig.marketPhase = "Connect edu market 6";
 
-                HelperGeneral.log("system protocol data decrypted : " + outFirstDataDec);
-                logAndroid("system protocol data decrypted : " + outFirstDataDec);
+                HelperGeneral.log("system protocol data decrypted");
+                logAndroid("system protocol data decrypted");
 
 
                 if (outFirstDataDec.EndsWith("|"))
