@@ -147,9 +147,9 @@ namespace and_eduplayer
 
                             string[] singleParse = singleRAW.Split('=');
                             string keyData = singleParse[0];
-                            string valueData = WebUtility.UrlDecode(singleParse[1]);
+                            string valueData = WebUtility.UrlDecode(singleParse.Length > 1 ? singleParse[1] : "");
                             valueData = HelperHTTP.decodeHTTPRequest(valueData);
-                            postData.Add(keyData, valueData);
+                            postData[keyData] = valueData;
 
                         }
 
@@ -619,10 +619,10 @@ namespace and_eduplayer
                                     {
                                         HelperZone.HelperGeneral.log("AV chuncked read from base file with range end detected - use range start : " + (requestRangeStart));
 
-                                        if (lastRead + (HelperZone.HelperStreamByte.AV_DIGITS_INFO + dataHeaderSize - 1) + (requestRangeStart - dataHeaderSize - 1) - 1 + buffer.Length > requestRangeEnd)
+                                        if (lastRead + requestRangeStart - 1 + buffer.Length > requestRangeEnd)
                                         {
                                             //min size
-                                            int safeLength = System.Convert.ToInt32(requestRangeEnd - (HelperZone.HelperStreamByte.AV_DIGITS_INFO + dataHeaderSize - 1) + (requestRangeStart - dataHeaderSize - 1) - lastRead + 1);
+                                            int safeLength = System.Convert.ToInt32(requestRangeEnd - requestRangeStart - lastRead + 1);
                                             HelperZone.HelperGeneral.log("AV chuncked read from base file with range end detected - use range start spec : " + safeLength);
                                             if (safeLength < buffer.Length && safeLength > 0)
                                             {
@@ -883,8 +883,8 @@ namespace and_eduplayer
 
                         if (realNumberBytes > 0)
                         {
-                            context.Response.OutputStream.WriteAsync(buffer, 0, realNumberBytes);
-                            context.Response.OutputStream.FlushAsync();
+                            context.Response.OutputStream.Write(buffer, 0, realNumberBytes);
+                            context.Response.OutputStream.Flush();
 
                         }
                         if (requestRangeEnd >= 0) {

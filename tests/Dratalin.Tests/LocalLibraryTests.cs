@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -60,7 +62,9 @@ namespace Dratalin.Tests
 			Assert.Equal("error", (string)JObject.Parse(LocalServer.text("pages/ajax/local/collection.addlabel.php", keys, new Dictionary<string, string> { { "title", "Kelas A" } }))["status"]);
 			Assert.Contains("{\"title\":\"Kelas A\",\"id\":\"" + label + "\"}", LocalServer.text("pages/ajax/local/collection.label.php", keys));
 
-			Assert.Equal("ok", (string)JObject.Parse(LocalServer.text("pages/ajax/local/collection.move.php", keys, new Dictionary<string, string> { { "packageId", "starter001" }, { "labelId", label } }))["status"]);
+			/* a form body may repeat a field and hold one with no value */
+			StringContent move = new StringContent("packageId=starter001&labelId=" + label + "&labelId=" + label + "&confirm", Encoding.UTF8, "application/x-www-form-urlencoded");
+			Assert.Equal("ok", (string)JObject.Parse(LocalServer.send("pages/ajax/local/collection.move.php", keys, move).Content.ReadAsStringAsync().Result)["status"]);
 			Assert.Contains("\"labelId\":\"" + label + "\"", LocalServer.text("pages/ajax/local/collection.getbookbyid.php?id=" + label + "&start=0&limit=10", keys));
 			Assert.Contains("starter001", LocalServer.text("pages/ajax/local/collection.getbookbyid.php?id=" + label + "&s=dratalin", keys));
 			Assert.DoesNotContain("starter001", LocalServer.text("pages/ajax/local/collection.getbookbyid.php?id=" + label + "&s=fisika", keys));
