@@ -435,8 +435,8 @@ namespace and_eduplayer.bravomex
                     {
                         HelperZone.HelperGeneral.log("existing connected : " + currentDevice.Name);
                         // Names are lower-cased before the compare, so only a lower-case target
-                        // name can match. A device with a null Name would throw here.
-                        if (currentDevice.Name.ToLower() == this.targetBluetoothName)
+                        // name can match. A device with no name never matches.
+                        if (currentDevice.Name?.ToLower() == this.targetBluetoothName)
                         {
                             connectedTarget = currentDevice;
                             break;
@@ -556,10 +556,15 @@ namespace and_eduplayer.bravomex
             try
             {
                 // Close errors are ignored so that the state below is always reset, even when the
-                // GATT object is already gone.
+                // GATT object is already gone. A scan still running is stopped before its scanner
+                // is dropped.
                 if (execBLEGatt != null)
                 {
                     execBLEGatt.Close();
+                }
+                if (blueScanner != null && scanCall != null)
+                {
+                    blueScanner.StopScan(scanCall);
                 }
             }
             catch (Exception errx)
@@ -849,7 +854,11 @@ namespace and_eduplayer.bravomex
 
             HelperZone.HelperGeneral.log("thread wait for finding device stopped");
 
-            //no longer finding try to pair
+            //no longer finding try to pair; a disconnect meanwhile has stopped the scan already
+            if (blueScanner == null)
+            {
+                return;
+            }
             blueScanner.StopScan(scanCall);
 
             if (this.ble_status == OPERATION_BLE_IDLE && this.execBLEDev != null)
