@@ -209,6 +209,21 @@ namespace Dratalin.Tests
 			Assert.False(after.checkIfContentInDownloadQueue(BOOK));
 		}
 
+		[Fact]
+		public void aResourceJobPostedTwiceIsQueuedOnce()
+		{
+			/* the page checks a resource again before it is fetched; the service is unbound: its saved queue */
+			EduMarketResourceFetcher fetcher = new EduMarketResourceFetcher();
+			fetcher.postNewJob("j5", EduMarketResourceFetcher.EDUMARKET_RESOURCE_AUDIO, BOOK, "bell.ogg");
+			fetcher.postNewJob("j5", EduMarketResourceFetcher.EDUMARKET_RESOURCE_AUDIO, BOOK, "bell.ogg");
+			fetcher.OnUnbind(null);
+			string saved = Path.Combine(app.DEVICE, "files", HelperAndroid.HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_RSERVICE_FILENAME_BASE));
+			using (FileStream input = File.OpenRead(saved)) {
+				JObject queue = JObject.Parse(Encoding.UTF8.GetString(HelperAndroid.HelperCrypto.cryptSystemData(false, input, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE)).ToArray()));
+				Assert.Single((JArray)queue["jobData"]);
+			}
+		}
+
 		/* ---------------- the player ---------------- */
 
 		[Fact]

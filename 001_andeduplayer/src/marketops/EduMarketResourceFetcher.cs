@@ -606,7 +606,10 @@ namespace and_eduplayer.marketops
 
                 if (jobMapService.ContainsKey(jobUID) == true) 
                 {
-                    jobDataService.Add(jobUID);
+                    if (jobDataService.IndexOf(jobUID) < 0) 
+                    {
+                        jobDataService.Add(jobUID);
+                    }
                 }
                 else 
                 {
@@ -829,6 +832,7 @@ namespace and_eduplayer.marketops
                         currentJob.completedSuccess = true;
                         result = true;
                         HelperAndroid.logAndroid("download resource BREAK due to completion of the file : " + currentJob.resourceName + " headerSize.Value=" + headerSize.ToString() + " , localFileSize=" + localFileSize.ToString());	
+                        localFileSave.RenameTo(localFileReal);
                         return result;
                     }
                 }
