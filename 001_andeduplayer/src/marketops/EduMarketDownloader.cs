@@ -516,7 +516,10 @@ namespace and_eduplayer.marketops
                 EduDownloadJob savedJob = new EduDownloadJob(dataJobData[i].ToString());
                 EduDownloadJob savedJobDuplicate = new EduDownloadJob(dataJobData[i].ToString());
                 HelperAndroid.logAndroid("load job :" + dataJobData[i].ToString());
-                jobDataDuplicate[savedJob.contentID] = savedJobDuplicate;
+                lock (jobLock)
+                {
+                    jobDataDuplicate[savedJob.contentID] = savedJobDuplicate;
+                }
                 jobData.Enqueue(savedJob);
                 sendProgressInfo(savedJob, DOWNLOAD_JOB_IN_QUEUE, savedJob.progress.ToString());
             }
@@ -1547,11 +1550,14 @@ namespace and_eduplayer.marketops
                 HelperGeneral.log("perform download post input : " + contentID + " / "+contentTitle+" / "+dbID);
                 EduDownloadJob job = new EduDownloadJob(contentID, contentTitle, dbID);
                 EduDownloadJob jobDuplicate = new EduDownloadJob(contentID, contentTitle, dbID);
-                // the label map
-                this.jobTitleMap[contentID] = contentTitle;
-                this.jobDBIDMap[contentID] = dbID;
-                // duplicate data object
-                this.jobDataDuplicate[contentID] = jobDuplicate;
+                lock (this.jobLock)
+                {
+                    // the label map
+                    this.jobTitleMap[contentID] = contentTitle;
+                    this.jobDBIDMap[contentID] = dbID;
+                    // duplicate data object
+                    this.jobDataDuplicate[contentID] = jobDuplicate;
+                }
                 // async operation
                 await this.jobData.EnqueueAsync(job);
                 sendProgressInfo(job, EduMarketDownloader.DOWNLOAD_JOB_IN_QUEUE, job.progress.ToString());
@@ -1612,7 +1618,7 @@ namespace and_eduplayer.marketops
             HelperGeneral.log("downloader cancelAllDownload start");
             lock (this.jobLock)
             {
-                foreach (string contentID in this.jobMap.Keys)
+                foreach (string contentID in this.jobMap.Keys.ToList())
                 {
                     int currentJobStatus = this.jobMap[contentID];
                     if (currentJobStatus == EduMarketDownloader.DOWNLOAD_JOB_IN_QUEUE)
@@ -1697,7 +1703,7 @@ namespace and_eduplayer.marketops
         {
             lock (this.jobLock)
             {
-                foreach (string contentID in this.jobMap.Keys)
+                foreach (string contentID in this.jobMap.Keys.ToList())
                 {
                     int currentJobStatus = this.jobMap[contentID];
                     if (currentJobStatus == EduMarketDownloader.DOWNLOAD_JOB_CANCELED ||
