@@ -372,6 +372,29 @@ namespace Dratalin.Tests
 		}
 
 		[Fact]
+		public void storeBooksOfOneCollectionAreInItAgainAfterASignOutAndIn()
+		{
+			string email = signIn();
+			changeState("accounts.json", a => {
+				JArray owned = (JArray)a.OfType<JObject>().First(x => (string)x["email"] == email)["books"];
+				owned.Add("math201");
+				owned.Add("lang301");
+			});
+			Dictionary<string, string> keys = engineHeaders(app);
+			string label = (string)JObject.Parse(text("pages/ajax/local/collection.addlabel.php", keys, form("title", "Kelas Sore")))["data"]["id"];
+			foreach (string book in new[] { "math201", "lang301" }) {
+				installPackage(app, book, "Buku " + book, new Dictionary<string, byte[]>());
+				text("pages/ajax/local/collection.move.php", keys, form("packageId", book, "labelId", label));
+			}
+
+			Assert.Equal("ok", (string)app.post("deotorisasi.php")["status"]);
+			Assert.Equal("Connection OK", (string)login(email, "secret1")["message"]);
+			string books = text("pages/ajax/local/collection.getbookbyid.php?id=" + label + "&start=0&limit=10", engineHeaders(app));
+			Assert.Contains("\"packageId\":\"math201\"", books);
+			Assert.Contains("\"packageId\":\"lang301\"", books);
+		}
+
+		[Fact]
 		public void removeAccountNeedsThePassword()
 		{
 			string email = signIn();

@@ -736,7 +736,7 @@ namespace and_eduplayer.managerdb {
 					maincon.Rollback();
 					try {
 						foreach (AppContentProcessList dat in qr) {
-							if (!dat.id.EndsWith(HelperEduStore.DEPLOY_SAMPLE_PAGE_ID_POSTFIX)) {
+							if (!dat.id.EndsWith(HelperEduStore.DEPLOY_SAMPLE_PAGE_ID_POSTFIX) && !restorationContent.ContainsKey(dat.id)) {
 								RestorationContentRemoval itmRetVal = new RestorationContentRemoval();
 								maincon.Execute("delete from ContentNotes where (content_id='" + dat.id + "')");
 								maincon.Execute("delete from AppContent where (id_bound='" + HelperAndroid.HelperCrypto.hashSHA1(config.systemID) + "') and (id='" + dat.id + "')");
@@ -2602,7 +2602,7 @@ namespace and_eduplayer.managerdb {
 							} else {
 								try {
 									AppCustomRootCategory cc = new AppCustomRootCategory() { id = HelperAndroid.HelperCrypto.hashSHA1(dat.custom_root_category_id.ToLower()), label = dat.custom_root_category_id };
-									maincon.Insert(cc);
+									maincon.InsertOrReplace(cc);
 									data.custom_root_category_id = HelperAndroid.HelperCrypto.hashSHA1(dat.custom_root_category_id.ToLower()); 
 								} catch (Exception ex) {
 									data.custom_root_category_id = "-";
