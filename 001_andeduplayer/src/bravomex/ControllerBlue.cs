@@ -528,7 +528,7 @@ namespace and_eduplayer.bravomex
 
                         HelperZone.HelperGeneral.log("before start scan");
                         // The scan runs until internalWaitFindDevice stops it, either after a
-                        // device is found or after roughly 15 s.
+                        // device is found or after roughly 15 s, or until a disconnect does.
                         this.blueScanner.StartScan(filters, settings, scanCall);
                         HelperZone.HelperGeneral.log("after start scan");
 
