@@ -103,6 +103,14 @@ namespace Dratalin.Tests
 			return ((int)response.StatusCode, response.Content.ReadAsStringAsync().Result);
 		}
 
+		/* the queue a service saved when unbound (its private file, named from fileBase) */
+		private JObject savedQueue(string fileBase)
+		{
+			string saved = Path.Combine(app.DEVICE, "files", HelperAndroid.HelperCrypto.hashSHA512(fileBase));
+			using (FileStream input = File.OpenRead(saved))
+				return JObject.Parse(Encoding.UTF8.GetString(HelperAndroid.HelperCrypto.cryptSystemData(false, input, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE)).ToArray()));
+		}
+
 		/* ---------------- J4 : the downloader ---------------- */
 
 		[Fact]
@@ -194,12 +202,9 @@ namespace Dratalin.Tests
 			Assert.False(before.checkIfContentInDownloadQueue("lang301"));
 			before.OnUnbind(null);
 			/* the saved queue (the service's private file) : the queued job, not the canceled one */
-			string saved = Path.Combine(app.DEVICE, "files", HelperAndroid.HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_SERVICE_FILENAME_BASE));
-			using (FileStream input = File.OpenRead(saved)) {
-				JObject queue = JObject.Parse(Encoding.UTF8.GetString(HelperAndroid.HelperCrypto.cryptSystemData(false, input, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE)).ToArray()));
-				Assert.Equal(new[] { BOOK }, ((JObject)queue["jobMap"]).Properties().Select(p => p.Name));
-				Assert.Equal("Shapes", (string)queue["jobTitleMap"][BOOK]);
-			}
+			JObject queue = savedQueue(HelperGeneral.APPLICATION_CACHE_SERVICE_FILENAME_BASE);
+			Assert.Equal(new[] { BOOK }, ((JObject)queue["jobMap"]).Properties().Select(p => p.Name));
+			Assert.Equal("Shapes", (string)queue["jobTitleMap"][BOOK]);
 
 			/* started again by the system: the saved queue runs */
 			EduMarketDownloader after = new EduMarketDownloader();
@@ -217,11 +222,7 @@ namespace Dratalin.Tests
 			fetcher.postNewJob("j5", EduMarketResourceFetcher.EDUMARKET_RESOURCE_AUDIO, BOOK, "bell.ogg");
 			fetcher.postNewJob("j5", EduMarketResourceFetcher.EDUMARKET_RESOURCE_AUDIO, BOOK, "bell.ogg");
 			fetcher.OnUnbind(null);
-			string saved = Path.Combine(app.DEVICE, "files", HelperAndroid.HelperCrypto.hashSHA512(HelperGeneral.APPLICATION_CACHE_RSERVICE_FILENAME_BASE));
-			using (FileStream input = File.OpenRead(saved)) {
-				JObject queue = JObject.Parse(Encoding.UTF8.GetString(HelperAndroid.HelperCrypto.cryptSystemData(false, input, HelperAndroid.HelperCrypto.hashSHA1(HelperGeneral.CRYPT_INTERNAL_SYSTEM_PWD_BASE)).ToArray()));
-				Assert.Single((JArray)queue["jobData"]);
-			}
+			Assert.Single((JArray)savedQueue(HelperGeneral.APPLICATION_CACHE_RSERVICE_FILENAME_BASE)["jobData"]);
 		}
 
 		/* ---------------- the player ---------------- */
